@@ -1,0 +1,48 @@
+using Confluent.Kafka.Internal;
+
+namespace Confluent.Kafka.Admin
+{
+    /// <summary>
+    ///   The options for a DeleteAcls request.
+    /// </summary>
+    public sealed class DeleteAclsOptions
+    {
+        /// <summary>
+        ///   Gets the request timeout, in milliseconds.
+        /// </summary>
+        /// <returns>
+        ///   The request timeout.
+        /// </returns>
+        public int? TimeoutMs()
+        {
+            return _timeoutMs;
+        }
+
+        /// <summary>
+        ///   Sets the request timeout to <paramref name="timeoutMs"/> milliseconds.
+        /// </summary>
+        /// <param name="timeoutMs">
+        ///   The timeout to use in milliseconds, or null for no timeout.
+        /// </param>
+        /// <returns>
+        ///   This instance (for method chaining).
+        /// </returns>
+        public DeleteAclsOptions TimeoutMs(int? timeoutMs)
+        {
+            _timeoutMs = timeoutMs;
+            // The field is stored before Setters is told.
+            Setters.Ran("TimeoutMs");
+            return this;
+        }
+
+        /// <summary>
+        /// Null by default, which the setter documents as no timeout.
+        /// </summary>
+        private int? _timeoutMs;
+
+        /// <summary>
+        /// Get-only and created once per options instance.
+        /// </summary>
+        internal OptionSetters Setters { get; } = new OptionSetters();
+    }
+}

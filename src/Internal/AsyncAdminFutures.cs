@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Confluent.Kafka.Common;
+
+namespace Confluent.Kafka.Internal
+{
+    /// <remarks>
+    /// Adapters between the caller's futures and the engine futures behind them, and the two compositions
+    /// that gather several futures into one.
+    /// </remarks>
+    internal static class AsyncAdminFutures
+    {
+        /// <summary>
+        /// The caller's view of an engine future.
+        /// </summary>
+        internal static AsyncKafkaFuture<T> Of<T>(IKafkaFutureImpl<T> future)
+        {
+            // This throws InvalidCastException when the engine is not also a caller future, and
+            // Engine does the same in the other direction.
+            return (AsyncKafkaFuture<T>)future;
+        }
+
+        /// <summary>
+        /// The engine behind a caller's future.
+        /// </summary>
+        internal static IKafkaFutureImpl<T> Engine<T>(AsyncKafkaFuture<T> future)
+        {
+            return (IKafkaFutureImpl<T>)future;
+        }
+
+        internal static AsyncKafkaFuture AllOf(IEnumerable<AsyncKafkaFuture> futures)
+        {
+            // The list is materialized before composing, so every entry is checked for null and
+            // the sequence is enumerated once.
+            List<IKafkaFutureImpl> engines = futures.Select(EngineOf).ToList();
+            return FutureState.AllOf(new AsyncKafkaFutureImpl<object>(mayCancel: true), engines);
+        }
+
+        internal static AsyncKafkaFuture<IReadOnlyDictionary<TKey, TValue>> GatherAll<TKey, TValue>(
+            IEnumerable<KeyValuePair<TKey, AsyncKafkaFuture<TValue>>> futures,
+            IEqualityComparer<TKey> comparer)
+        {
+            return Of(FutureState.GatherAll(
+                new AsyncKafkaFutureImpl<object>(mayCancel: true),
+                EnginesOf(futures), comparer));
+        }
+
+        private static IKafkaFutureImpl EngineOf(AsyncKafkaFuture future)
+        {
+            // A null entry fails with ArgumentNullException naming "futures". A non-null future
+            // that is not an engine fails the cast instead.
+            return (IKafkaFutureImpl)future ?? throw new ArgumentNullException("futures", "futures must not contain null");
+        }
+
+        private static List<KeyValuePair<TKey, IKafkaFutureImpl<TValue>>> EnginesOf<TKey, TValue>(
+            IEnumerable<KeyValuePair<TKey, AsyncKafkaFuture<TValue>>> futures)
+        {
+            return futures.Select(entry => new KeyValuePair<TKey, IKafkaFutureImpl<TValue>>(
+                entry.Key, (IKafkaFutureImpl<TValue>)EngineOf(entry.Value))).ToList();
+        }
+    }
+}

@@ -150,9 +150,9 @@ internal sealed class NativeFutureSource<T> : IFutureValueSource<T>
     }
 
     /// <summary>
-    ///   Native code calls the export once, into arbitrary native context,
-    ///   and owns <paramref name="value"/> and <paramref name="error"/> only for
-    ///   the duration of the call.
+    ///   Native code calls the export once, into arbitrary native context.
+    ///   <paramref name="value"/> is borrowed for the duration of the call;
+    ///   <paramref name="error"/> is handed over, and Deliver destroys it.
     /// </summary>
     private static void OnDelivered(IntPtr value, IntPtr error, IntPtr opaque)
     {

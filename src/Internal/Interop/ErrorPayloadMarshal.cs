@@ -265,7 +265,7 @@ namespace Confluent.Kafka.Internal.Interop
                 ? EmptyReadOnlyDictionary<TopicPartition, long>.Instance
                 : LongOffsetMapMarshal.CopyOutAndDestroy(Call(NativeMethods.ConsumerOffsetOutOfRangeErrorOffsetOutOfRangePartitions, view));
 
-            return new OffsetOutOfRangeException(default(CoreError), message, innerException, partitions);
+            return new Confluent.Kafka.Consumer.OffsetOutOfRangeException(default(CoreError), message, innerException, partitions);
         }
 
         internal static Exception ReadLogTruncationException(string message, Exception innerException, IntPtr error) =>

@@ -48,7 +48,7 @@ namespace Confluent.Kafka.Internal.Interop
                     // The copied name serves as both the key and the metric's own name. A repeated
                     // name keeps the last metric.
                     MetricName key = CopyOutName(name);
-                    result[key] = new Metric(key, CopyOutValue(value));
+                    result[key] = new Common.Metrics.KafkaMetric(key, CopyOutValue(value));
                 }
 
                 return result;

@@ -3,7 +3,6 @@ using Confluent.Kafka.Internal.Interop;
 using System;
 using System.Collections.Generic;
 using Confluent.Kafka.Common;
-using Confluent.Kafka.Errors;
 
 namespace Confluent.Kafka.Admin
 {

@@ -18,7 +18,7 @@ namespace Confluent.Kafka.Admin
         /// <summary>
         /// Null when built through the public constructor, which All() uses to choose its path.
         /// With it null, All() combines the wrapped futures. Otherwise it combines these raw
-        /// futures into a new AsyncKafkaFutureImpl created with completeSynchronously: true.
+        /// futures into a new AsyncKafkaFutureImpl created with mayCancel: true.
         /// </summary>
         private readonly IReadOnlyList<IKafkaFutureImpl> _nativeFutures;
         private readonly SafeAdminResultHandle _native;
@@ -76,7 +76,7 @@ namespace Confluent.Kafka.Admin
         public AsyncKafkaFuture All()
             => _nativeFutures == null
             ? AsyncAdminFutures.AllOf(_futures.Values)
-            : AsyncAdminFutures.Of(FutureState.AllOf(new AsyncKafkaFutureImpl<object>(completeSynchronously: true), _nativeFutures));
+            : AsyncAdminFutures.Of(FutureState.AllOf(new AsyncKafkaFutureImpl<object>(mayCancel: true), _nativeFutures));
 
         internal static AsyncDeleteRecordsResult OfClient((
             IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<DeletedRecords>> futures,

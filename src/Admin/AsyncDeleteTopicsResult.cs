@@ -82,7 +82,7 @@ namespace Confluent.Kafka.Admin
         public AsyncKafkaFuture All()
             => _nativeFutures == null
             ? AsyncAdminFutures.AllOf(_topicIdValues != null ? _topicIdValues.Values : _topicNameValues.Values)
-            : AsyncAdminFutures.Of(FutureState.AllOf(new AsyncKafkaFutureImpl<object>(completeSynchronously: true), _nativeFutures));
+            : AsyncAdminFutures.Of(FutureState.AllOf(new AsyncKafkaFutureImpl<object>(mayCancel: true), _nativeFutures));
 
         internal static AsyncDeleteTopicsResult OfClient((
             IReadOnlyDictionary<string, IKafkaFutureImpl<object>> nameFutures,

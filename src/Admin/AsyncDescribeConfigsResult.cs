@@ -26,7 +26,7 @@ namespace Confluent.Kafka.Admin
 
         /// <summary>
         /// All() gathers from these raw futures, not from the wrappers, into a new
-        /// AsyncKafkaFutureImpl created with completeSynchronously: true.
+        /// AsyncKafkaFutureImpl created with mayCancel: true.
         /// </summary>
         private readonly IReadOnlyDictionary<ConfigResource, IKafkaFutureImpl<Config>> _nativeValues;
 
@@ -65,7 +65,7 @@ namespace Confluent.Kafka.Admin
         public AsyncKafkaFuture<IReadOnlyDictionary<ConfigResource, Config>> All()
             => AsyncAdminFutures.Of(
                 FutureState.GatherAll<ConfigResource, Config>(
-                    new AsyncKafkaFutureImpl<object>(completeSynchronously: true),
+                    new AsyncKafkaFutureImpl<object>(mayCancel: true),
                     _nativeValues,
                     _comparer));
 

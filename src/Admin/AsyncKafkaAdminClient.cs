@@ -35,6 +35,12 @@ namespace Confluent.Kafka.Admin
             _native = NativeAdminClient.Create(configs, AdminFlavour.Async);
         }
 
+        /// <summary>Creates an asynchronous admin client from the configuration.</summary>
+        public static AsyncKafkaAdminClient Create(IReadOnlyDictionary<string, object> configs)
+        {
+            return new AsyncKafkaAdminClient(configs);
+        }
+
         public AsyncCreateTopicsResult CreateTopics(IReadOnlyCollection<NewTopic> newTopics)
             => CreateTopics(newTopics, new CreateTopicsOptions());
 

@@ -111,7 +111,7 @@ namespace Confluent.Kafka.Admin
                     {
                         // Each future has already completed here, so reading it now does not
                         // block.
-                        offsets.Add(e.Key, AsyncAdminFutures.Engine(e.Value).GetNowUnwrapped());
+                        offsets.Add(e.Key, AsyncAdminFutures.Engine(e.Value).GetNowUnwrapped(null));
                     }
                     return offsets;
                 });

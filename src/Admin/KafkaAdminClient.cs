@@ -35,6 +35,10 @@ public sealed class KafkaAdminClient : IAdmin, IDisposable
         _native = NativeAdminClient.Create(configs, AdminFlavour.Sync);
     }
 
+    /// <summary>Creates an admin client from the configuration.</summary>
+    public static KafkaAdminClient Create(IReadOnlyDictionary<string, object> configs)
+        => new KafkaAdminClient(configs);
+
     // ---- Topics ----
 
     public CreateTopicsResult CreateTopics(IReadOnlyCollection<NewTopic> newTopics)

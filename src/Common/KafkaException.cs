@@ -94,5 +94,37 @@ namespace Confluent.Kafka.Common
                 }
             }
         }
+
+        /// <summary>
+        ///     Whether a subscribe that failed with <paramref name="error"/> was refused before it
+        ///     registered its rebalance listener: a refused argument, a refused state, or a missing
+        ///     group id. The error is only borrowed; zero gives false.
+        /// </summary>
+        internal static bool RefusedBeforeRegistering(IntPtr error)
+        {
+            if (error == IntPtr.Zero)
+            {
+                return false;
+            }
+
+            int code = NativeMethods.Code(error);
+            return code == ErrorClasses.Ids[typeof(IllegalArgumentException)]
+                || code == ErrorClasses.Ids[typeof(IllegalStateException)]
+                || code == ErrorClasses.Ids[typeof(Errors.InvalidGroupIdException)];
+        }
+
+        /// <summary>
+        ///     The exception a poll throws for a callback failure kept for it: a KafkaException
+        ///     as it is, anything else wrapped in one.
+        /// </summary>
+        internal static Exception WrapAtPoll(Exception error) =>
+            error as KafkaException ?? new KafkaException(error);
+
+        /// <summary>
+        ///     The exception a close throws for a callback failure kept for it: a KafkaException
+        ///     as it is, anything else wrapped in one.
+        /// </summary>
+        internal static Exception WrapAtClose(Exception error) =>
+            error as KafkaException ?? new KafkaException(error);
     }
 }

@@ -135,7 +135,7 @@ internal sealed class CommitCallbackRegistration
             IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>? offsetMap;
             try
             {
-                nativeError = KafkaException.FromFfiError(error, releaseHandle: false);
+                nativeError = KafkaException.FromFfiError(error, destroy: false);
                 // Offsets are copied only on success and only when empty offsets were not
                 // requested; otherwise the callback gets a null map.
                 offsetMap = nativeError is null && !_emptyOffsets
@@ -153,7 +153,7 @@ internal sealed class CommitCallbackRegistration
             {
                 Task? task = null;
                 Exception? syncException = null;
-                ConsumerCallbackReporter.CallbackScope scope = _reporter.Enter(inHandleCallback: true);
+                ConsumerCallbackReporter.CallbackScope scope = _reporter.Enter(asyncCallback: true);
                 try
                 {
                     task = _asyncCallback.OnComplete(offsetMap, nativeError);
@@ -185,8 +185,8 @@ internal sealed class CommitCallbackRegistration
 
             // The synchronous user callback must never leak an exception toward native code; a throw is reported as the outcome.
             Exception? syncError = null;
-            // Not flagged as a handle callback, unlike the async path.
-            ConsumerCallbackReporter.CallbackScope syncScope = _reporter.Enter(inHandleCallback: false);
+            // Entered as a synchronous callback, unlike the async path.
+            ConsumerCallbackReporter.CallbackScope syncScope = _reporter.Enter(asyncCallback: false);
             try
             {
                 _callback!.OnComplete(offsetMap, nativeError);

@@ -13,15 +13,15 @@ internal sealed partial class NativeAdminClient : IDisposable
     private delegate nint RpcWithOptions(SafeAdminClientHandle admin, nint options, out nint outErr);
 
     private delegate nint GroupIdsRpc(SafeAdminClientHandle admin, nint groupIds, nint options, out nint outErr);
-    private delegate void SeedOffsetsFunction(nint mock, nint newOffsets, out nint outErr);
+    private delegate void SeedOffsetsFunction(nint mock, nint newOffsets, ref nint outErr);
 
     internal delegate nint ResultFuture(nint result, out nint outErr);
 
     internal delegate nint KeyedResultFuture(nint result, nint key, out nint outErr);
 
-    private delegate void ListSetter(nint native, nint list, out nint outErr);
+    private delegate void ListSetter(nint native, nint list, ref nint outErr);
 
-    private delegate void PrincipalListSetter(nint native, nint principals, out nint outErr);
+    private delegate void PrincipalListSetter(nint native, nint principals, ref nint outErr);
 
     internal sealed class BrokerListings
     {
@@ -60,13 +60,13 @@ internal sealed partial class NativeAdminClient : IDisposable
                 try
                 {
                     nint ignoreErr_ = IntPtr.Zero;
-                    int size = NativeMethods.MapSize(map, out ignoreErr_);
+                    int size = NativeMethods.MapSize(map, ref ignoreErr_);
                     KafkaException.ThrowIfFfiFailed(ref ignoreErr_);
                     for (int i = 0; i < size; ++i)
                     {
-                        nint keyPtr = NativeMethods.MapKey(map, i, out ignoreErr_);
+                        nint keyPtr = NativeMethods.MapKey(map, i, ref ignoreErr_);
                         KafkaException.ThrowIfFfiFailed(ref ignoreErr_);
-                        nint innerPtr = NativeMethods.MapValue(map, i, out ignoreErr_);
+                        nint innerPtr = NativeMethods.MapValue(map, i, ref ignoreErr_);
                         KafkaException.ThrowIfFfiFailed(ref ignoreErr_);
                         // Each inner future is wrapped as a borrow against _outer, not as an owned
                         // handle.

@@ -304,6 +304,18 @@ namespace Confluent.Kafka.Internal
         private bool RefusedWhileBusy => !IsMock || _reporter.RunsAsyncCallback
                                          || Volatile.Read(ref _refusingUses) != 0;
 
+        /// <summary>
+        /// Frees an error handed over by value, such as a close's completion payload; zero is a
+        /// no-op.
+        /// </summary>
+        private static void FreeError(nint error)
+        {
+            if (error != nint.Zero)
+            {
+                Internal.Interop.NativeMethods.ErrorDestroy(error);
+            }
+        }
+
         private static void FreeError(ref nint error)
         {
             if (error != nint.Zero)
@@ -450,6 +462,12 @@ namespace Confluent.Kafka.Internal
             Unowned,
             UnownedOnMock,
             OwnedOnMock,
+            /// <summary>
+            /// The tail of a use that has already ended, such as the seek-back of a poll. ChecksOwner
+            /// does not check it, so it neither waits for nor is refused by the owner thread; a closed
+            /// consumer still refuses it.
+            /// </summary>
+            Closing,
         }
 
         private delegate void NativeMockPartitionsCb(

@@ -158,7 +158,7 @@ namespace Confluent.Kafka.Internal
                 Exception error = null;
                 // Exit runs in finally so the scope closes even when the listener throws. Report
                 // receives null when the listener succeeded.
-                var scope = _reporter.Enter(isAsync: false);
+                var scope = _reporter.Enter(asyncCallback: false);
                 try
                 {
                     Call(_listener, assigned, method);
@@ -179,7 +179,7 @@ namespace Confluent.Kafka.Internal
             Task task = null;
             Exception syncError = null;
             // The scope covers only the call that starts the task, not the task's completion.
-            var asyncScope = _reporter.Enter(isAsync: true);
+            var asyncScope = _reporter.Enter(asyncCallback: true);
             try
             {
                 task = Call(_asyncListener, assigned, method);
@@ -195,7 +195,7 @@ namespace Confluent.Kafka.Internal
 
             // task is null when the listener threw before returning one, and syncError then
             // carries the failure.
-            _reporter.ReportWhenEnded(callbackId, task, syncError, onEnd: null);
+            _reporter.ReportWhenEnded(callbackId, task, syncError, reported: null);
         }
 
         private static void Call(IConsumerRebalanceListener listener,

@@ -694,9 +694,9 @@ namespace Confluent.Kafka.Internal
             {
                 var result = CallWithOptions(
                     NewUnregisterControllerOptions(options), s_destroyUnregisterControllerOptions,
-                    (nativeClient, nativeOptions, queue, ref outError) =>
+                    (nativeClient, nativeOptions, out outError) =>
                         NativeMethods.AdminUnregisterControllerReplicas(
-                            nativeClient, controller, nativeOptions, queue, ref outError),
+                            nativeClient, controller, nativeOptions, out outError),
                     s_destroyUnregisterControllerResult);
                 return (StartOwnedFuture(result, s_unregisterControllerAll, s_noValue), result);
             }
@@ -742,9 +742,9 @@ namespace Confluent.Kafka.Internal
             {
                 var result = CallWithOptions(
                     NewDescribeFeaturesOptions(options), s_destroyDescribeFeaturesOptions,
-                    (nativeClient, nativeOptions, queue, ref outError) =>
+                    (nativeClient, nativeOptions, out outError) =>
                         NativeMethods.AdminDescribeFeatures(
-                            nativeClient, nativeOptions, queue, ref outError),
+                            nativeClient, nativeOptions, out outError),
                     s_destroyDescribeFeaturesResult);
                 return (StartOwnedFuture(
                     result, s_describeFeaturesFeatureMetadata, s_copyOutFeatureMetadata), result);

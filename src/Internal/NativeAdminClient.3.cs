@@ -73,8 +73,8 @@ namespace Confluent.Kafka.Internal
                         MapPut(map, key.Pointer, nativeUpdates[i]);
                     }
 
-                    RpcWithOptions rpc = (clientPtr, optionsPtr, queue, cb) =>
-                        NativeMethods.UpdateFeatures(clientPtr, map, optionsPtr, queue, cb);
+                    RpcWithOptions rpc = (clientPtr, optionsPtr, out err) =>
+                        NativeMethods.UpdateFeatures(clientPtr, map, optionsPtr, out err);
                     result = CallWithOptions(
                         NewUpdateFeaturesOptions(options), s_destroyUpdateFeaturesOptions,
                         rpc, s_destroyUpdateFeaturesResult);
@@ -214,8 +214,8 @@ namespace Confluent.Kafka.Internal
                 // StartGroupOffsetsFutures pins it again for each accessor call.
                 using (var pinned = Utf8Marshal.Pin(groupId))
                 {
-                    RpcWithOptions rpc = (clientPtr, optionsPtr, queue, cb) =>
-                        NativeMethods.ListConsumerGroupOffsets(clientPtr, pinned.Pointer, optionsPtr, queue, cb);
+                    RpcWithOptions rpc = (clientPtr, optionsPtr, out err) =>
+                        NativeMethods.ListConsumerGroupOffsets(clientPtr, pinned.Pointer, optionsPtr, out err);
                     result = CallWithOptions(NewListConsumerGroupOffsetsOptions(options),
                         s_destroyListConsumerGroupOffsetsOptions, rpc, s_destroyListConsumerGroupOffsetsResult);
                 }
@@ -264,9 +264,9 @@ namespace Confluent.Kafka.Internal
                         MapPut(map, pinned.Pointer, spec);
                     }
 
-                    RpcWithOptions rpc = (clientPtr, optionsPtr, queue, cb) =>
+                    RpcWithOptions rpc = (clientPtr, optionsPtr, out err) =>
                         NativeMethods.ListConsumerGroupOffsetsMany(
-                            clientPtr, map, optionsPtr, queue, cb);
+                            clientPtr, map, optionsPtr, out err);
                     result = CallWithOptions(
                         NewListConsumerGroupOffsetsOptions(options), s_destroyListConsumerGroupOffsetsOptions,
                         rpc, s_destroyListConsumerGroupOffsetsResult);
@@ -504,9 +504,9 @@ namespace Confluent.Kafka.Internal
 
                     using (var group = Utf8Marshal.Pin(groupId))
                     {
-                        RpcWithOptions rpc = (clientPtr, optionsPtr, queue, cb) =>
+                        RpcWithOptions rpc = (clientPtr, optionsPtr, out err) =>
                             NativeMethods.AlterConsumerGroupOffsets(
-                                clientPtr, group.Pointer, map, optionsPtr, queue, cb);
+                                clientPtr, group.Pointer, map, optionsPtr, out err);
                         // This return passes through both the using and the finally. The pin is
                         // released first, then the map, the partitions and the offsets, all after
                         // CallWithOptions has returned.
@@ -551,8 +551,8 @@ namespace Confluent.Kafka.Internal
             try
             {
                 return StartResultFuture(result, new ResultFuture(
-                    (futures, list, clientPtr) => NativeMethods.AlterConsumerGroupOffsetsResultTopicPartitionTopicPartitionResult(
-                        futures, list, native)),
+                    (nint res, out nint err) => s_alterConsumerGroupOffsetsPartitionResult(
+                        res, native, out err)),
                     s_noValue, flavour);
             }
             finally
@@ -675,9 +675,9 @@ namespace Confluent.Kafka.Internal
                     list = NewList(nativePartitions);
                     using (var group = Utf8Marshal.Pin(groupId))
                     {
-                        RpcWithOptions rpc = (clientPtr, optionsPtr, queue, cb) =>
+                        RpcWithOptions rpc = (clientPtr, optionsPtr, out err) =>
                             NativeMethods.DeleteConsumerGroupOffsets(
-                                clientPtr, group.Pointer, list, optionsPtr, queue, cb);
+                                clientPtr, group.Pointer, list, optionsPtr, out err);
                         return CallWithOptions(NewDeleteConsumerGroupOffsetsOptions(options),
                             s_destroyDeleteConsumerGroupOffsetsOptions, rpc, s_destroyDeleteConsumerGroupOffsetsResult);
                     }

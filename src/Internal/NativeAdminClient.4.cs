@@ -23,7 +23,7 @@ namespace Confluent.Kafka.Internal
 			IntPtr native = NewResultTopicPartition(partition);
 			try
 			{
-				return StartResultFuture(result, new ResultFuture(h => NativeMethods.DeleteConsumerGroupOffsetsResultPartition(result, native, h)), s_noValue, flavour);
+				return StartResultFuture(result, new ResultFuture((nint res, out nint err) => s_deleteConsumerGroupOffsetsPartitionResult(res, native, out err)), s_noValue, flavour);
 			}
 			finally
 			{
@@ -152,7 +152,7 @@ namespace Confluent.Kafka.Internal
 				using var group = Utf8Marshal.Pin(groupId);
 				var native = NewRemoveMembersFromConsumerGroupOptions(options);
 				return CallWithOptions(native, s_destroyRemoveMembersFromConsumerGroupOptions,
-					h => NativeMethods.AdminRemoveMembersFromConsumerGroupWithOptions(rkAdmin, group.Pointer, native, queue, h),
+					(admin, opts, out err) => NativeMethods.AdminRemoveMembersFromConsumerGroupWithOptions(admin, group.Pointer, opts, out err),
 					s_destroyRemoveMembersFromConsumerGroupResult);
 			}
 			finally
@@ -182,7 +182,7 @@ namespace Confluent.Kafka.Internal
 			var native = NewNativeMemberToRemove(member);
 			try
 			{
-				return StartResultFuture(result, new ResultFuture(h => NativeMethods.RemoveMembersFromConsumerGroupResultMember(result, native, h)), s_noValue, flavour);
+				return StartResultFuture(result, new ResultFuture((nint res, out nint err) => s_removeMembersFromConsumerGroupMemberResult(res, native, out err)), s_noValue, flavour);
 			}
 			finally
 			{
@@ -309,7 +309,7 @@ namespace Confluent.Kafka.Internal
 					RequireDefinedFilter(options.GroupStates(), GroupMarshal.NameFromState, nameof(ListGroupsOptions), nameof(ListGroupsOptions.GroupStates));
 					RequireDefinedFilter(options.Types(), GroupMarshal.NameFromType, nameof(ListGroupsOptions), nameof(ListGroupsOptions.Types));
 				}
-				var result = CallWithOptions(NewListGroupsOptions(options), s_destroyListGroupsOptions, h => NativeMethods.AdminListGroups(rkAdmin, h), s_destroyListGroupsResult);
+				var result = CallWithOptions(NewListGroupsOptions(options), s_destroyListGroupsOptions, NativeMethods.AdminListGroups, s_destroyListGroupsResult);
 				// All three futures read from the same result handle, which is returned alongside
 				// them.
 				var all = StartOwnedFuture(result, s_listGroupsAll, s_copyOutGroupListings);
@@ -546,7 +546,7 @@ namespace Confluent.Kafka.Internal
 				// newOptions runs inside the try, so the pins and the list are released even if
 				// building the options throws. The delegate reads list, so it has to run before
 				// the finally destroys it.
-				return CallWithOptions(newOptions(), destroyOptions, h => rpc(rkAdmin, list, h), destroyResult);
+				return CallWithOptions(newOptions(), destroyOptions, (admin, opts, out err) => rpc(admin, list, opts, out err), destroyResult);
 			}
 			finally
 			{
@@ -600,7 +600,7 @@ namespace Confluent.Kafka.Internal
 						natives[i] = IntPtr.Add(first, i * sizeof(int));
 					}
 					list = NewList(natives);
-					result = CallWithOptions(NewDescribeLogDirsOptions(options), s_destroyDescribeLogDirsOptions, h => NativeMethods.AdminDescribeLogDirsWithOptions(rkAdmin, list, h), s_destroyDescribeLogDirsResult);
+					result = CallWithOptions(NewDescribeLogDirsOptions(options), s_destroyDescribeLogDirsOptions, (admin, opts, out err) => NativeMethods.AdminDescribeLogDirsWithOptions(admin, list, opts, out err), s_destroyDescribeLogDirsResult);
 				}
 				finally
 				{

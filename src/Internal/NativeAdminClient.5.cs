@@ -66,7 +66,7 @@ namespace Confluent.Kafka.Internal
                     operation = CallWithOptions(
                         NewAlterReplicaLogDirsOptions(options),
                         s_destroyAlterReplicaLogDirsOptions,
-                        (IntPtr opts) => Interop.NativeMethods.AlterReplicaLogDirs(nativeMap, opts),
+                        (admin, opts, out err) => Interop.NativeMethods.AlterReplicaLogDirs(admin, nativeMap, opts, out err),
                         s_destroyAlterReplicaLogDirsResult);
                 }
                 finally
@@ -158,7 +158,7 @@ namespace Confluent.Kafka.Internal
                     operation = CallWithOptions(
                         NewDescribeReplicaLogDirsOptions(options),
                         s_destroyDescribeReplicaLogDirsOptions,
-                        (IntPtr opts) => Interop.NativeMethods.DescribeReplicaLogDirs(nativeList, opts),
+                        (admin, opts, out err) => Interop.NativeMethods.DescribeReplicaLogDirs(admin, nativeList, opts, out err),
                         s_destroyDescribeReplicaLogDirsResult);
                 }
                 finally
@@ -253,7 +253,7 @@ namespace Confluent.Kafka.Internal
                     operation = CallWithOptions(
                         NewCreatePartitionsOptions(options),
                         s_destroyCreatePartitionsOptions,
-                        (IntPtr opts) => Interop.NativeMethods.CreatePartitions(nativeMap, opts),
+                        (admin, opts, out err) => Interop.NativeMethods.CreatePartitions(admin, nativeMap, opts, out err),
                         s_destroyCreatePartitionsResult);
                 }
                 finally
@@ -358,7 +358,7 @@ namespace Confluent.Kafka.Internal
                     operation = CallWithOptions(
                         NewDeleteRecordsOptions(options),
                         s_destroyDeleteRecordsOptions,
-                        (IntPtr opts) => Interop.NativeMethods.DeleteRecords(nativeMap, opts),
+                        (admin, opts, out err) => Interop.NativeMethods.DeleteRecords(admin, nativeMap, opts, out err),
                         s_destroyDeleteRecordsResult);
                 }
                 finally
@@ -471,7 +471,7 @@ namespace Confluent.Kafka.Internal
                     SafeAdminResultHandle operation = CallWithOptions(
                         NewListOffsetsOptions(options),
                         s_destroyListOffsetsOptions,
-                        (IntPtr opts) => Interop.NativeMethods.ListOffsets(nativeMap, opts),
+                        (admin, opts, out err) => Interop.NativeMethods.ListOffsets(admin, nativeMap, opts, out err),
                         s_destroyListOffsetsResult);
                     // The futures are built inside the try because each one is looked up by the
                     // native partition handle in partitions. The finally below destroys those
@@ -497,13 +497,9 @@ namespace Confluent.Kafka.Internal
 
         internal static IntPtr NewListOffsetsOptions(ListOffsetsOptions options)
         {
-            // When IsolationLevel appears among the recorded setters, Build gets
-            // ListOffsetsOptionsNew instead of the default constructor. The setter itself does
-            // nothing for that name.
+            // A recorded IsolationLevel is applied by its setter, like TimeoutMs.
             return AdminOptionsMarshal.Build(
-                options != null && options.Setters.InOrder.Contains("IsolationLevel")
-                    ? Interop.NativeMethods.ListOffsetsOptionsNew
-                    : s_newListOffsetsOptions,
+                s_newListOffsetsOptions,
                 options, options?.Setters, SetListOffsetsOption, s_destroyListOffsetsOptions);
         }
 
@@ -519,10 +515,8 @@ namespace Confluent.Kafka.Internal
                 case "TimeoutMs":
                     Interop.NativeMethods.ListOffsetsOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), ref outErr);
                     return;
-                // This case makes no native call; it only keeps the IsolationLevel name from
-                // reaching the throw below. Whether that name was recorded decides which
-                // constructor NewListOffsetsOptions passes to Build.
                 case "IsolationLevel":
+                    Interop.NativeMethods.ListOffsetsOptionsSetIsolationLevel(native, NativeIsolationLevel(options.IsolationLevel()), ref outErr);
                     return;
             }
             throw new InvalidOperationException("ListOffsetsOptions has no C setter for " + setter + ".");

@@ -121,8 +121,8 @@ namespace Confluent.Kafka.Internal
                     nativeFilter = ClientQuotaMarshal.NewFilter(filter);
                     handle = CallWithOptions(NewDescribeClientQuotasOptions(options),
                         s_destroyDescribeClientQuotasOptions,
-                        (nint native, ref nint err) =>
-                            NativeMethods.DescribeClientQuotas(Client, nativeFilter, native, out err),
+                        (admin, native, out err) =>
+                            NativeMethods.DescribeClientQuotas(admin, nativeFilter, native, out err),
                         s_destroyDescribeClientQuotasResult);
                 }
                 finally
@@ -248,7 +248,7 @@ namespace Confluent.Kafka.Internal
                     list = NewList(natives);
                     handle = CallWithOptions(NewAlterClientQuotasOptions(options),
                         s_destroyAlterClientQuotasOptions,
-                        (native, ref err) => NativeMethods.AlterClientQuotas(Client, list, native, out err),
+                        (admin, native, out err) => NativeMethods.AlterClientQuotas(admin, list, native, out err),
                         s_destroyAlterClientQuotasResult);
                 }
                 finally
@@ -331,7 +331,7 @@ namespace Confluent.Kafka.Internal
                 {
                     handle = CallWithOptions(NewElectLeadersOptions(options),
                         s_destroyElectLeadersOptions,
-                        (opts, ref err) => NativeMethods.ElectLeaders(Client, native, list, opts, out err),
+                        (admin, opts, out err) => NativeMethods.ElectLeaders(admin, native, list, opts, out err),
                         s_destroyElectLeadersResult);
                 }
                 finally
@@ -356,7 +356,7 @@ namespace Confluent.Kafka.Internal
         internal static nint NativeElectionType(ElectionType electionType)
         {
             nint err = IntPtr.Zero;
-            nint native = electionType == ElectionType.Preferred
+            nint native = electionType == ElectionType.PREFERRED
                 ? NativeMethods.ElectionTypePreferred(ref err)
                 : NativeMethods.ElectionTypeUnclean(ref err);
             KafkaException.ThrowIfFfiFailed(ref err);
@@ -512,8 +512,8 @@ namespace Confluent.Kafka.Internal
                     nint nativeOptions = NewAlterPartitionReassignmentsOptions(options);
                     handle = CallWithOptions(nativeOptions,
                         s_destroyAlterPartitionReassignmentsOptions,
-                        (native, ref err) =>
-                            NativeMethods.AlterPartitionReassignments(Client, map, native, out err),
+                        (admin, native, out err) =>
+                            NativeMethods.AlterPartitionReassignments(admin, map, native, out err),
                         s_destroyAlterPartitionReassignmentsResult);
                 }
                 finally
@@ -656,8 +656,8 @@ namespace Confluent.Kafka.Internal
                     {
                         handle = CallWithOptions(NewListPartitionReassignmentsOptions(options),
                             s_destroyListPartitionReassignmentsOptions,
-                            (native, ref err) =>
-                                NativeMethods.ListPartitionReassignments(Client, IntPtr.Zero, native, out err),
+                            (admin, native, out err) =>
+                                NativeMethods.ListPartitionReassignments(admin, IntPtr.Zero, native, out err),
                             s_destroyListPartitionReassignmentsResult);
                     }
                     else
@@ -669,8 +669,8 @@ namespace Confluent.Kafka.Internal
                         list = NewList(partitionNatives);
                         handle = CallWithOptions(NewListPartitionReassignmentsOptions(options),
                             s_destroyListPartitionReassignmentsOptions,
-                            (native, ref err) =>
-                                NativeMethods.ListPartitionReassignments(Client, list, native, out err),
+                            (admin, native, out err) =>
+                                NativeMethods.ListPartitionReassignments(admin, list, native, out err),
                             s_destroyListPartitionReassignmentsResult);
                     }
                 }
@@ -760,8 +760,8 @@ namespace Confluent.Kafka.Internal
                     // the static DescribeUserScramCredentials methods, each with its flavour.
                     return CallWithOptions(NewDescribeUserScramCredentialsOptions(options),
                         s_destroyDescribeUserScramCredentialsOptions,
-                        (native, ref err) => NativeMethods.DescribeUserScramCredentials(
-                            Client, list, native, out err),
+                        (admin, native, out err) => NativeMethods.DescribeUserScramCredentials(
+                            admin, list, native, out err),
                         s_destroyDescribeUserScramCredentialsResult);
                 }
                 finally
@@ -808,8 +808,8 @@ namespace Confluent.Kafka.Internal
             {
                 nint pointer = user.Pointer;
                 return StartResultFuture<UserScramCredentialsDescription>(result,
-                    (nint res, ref nint err) =>
-                        NativeMethods.DescribeUserScramCredentialsDescription(res, pointer, out err),
+                    (nint res, out nint err) =>
+                        s_describeUserScramCredentialsDescription(res, pointer, out err),
                     s_copyOutScramDescription, flavour);
             }
         }

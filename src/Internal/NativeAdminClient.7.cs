@@ -46,10 +46,9 @@ namespace Confluent.Kafka.Internal
                         native[i] = UserScramCredentialMarshal.NewAlteration(requested[i]);
                     }
                     list = NewList(native);
-                    // native.Length is passed as the element count of the list.
                     result = CallWithOptions(
                         NewAlterUserScramCredentialsOptions(options), s_destroyAlterUserScramCredentialsOptions,
-                        c => NativeMethods.AlterUserScramCredentials(c, list, IntPtr.Zero, IntPtr.Zero, native.Length, c),
+                        (admin, opts, out err) => NativeMethods.AlterUserScramCredentials(admin, list, opts, out err),
                         s_destroyAlterUserScramCredentialsResult);
                 }
                 finally
@@ -191,7 +190,7 @@ namespace Confluent.Kafka.Internal
                     }
                 }
                 var result = CallWithOptions(NewCreateDelegationTokenOptions(options), s_destroyCreateDelegationTokenOptions,
-                    c => NativeMethods.CreateDelegationToken(c, IntPtr.Zero, c), s_destroyCreateDelegationTokenResult);
+                    NativeMethods.CreateDelegationToken, s_destroyCreateDelegationTokenResult);
                 return (StartBorrowedFuture(result, s_createDelegationTokenToken, s_copyOutDelegationToken), result);
             }
             finally
@@ -216,7 +215,7 @@ namespace Confluent.Kafka.Internal
                 // The bytes from WithHmac are used only inside the callback, where the native call
                 // is made.
                 var result = DelegationTokenMarshal.WithHmac(hmac, bytes => CallWithOptions(NewRenewDelegationTokenOptions(options), s_destroyRenewDelegationTokenOptions,
-                    c => NativeMethods.RenewDelegationToken(c, bytes, c), s_destroyRenewDelegationTokenResult));
+                    (admin, opts, out err) => NativeMethods.RenewDelegationToken(admin, bytes, opts, out err), s_destroyRenewDelegationTokenResult));
                 return (StartBorrowedFuture(result, s_renewDelegationTokenExpiryTimestamp, s_copyOutTimestamp), result);
             }
             finally
@@ -235,7 +234,7 @@ namespace Confluent.Kafka.Internal
             {
                 ThrowIfNullHmacOnClient(hmac);
                 var result = DelegationTokenMarshal.WithHmac(hmac, bytes => CallWithOptions(NewExpireDelegationTokenOptions(options), s_destroyExpireDelegationTokenOptions,
-                    c => NativeMethods.ExpireDelegationToken(c, bytes, c), s_destroyExpireDelegationTokenResult));
+                    (admin, opts, out err) => NativeMethods.ExpireDelegationToken(admin, bytes, opts, out err), s_destroyExpireDelegationTokenResult));
                 return (StartBorrowedFuture(result, s_expireDelegationTokenExpiryTimestamp, s_copyOutTimestamp), result);
             }
             finally
@@ -265,7 +264,7 @@ namespace Confluent.Kafka.Internal
                     }
                 }
                 var result = CallWithOptions(NewDescribeDelegationTokenOptions(options), s_destroyDescribeDelegationTokenOptions,
-                    c => NativeMethods.DescribeDelegationToken(c, IntPtr.Zero, c), s_destroyDescribeDelegationTokenResult);
+                    NativeMethods.DescribeDelegationToken, s_destroyDescribeDelegationTokenResult);
                 return (StartBorrowedFuture(result, s_describeDelegationTokenTokens, s_copyOutDelegationTokens), result);
             }
             finally
@@ -507,7 +506,7 @@ namespace Confluent.Kafka.Internal
                     list = NewList(native);
                     result = CallWithOptions(
                         NewCreateTopicsOptions(options), s_destroyCreateTopicsOptions,
-                        c => NativeMethods.CreateTopics(c, list, IntPtr.Zero, IntPtr.Zero, native.Length, c),
+                        (admin, opts, out err) => NativeMethods.CreateTopics(admin, list, opts, out err),
                         s_destroyCreateTopicsResult);
                 }
                 finally

@@ -20,14 +20,14 @@ namespace Confluent.Kafka.Internal
         private static IntPtr NewList(IntPtr[] elements)
         {
             IntPtr error2 = IntPtr.Zero;
-            IntPtr list = NativeMethods.ListNew(out error2);
+            IntPtr list = NativeMethods.ListNew(ref error2);
             KafkaException.ThrowIfFfiFailed(ref error2);
 
             try
             {
                 foreach (IntPtr element in elements)
                 {
-                    NativeMethods.ListAdd(list, element, out error2);
+                    NativeMethods.ListAdd(list, element, ref error2);
                     KafkaException.ThrowIfFfiFailed(ref error2);
                 }
 
@@ -48,7 +48,7 @@ namespace Confluent.Kafka.Internal
             // never created.
             if (list == IntPtr.Zero) return;
             IntPtr error2 = IntPtr.Zero;
-            NativeMethods.ListDestroy(list, out error2);
+            NativeMethods.ListDestroy(list, ref error2);
             // Errors from destroy are freed, not thrown, because this runs inside finally blocks
             // where a new exception would replace the one already in flight.
             ReleaseError(error2);
@@ -58,7 +58,7 @@ namespace Confluent.Kafka.Internal
         {
             if (map == IntPtr.Zero) return;
             IntPtr error2 = IntPtr.Zero;
-            NativeMethods.MapDestroy(map, out error2);
+            NativeMethods.MapDestroy(map, ref error2);
             ReleaseError(error2);
         }
 
@@ -66,7 +66,7 @@ namespace Confluent.Kafka.Internal
         {
             if (topic == IntPtr.Zero) return;
             IntPtr error2 = IntPtr.Zero;
-            NativeMethods.NewTopicDestroy(topic, out error2);
+            NativeMethods.NewTopicDestroy(topic, ref error2);
             ReleaseError(error2);
         }
 
@@ -110,10 +110,10 @@ namespace Confluent.Kafka.Internal
             switch (setter)
             {
                 case "TimeoutMs":
-                    NativeMethods.ListTopicsOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), out outErr);
+                    NativeMethods.ListTopicsOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), ref outErr);
                     return;
                 case "ListInternal":
-                    NativeMethods.ListTopicsOptionsSetListInternal(native, options.ShouldListInternal() ? (sbyte)1 : (sbyte)0, out outErr);
+                    NativeMethods.ListTopicsOptionsSetListInternal(native, options.ShouldListInternal() ? (sbyte)1 : (sbyte)0, ref outErr);
                     return;
                 default:
                     throw new System.InvalidOperationException("ListTopicsOptions has no C setter for " + setter + ".");
@@ -148,13 +148,13 @@ namespace Confluent.Kafka.Internal
             switch (setter)
             {
                 case "TimeoutMs":
-                    NativeMethods.DescribeClusterOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), out outErr);
+                    NativeMethods.DescribeClusterOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), ref outErr);
                     return;
                 case "IncludeAuthorizedOperations":
-                    NativeMethods.DescribeClusterOptionsSetIncludeAuthorizedOperations(native, options.IncludeAuthorizedOperations() ? (sbyte)1 : (sbyte)0, out outErr);
+                    NativeMethods.DescribeClusterOptionsSetIncludeAuthorizedOperations(native, options.IncludeAuthorizedOperations() ? (sbyte)1 : (sbyte)0, ref outErr);
                     return;
                 case "IncludeFencedBrokers":
-                    NativeMethods.DescribeClusterOptionsSetIncludeFencedBrokers(native, options.IncludeFencedBrokers() ? (sbyte)1 : (sbyte)0, out outErr);
+                    NativeMethods.DescribeClusterOptionsSetIncludeFencedBrokers(native, options.IncludeFencedBrokers() ? (sbyte)1 : (sbyte)0, ref outErr);
                     return;
                 default:
                     throw new System.InvalidOperationException("DescribeClusterOptions has no C setter for " + setter + ".");
@@ -177,7 +177,7 @@ namespace Confluent.Kafka.Internal
                 try
                 {
                     result = CallWithOptions(NewDeleteTopicsOptions(options), s_destroyDeleteTopicsOptions,
-                        delegate(IntPtr handle, IntPtr native, out IntPtr e) { return NativeMethods.AdminDeleteTopicsWithOptions(handle, collection, native, out e); },
+                        delegate(SafeAdminClientHandle handle, IntPtr native, out IntPtr e) { return NativeMethods.AdminDeleteTopicsWithOptions(handle, collection, native, out e); },
                         s_destroyDeleteTopicsResult);
                 }
                 finally { DestroyTopicCollection(collection); }
@@ -203,7 +203,7 @@ namespace Confluent.Kafka.Internal
                 {
                     list = NewTopicNameList(topics, nameof(topics), pins);
                     result = CallWithOptions(NewDeleteTopicsOptions(options), s_destroyDeleteTopicsOptions,
-                        delegate(IntPtr handle, IntPtr native, out IntPtr e) { return NativeMethods.AdminDeleteTopics(handle, list, native, out e); },
+                        delegate(SafeAdminClientHandle handle, IntPtr native, out IntPtr e) { return NativeMethods.AdminDeleteTopics(handle, list, native, out e); },
                         s_destroyDeleteTopicsResult);
                 }
                 finally { DestroyList(list); ReleasePins(pins); }
@@ -220,10 +220,10 @@ namespace Confluent.Kafka.Internal
             switch (setter)
             {
                 case "TimeoutMs":
-                    NativeMethods.DeleteTopicsOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), out outErr);
+                    NativeMethods.DeleteTopicsOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), ref outErr);
                     return;
                 case "RetryOnQuotaViolation":
-                    NativeMethods.DeleteTopicsOptionsSetRetryOnQuotaViolation(native, options.ShouldRetryOnQuotaViolation() ? (sbyte)1 : (sbyte)0, out outErr);
+                    NativeMethods.DeleteTopicsOptionsSetRetryOnQuotaViolation(native, options.ShouldRetryOnQuotaViolation() ? (sbyte)1 : (sbyte)0, ref outErr);
                     return;
                 default:
                     throw new System.InvalidOperationException("DeleteTopicsOptions has no C setter for " + setter + ".");
@@ -240,7 +240,7 @@ namespace Confluent.Kafka.Internal
                 try
                 {
                     result = CallWithOptions(NewDescribeTopicsOptions(options), s_destroyDescribeTopicsOptions,
-                        delegate(IntPtr handle, IntPtr native, out IntPtr e) { return NativeMethods.AdminDescribeTopicsWithOptions(handle, collection, native, out e); },
+                        delegate(SafeAdminClientHandle handle, IntPtr native, out IntPtr e) { return NativeMethods.AdminDescribeTopicsWithOptions(handle, collection, native, out e); },
                         s_destroyDescribeTopicsResult);
                 }
                 finally { DestroyTopicCollection(collection); }
@@ -262,7 +262,7 @@ namespace Confluent.Kafka.Internal
                 {
                     list = NewTopicNameList(topicNames, nameof(topicNames), pins);
                     result = CallWithOptions(NewDescribeTopicsOptions(options), s_destroyDescribeTopicsOptions,
-                        delegate(IntPtr handle, IntPtr native, out IntPtr e) { return NativeMethods.AdminDescribeTopics(handle, list, native, out e); },
+                        delegate(SafeAdminClientHandle handle, IntPtr native, out IntPtr e) { return NativeMethods.AdminDescribeTopics(handle, list, native, out e); },
                         s_destroyDescribeTopicsResult);
                 }
                 finally { DestroyList(list); ReleasePins(pins); }
@@ -279,13 +279,13 @@ namespace Confluent.Kafka.Internal
             switch (setter)
             {
                 case "TimeoutMs":
-                    NativeMethods.DescribeTopicsOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), out outErr);
+                    NativeMethods.DescribeTopicsOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), ref outErr);
                     return;
                 case "IncludeAuthorizedOperations":
-                    NativeMethods.DescribeTopicsOptionsSetIncludeAuthorizedOperations(native, options.IncludeAuthorizedOperations() ? (sbyte)1 : (sbyte)0, out outErr);
+                    NativeMethods.DescribeTopicsOptionsSetIncludeAuthorizedOperations(native, options.IncludeAuthorizedOperations() ? (sbyte)1 : (sbyte)0, ref outErr);
                     return;
                 case "PartitionSizeLimitPerResponse":
-                    NativeMethods.DescribeTopicsOptionsSetPartitionSizeLimitPerResponse(native, options.PartitionSizeLimitPerResponse(), out outErr);
+                    NativeMethods.DescribeTopicsOptionsSetPartitionSizeLimitPerResponse(native, options.PartitionSizeLimitPerResponse(), ref outErr);
                     return;
                 default:
                     throw new System.InvalidOperationException("DescribeTopicsOptions has no C setter for " + setter + ".");
@@ -329,7 +329,7 @@ namespace Confluent.Kafka.Internal
                     // ones already taken.
                     list = NewTopicNameList(names.TopicNames(), nameof(topics), pins);
                     var error2 = IntPtr.Zero;
-                    IntPtr collection = NativeMethods.TopicCollectionOfTopicNames(list, out error2);
+                    IntPtr collection = NativeMethods.TopicCollectionOfTopicNames(list, ref error2);
                     KafkaException.ThrowIfFfiFailed(ref error2);
                     return collection;
                 }
@@ -350,13 +350,13 @@ namespace Confluent.Kafka.Internal
                         var error2 = IntPtr.Zero;
                         // The signed halves are reinterpreted bit for bit, not range-checked. For
                         // example, -1 becomes 18446744073709551615.
-                        uuids[index++] = NativeMethods.UuidNew((ulong)id.GetMostSignificantBits(), (ulong)id.GetLeastSignificantBits(), out error2);
+                        uuids[index++] = NativeMethods.UuidNew((ulong)id.GetMostSignificantBits(), (ulong)id.GetLeastSignificantBits(), ref error2);
                         KafkaException.ThrowIfFfiFailed(ref error2);
                     }
 
                     list = NewList(uuids);
                     var error = IntPtr.Zero;
-                    IntPtr collection = NativeMethods.TopicCollectionOfTopicIds(list, out error);
+                    IntPtr collection = NativeMethods.TopicCollectionOfTopicIds(list, ref error);
                     KafkaException.ThrowIfFfiFailed(ref error);
                     return collection;
                 }
@@ -402,7 +402,7 @@ namespace Confluent.Kafka.Internal
             if (collection != IntPtr.Zero)
             {
                 var error = IntPtr.Zero;
-                NativeMethods.TopicCollectionDestroy(collection, out error);
+                NativeMethods.TopicCollectionDestroy(collection, ref error);
                 ReleaseError(error);
             }
         }
@@ -412,7 +412,7 @@ namespace Confluent.Kafka.Internal
             if (uuid != IntPtr.Zero)
             {
                 var error = IntPtr.Zero;
-                NativeMethods.UuidDestroy(uuid, out error);
+                NativeMethods.UuidDestroy(uuid, ref error);
                 ReleaseError(error);
             }
         }
@@ -517,7 +517,7 @@ namespace Confluent.Kafka.Internal
                 {
                     for (int i = 0; i < distinct.Count; i++) nativePartitions[i] = NewNativeTopicPartition(distinct[i]);
                     list = NewList(nativePartitions);
-                    var result = CallWithOptions(NewDescribeProducersOptions(options), s_destroyDescribeProducersOptions, delegate(IntPtr handle, IntPtr native, out IntPtr e) { return NativeMethods.AdminDescribeProducers(handle, list, native, out e); }, s_destroyDescribeProducersResult);
+                    var result = CallWithOptions(NewDescribeProducersOptions(options), s_destroyDescribeProducersOptions, delegate(SafeAdminClientHandle handle, IntPtr native, out IntPtr e) { return NativeMethods.AdminDescribeProducers(handle, list, native, out e); }, s_destroyDescribeProducersResult);
                     // StartPartitionProducerStates gets the native partitions while they are still
                     // alive. The finally block destroys them only after this returns.
                     return (StartPartitionProducerStates(result, distinct, nativePartitions), result);

@@ -173,7 +173,7 @@ namespace Confluent.Kafka.Internal
                     // If building the options throws, the finally block below still destroys
                     // nativeSpec.
                     var result = CallWithOptions(NewAbortTransactionOptions(options), s_destroyAbortTransactionOptions,
-                        native => NativeMethods.AbortTransaction(_handle.Pointer, native, nativeSpec, DefaultQueue, null),
+                        (admin, native, out err) => NativeMethods.AbortTransaction(admin, nativeSpec, native, out err),
                         s_destroyAbortTransactionResult);
                     return (StartOwnedFuture(result, s_abortTransactionAll, s_noValue), result);
                 }
@@ -289,15 +289,15 @@ namespace Confluent.Kafka.Internal
             {
                 // The bridge runs once for each parent, so the combined future may already be
                 // complete. Completing it twice must not happen.
-                if (combined.IsDone) { return; }
+                if (combined.IsSettled) { return; }
                 // If both parents are rejected, the producer-id rejection wins.
-                if (producerId.IsDone && !producerId.Resolved) { combined.Reject(producerId.RejectionException); return; }
-                if (epoch.IsDone && !epoch.Resolved) { combined.Reject(epoch.RejectionException); return; }
+                if (producerId.IsSettled && producerId.Failure != null) { combined.CompleteWithError(producerId.Failure); return; }
+                if (epoch.IsSettled && epoch.Failure != null) { combined.CompleteWithError(epoch.Failure); return; }
                 // When one parent has resolved and the other is still pending, the bridge does
                 // nothing. The second parent's listener call completes the combined future.
-                if (producerId.Resolved && epoch.Resolved)
+                if (producerId.IsSettled && epoch.IsSettled)
                 {
-                    combined.Resolve(new ProducerIdAndEpoch(producerId.Value, epoch.Value));
+                    combined.Complete(new ProducerIdAndEpoch(producerId.GetNowUnwrapped(default), epoch.GetNowUnwrapped(default)));
                 }
             };
             // The same delegate is registered on both parents, so whichever finishes last sees
@@ -373,7 +373,7 @@ namespace Confluent.Kafka.Internal
                 {
                     var result = CallWithOptions(NewTerminateTransactionOptions(options),
                         s_destroyTerminateTransactionOptions,
-                        native => NativeMethods.TerminateTransaction(_handle.Pointer, native, pinned.Pointer, DefaultQueue, null),
+                        (admin, native, out err) => NativeMethods.TerminateTransaction(admin, pinned.Pointer, native, out err),
                         s_destroyTerminateTransactionResult);
                     return (StartOwnedFuture(result, s_terminateTransactionResult, s_noValue), result);
                 }

@@ -62,8 +62,8 @@ namespace Confluent.Kafka.Internal
                     list = NewList(natives);
                     handle = CallWithOptions(
                         NewCreateAclsOptions(options), s_destroyCreateAclsOptions,
-                        (opts, _, queue) =>
-                            NativeMethods.ffi_admin_create_acls(_handle, opts, list, queue, out _),
+                        (admin, opts, out err) =>
+                            NativeMethods.ffi_admin_create_acls(admin, list, opts, out err),
                         s_destroyCreateAclsResult);
                 }
                 finally
@@ -141,8 +141,8 @@ namespace Confluent.Kafka.Internal
                     native = AclMarshal.NewFilter(filter);
                     handle = CallWithOptions(
                         NewDescribeAclsOptions(options), s_destroyDescribeAclsOptions,
-                        (opts, _, queue) =>
-                            NativeMethods.ffi_admin_describe_acls(_handle, opts, native, queue, out _),
+                        (admin, opts, out err) =>
+                            NativeMethods.ffi_admin_describe_acls(admin, native, opts, out err),
                         s_destroyDescribeAclsResult);
                 }
                 finally
@@ -209,8 +209,8 @@ namespace Confluent.Kafka.Internal
                     list = NewList(natives);
                     handle = CallWithOptions(
                         NewDeleteAclsOptions(options), s_destroyDeleteAclsOptions,
-                        (opts, _, queue) =>
-                            NativeMethods.ffi_admin_delete_acls(_handle, opts, list, queue, out _),
+                        (admin, opts, out err) =>
+                            NativeMethods.ffi_admin_delete_acls(admin, list, opts, out err),
                         s_destroyDeleteAclsResult);
                 }
                 finally
@@ -328,8 +328,8 @@ namespace Confluent.Kafka.Internal
                     list = NewList(natives);
                     handle = CallWithOptions(
                         NewDescribeConfigsOptions(options), s_destroyDescribeConfigsOptions,
-                        (opts, _, queue) =>
-                            NativeMethods.ffi_admin_describe_configs(_handle, opts, list, queue, out _),
+                        (admin, opts, out err) =>
+                            NativeMethods.ffi_admin_describe_configs(admin, list, opts, out err),
                         s_destroyDescribeConfigsResult);
                 }
                 finally
@@ -468,9 +468,9 @@ namespace Confluent.Kafka.Internal
                     }
                     handle = CallWithOptions(
                         NewAlterConfigsOptions(options), s_destroyAlterConfigsOptions,
-                        (opts, _, queue) =>
+                        (admin, opts, out err) =>
                             NativeMethods.ffi_admin_incremental_alter_configs(
-                                _handle, opts, map, queue, out _),
+                                admin, map, opts, out err),
                         s_destroyAlterConfigsResult);
                 }
                 finally
@@ -557,8 +557,8 @@ namespace Confluent.Kafka.Internal
                 {
                     handle = CallWithOptions(
                         NewListConfigResourcesOptions(options), s_destroyListConfigResourcesOptions,
-                        (opts, _, queue) =>
-                            NativeMethods.ffi_admin_list_config_resources(_handle, opts, list, queue, out _),
+                        (admin, opts, out err) =>
+                            NativeMethods.ffi_admin_list_config_resources(admin, list, opts, out err),
                         s_destroyListConfigResourcesResult);
                 }
                 finally

@@ -145,6 +145,55 @@ namespace Confluent.Kafka.Internal
                 serdes, cancellationToken);
         }
 
+        /// <summary>
+        ///     The awaited form of Create. It owns <paramref name="validated"/> and disposes it
+        ///     on every path, before the consumer is started. The client is created on the
+        ///     thread pool, off the caller; a cancel is honoured until the client exists, after
+        ///     which the consumer is started, with its pump, and returned.
+        /// </summary>
+        private static async Task<NativeConsumer> CreateAwaited(
+            ConfigMarshal.ValidatedConfig validated,
+            IReadOnlyList<KeyValuePair<string, string>> prepared,
+            ConfiguredSerdes serdes, CancellationToken cancellationToken)
+        {
+            SerdeDisposal disposal;
+            nint classPointer;
+            using (validated)
+            {
+                // As in Create: a construction failure disposes the built codecs once, and any
+                // other failure, a cancel included, hands disposal back to the serdes.
+                disposal = serdes != null
+                    ? await serdes.BuildAwaited(cancellationToken).ConfigureAwait(false)
+                    : null;
+                try
+                {
+                    cancellationToken.ThrowIfCancellationRequested();
+                    classPointer = await Task.Run(() => validated.CreateClient(), cancellationToken)
+                        .ConfigureAwait(false);
+                }
+                catch (KafkaException ex) when (ex.Message == ConstructionFailedMessage)
+                {
+                    if (disposal != null) await disposal.DisposeOnceAsync().ConfigureAwait(false);
+                    throw;
+                }
+                catch
+                {
+                    if (serdes != null) await serdes.DisposeBuiltAwaited().ConfigureAwait(false);
+                    throw;
+                }
+            }
+
+            try
+            {
+                return Started(classPointer, true, prepared, disposal);
+            }
+            catch
+            {
+                if (disposal != null) await disposal.DisposeOnceAsync().ConfigureAwait(false);
+                throw;
+            }
+        }
+
         private static NativeConsumer Started(
             nint classPointer, bool withPump,
             IReadOnlyList<KeyValuePair<string, string>> prepared, SerdeDisposal disposal)
@@ -168,6 +217,66 @@ namespace Confluent.Kafka.Internal
                 withPump, disposal);
             PreviewWarning.Log();
             return consumer;
+        }
+
+        /// <summary>
+        ///     Builds the consumer over its handle and, when it has a pump, registers the pump's
+        ///     notify hook with the native consumer. If registering fails, the consumer is marked
+        ///     closed before TearDown, so ThrowIfClosed and EnterUse already refuse it.
+        /// </summary>
+        private static NativeConsumer Start(
+            SafeConsumerHandle handle, bool groupIdDefined, bool withPump, SerdeDisposal serdes)
+        {
+            var consumer = new NativeConsumer(handle, groupIdDefined, withPump, serdes);
+            // Without a pump, callbacks are run by the caller's own calls, so there is nothing
+            // to notify.
+            if (consumer._pump is null) return consumer;
+
+            try
+            {
+                nint error = IntPtr.Zero;
+                ConsumerSetCallbacksNotify(
+                    handle, CompletionThread.NotifyHook, consumer._pump.NotifyOpaque, ref error);
+                KafkaException.ThrowIfFfiFailed(ref error);
+            }
+            catch
+            {
+                Interlocked.Exchange(ref consumer._closed, 1);
+                consumer.TearDown();
+                throw;
+            }
+
+            return consumer;
+        }
+
+        /// <summary>
+        ///     The pump's drain: runs the queued native callbacks and returns how many ran.
+        /// </summary>
+        private static Func<int> DrainOf(SafeConsumerHandle handle, HandleUses uses)
+        {
+            // The drain holds the handle weakly and captures only the handle and the counter, not
+            // the consumer, so the pump keeps neither of them alive. A collected handle, or a
+            // counter already marked destroyed, yields 0 with no native call.
+            var weak = new WeakReference<SafeConsumerHandle>(handle);
+            return () =>
+            {
+                if (!weak.TryGetTarget(out SafeConsumerHandle target) || !uses.TryEnterUnlessDestroyed())
+                    return 0;
+
+                try
+                {
+                    nint error = IntPtr.Zero;
+                    int executed = ConsumerExecuteCallbacks(target, ref error);
+                    KafkaException.ThrowIfFfiFailed(ref error);
+                    return executed;
+                }
+                finally
+                {
+                    // Unlike ExitUse, this wakes whenever the counter reports true, since TearDown
+                    // may already be waiting for this drain to leave.
+                    if (uses.Exit()) uses.Wake();
+                }
+            };
         }
 
         /// <summary>
@@ -886,6 +995,25 @@ namespace Confluent.Kafka.Internal
             {
                 GCHandle.FromIntPtr(closeOpaque).Free();
                 throw;
+            }
+        }
+
+        /// <summary>
+        ///     The native close's callback: frees the rooted completion delegate and hands it the
+        ///     close's error, which it then owns.
+        /// </summary>
+        private static void OnClosed(nint error, nint opaque)
+        {
+            // Nothing may unwind into the native caller.
+            try
+            {
+                var handle = GCHandle.FromIntPtr(opaque);
+                var complete = (Action<nint>)handle.Target;
+                handle.Free();
+                complete(error);
+            }
+            catch (Exception)
+            {
             }
         }
     }

@@ -932,6 +932,29 @@ internal sealed partial class NativeConsumer : IDisposable, IAsyncDisposable
     }
 
     /// <summary>
+    ///     The awaited Dispose. With a pump, the close runs on the pump and is awaited; without
+    ///     one, or from inside a callback, it is the synchronous Dispose, as StartClose does for
+    ///     a close.
+    /// </summary>
+    public ValueTask DisposeAsync()
+    {
+        if (_pump is null || _reporter.InCallback)
+        {
+            Dispose();
+
+            return default;
+        }
+
+        // A second dispose never waits behind a first one's progress.
+        if (_destroyed)
+        {
+            return default;
+        }
+
+        return new ValueTask(DisposeOnThePumpAsync());
+    }
+
+    /// <summary>
     ///     Dispose called from a consumer callback - the consumer is not
     ///     separately usable there. The work runs on a thread free to do it:
     ///     on the real client the dispatcher - the callback's own loop -

@@ -300,6 +300,33 @@ internal sealed partial class NativeConsumer : IDisposable, IAsyncDisposable
         UseKind.Owned, true, false, false), operation, cancellationToken);
     }
 
+    // The async twin of RunPartitionsSync: routed to the handle when the caller is in one of the
+    // consumer's callbacks and a routed form is given, and submitted natively otherwise.
+    private Task RunPartitions((string Topic, int Partition)[] snapshot, NativePartitionsCb call,
+        AsyncOperation operation, CancellationToken cancellationToken,
+        Action<NativeConsumerHandle, (string, int)[]>? apply)
+    {
+        if (RoutesToTheHandle)
+        {
+            // With no routed form, a call made inside a callback is refused instead of being
+            // submitted.
+            if (apply == null)
+            {
+                RefuseInsideACallback();
+            }
+            else
+            {
+                return RouteAsync(cancellationToken, handle => apply(handle, snapshot));
+            }
+        }
+
+        return Finish(Submit<bool>(cancellationToken, s_void, (arguments, opaque) =>
+        {
+            // The list is built from the snapshot, not from the caller's collection.
+            call(_handle, arguments.TopicPartitionList(snapshot), ConsumerCompletion.Void, opaque);
+        }, null, UseKind.Owned, false, false, false), operation, cancellationToken);
+    }
+
     internal Task UnsubscribeWithCallback(CancellationToken cancellationToken = default)
     {
         RefuseInsideACallback();

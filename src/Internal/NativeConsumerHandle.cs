@@ -343,9 +343,8 @@ internal sealed class NativeConsumerHandle : IDisposable
 
     internal void CommitAsync(IOffsetCommitCallback callback)
     {
-        // Only the overloads with offsets can allow immediate completion, and only for an empty
-        // offsets set.
-        _owner.CommitWithRegistration(callback, immediateAllowed: false, callbackHandle =>
+        // Only the overloads with offsets can commit an empty offsets set; this one never does.
+        _owner.CommitWithRegistration(callback, emptyOffsets: false, callbackHandle =>
         {
             using var commitScope = _owner.EnterHandleCommit();
             IntPtr err = IntPtr.Zero;
@@ -365,7 +364,7 @@ internal sealed class NativeConsumerHandle : IDisposable
 
             _owner.CommitWithRegistration(
                 callback,
-                immediateAllowed: offsets.Count == 0,
+                emptyOffsets: offsets.Count == 0,
                 callbackHandle =>
                 {
                     // The commit scope covers only the native call, not the callback registration
@@ -380,7 +379,7 @@ internal sealed class NativeConsumerHandle : IDisposable
 
     internal void CommitAsync(IAsyncOffsetCommitCallback callback)
     {
-        _owner.CommitWithRegistration(callback, immediateAllowed: false, callbackHandle =>
+        _owner.CommitWithRegistration(callback, emptyOffsets: false, callbackHandle =>
         {
             using var commitScope = _owner.EnterHandleCommit();
             IntPtr err = IntPtr.Zero;
@@ -398,7 +397,7 @@ internal sealed class NativeConsumerHandle : IDisposable
 
             _owner.CommitWithRegistration(
                 callback,
-                immediateAllowed: offsets.Count == 0,
+                emptyOffsets: offsets.Count == 0,
                 callbackHandle =>
                 {
                     using var commitScope = _owner.EnterHandleCommit();

@@ -91,7 +91,7 @@ public sealed class KafkaProducer<TKey, TValue> : IProducer<TKey, TValue>
         {
             serialized = SerializedProducerRecord.Serialize(
                 record, _keySerializer, _keyWithHeaders, _valueSerializer, _valueWithHeaders,
-                throwSerializationException: false);
+                mock: false);
         }
         catch (ApiException ex)
         {

@@ -96,7 +96,7 @@ public sealed class MockProducer<TKey, TValue> : IProducer<TKey, TValue>
     {
         var serialized = SerializedProducerRecord.Serialize(
             record, _keySerializer, _keyWithHeaders, _valueSerializer, _valueWithHeaders,
-            throwSerializationException: true);
+            mock: true);
         return _native.Send(serialized, callback);
     }
 

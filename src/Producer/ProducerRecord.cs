@@ -212,6 +212,36 @@ public sealed partial class ProducerRecord<TKey, TValue>
             Value()?.ToString() ?? "null",
             Timestamp()?.ToString(CultureInfo.InvariantCulture) ?? "null");
 
+    /// <summary>
+    /// A ReadOnlyMemory&lt;byte&gt; key or value compares by content, since the struct's own Equals
+    /// compares only the backing store and range. Any other type uses its Equals.
+    /// </summary>
+    private static bool FieldEquals<T>(T a, T b)
+    {
+        if (!IsByteBuffer<T>())
+            return Equals(a, b);
+        ReadOnlyMemory<byte>? x = AsByteBuffer(a);
+        ReadOnlyMemory<byte>? y = AsByteBuffer(b);
+        if (x is null || y is null)
+            return x is null && y is null;
+        return x.Value.Span.SequenceEqual(y.Value.Span);
+    }
+
+    /// <summary>
+    /// Matches FieldEquals: a ReadOnlyMemory&lt;byte&gt; hashes its content, anything else its own
+    /// GetHashCode. A null field contributes 0.
+    /// </summary>
+    private static int FieldHashCode<T>(T field)
+    {
+        if (field is null)
+            return 0;
+        if (!IsByteBuffer<T>())
+            return field.GetHashCode();
+        return ByteBufferHashCode(AsByteBuffer(field).GetValueOrDefault().Span);
+    }
+
+    private static ReadOnlyMemory<byte>? AsByteBuffer<T>(T field) => (object?)field as ReadOnlyMemory<byte>?;
+
     private static bool IsByteBuffer<T>() =>
         typeof(T) == typeof(ReadOnlyMemory<byte>) || typeof(T) == typeof(ReadOnlyMemory<byte>?);
 

@@ -64,7 +64,7 @@ namespace Confluent.Kafka.Internal.Interop
 
             // TCopy is constrained to a struct, so the loop is compiled per copy type and
             // copy.Copy is called without boxing.
-            return CopyOut(records, ref copy, ref batch, out error, out rewind);
+            return CopyOut<TKey, TValue, DeserializingCopy<TKey, TValue>>(records, ref copy, ref batch, out error, out rewind);
         }
 
         // The mock has already resolved the records. Nothing is borrowed, so
@@ -77,7 +77,7 @@ namespace Confluent.Kafka.Internal.Interop
 
             // ResolvingCopy never reports an error, so the error and rewind outputs are always
             // null and the shared empty list, and are dropped.
-            return CopyOut(records, ref copy, ref batch, out _, out _);
+            return CopyOut<TKey, TValue, ResolvingCopy<TKey, TValue>>(records, ref copy, ref batch, out _, out _);
         }
 
         // The poll: one copy loop and one set of failure semantics, whatever
@@ -908,6 +908,15 @@ namespace Confluent.Kafka.Internal.Interop
         {
             // A null pointer gives null, the same as absent data.
             return bytes == IntPtr.Zero ? null : CopyBytes(*(KafkaBytes*)bytes);
+        }
+
+        /// <summary>
+        /// The length of the native bytes a key or value pointer points at. A null pointer gives 0,
+        /// and a negative length is clamped to zero, as in CopyBytes.
+        /// </summary>
+        private static unsafe int Length(IntPtr bytes)
+        {
+            return bytes == IntPtr.Zero ? 0 : Math.Max(((KafkaBytes*)bytes)->Length, 0);
         }
 
         private static unsafe T Deserialize<T>(

@@ -1,4 +1,5 @@
 using Confluent.Kafka.Admin;
+using Confluent.Kafka.Common;
 
 namespace Confluent.Kafka.Internal.Interop
 {

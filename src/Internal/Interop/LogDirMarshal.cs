@@ -91,7 +91,7 @@ namespace Confluent.Kafka.Internal.Interop
             // The error belongs to the description, so it is borrowed here and not destroyed. An
             // ApiException stays as that directory's own error. Any other failure is thrown for
             // the whole call.
-            Exception directoryError = KafkaException.FromFfiError(brokerError, destroyError: false);
+            Exception directoryError = KafkaException.FromFfiError(brokerError, destroy: false);
             if (directoryError != null && directoryError is not ApiException) throw directoryError;
 
             long totalBytes = NativeMethods.LogDirDescriptionTotalBytesOf(description, ref outErr);

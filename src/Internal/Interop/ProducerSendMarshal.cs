@@ -43,8 +43,8 @@ internal static class ProducerSendMarshal
 
             // A null key and an empty key both give an empty span here; the null checks passed to
             // BuildRecord keep them apart.
-            ReadOnlySpan<byte> key = record.Key?.Span ?? default;
-            ReadOnlySpan<byte> value = record.Value?.Span ?? default;
+            ReadOnlySpan<byte> key = record.Key.GetValueOrDefault().Span;
+            ReadOnlySpan<byte> value = record.Value.GetValueOrDefault().Span;
             byte nonNull = 0;
             fixed (byte* keyPtr = &key.GetPinnableReference())
             fixed (byte* valuePtr = &value.GetPinnableReference())

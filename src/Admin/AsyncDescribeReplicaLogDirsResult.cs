@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using Confluent.Kafka.Common;
+using Confluent.Kafka.Internal;
+using Confluent.Kafka.Internal.Interop;
+
+namespace Confluent.Kafka.Admin;
+
+/// <summary>
+/// The async result of the replica log directory description operation: one future per replica.
+/// </summary>
+public sealed class AsyncDescribeReplicaLogDirsResult
+{
+    private readonly IReadOnlyDictionary<TopicPartitionReplica, AsyncKafkaFuture<DescribeReplicaLogDirsResult.ReplicaLogDirInfo>> _values;
+
+    // The native futures behind _values, keyed the same way, for All().
+    private readonly IReadOnlyDictionary<TopicPartitionReplica, IKafkaFutureImpl<DescribeReplicaLogDirsResult.ReplicaLogDirInfo>> _nativeFutures;
+
+    // Keeps the native result alive while this instance is reachable.
+    private readonly SafeAdminResultHandle _native;
+
+    private AsyncDescribeReplicaLogDirsResult(
+        IReadOnlyDictionary<TopicPartitionReplica, AsyncKafkaFuture<DescribeReplicaLogDirsResult.ReplicaLogDirInfo>> values,
+        IReadOnlyDictionary<TopicPartitionReplica, IKafkaFutureImpl<DescribeReplicaLogDirsResult.ReplicaLogDirInfo>> nativeFutures,
+        SafeAdminResultHandle native)
+    {
+        _values = values;
+        _nativeFutures = nativeFutures;
+        _native = native;
+    }
+
+    internal SafeAdminResultHandle Native => _native;
+
+    /// <summary>
+    /// Return a map from replica to a future which yields the log directories of that replica.
+    /// </summary>
+    public IReadOnlyDictionary<TopicPartitionReplica, AsyncKafkaFuture<DescribeReplicaLogDirsResult.ReplicaLogDirInfo>> Values() => _values;
+
+    /// <summary>
+    /// Return a future which yields the log directories of every replica. It fails if the
+    /// description of any replica failed.
+    /// </summary>
+    public AsyncKafkaFuture<IReadOnlyDictionary<TopicPartitionReplica, DescribeReplicaLogDirsResult.ReplicaLogDirInfo>> All()
+        => AsyncAdminFutures.Of(FutureState.GatherAll(new AsyncKafkaFutureImpl<object>(), _nativeFutures, EqualityComparer<TopicPartitionReplica>.Default));
+
+    internal static AsyncDescribeReplicaLogDirsResult OfClient((
+        IReadOnlyDictionary<TopicPartitionReplica, IKafkaFutureImpl<DescribeReplicaLogDirsResult.ReplicaLogDirInfo>> futures,
+        SafeAdminResultHandle native) native)
+    {
+        // Each native future is wrapped once, so repeated calls return the same public futures.
+        var values = new Dictionary<TopicPartitionReplica, AsyncKafkaFuture<DescribeReplicaLogDirsResult.ReplicaLogDirInfo>>(native.futures.Count);
+        foreach (var kv in native.futures)
+        {
+            values.Add(kv.Key, AsyncAdminFutures.Of(kv.Value));
+        }
+        return new AsyncDescribeReplicaLogDirsResult(values, native.futures, native.native);
+    }
+}

@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using Confluent.Kafka.Common;
+using Confluent.Kafka.Internal;
+using Confluent.Kafka.Internal.Interop;
+
+namespace Confluent.Kafka.Admin;
+
+/// <summary>
+/// The result of the log directory description operation: one future per broker.
+/// </summary>
+public sealed class DescribeLogDirsResult
+{
+    private readonly IReadOnlyDictionary<int, KafkaFuture<IReadOnlyDictionary<string, LogDirDescription>>> _descriptions;
+
+    // The native futures behind _descriptions, keyed the same way, for All().
+    private readonly IReadOnlyDictionary<int, IKafkaFutureImpl<IReadOnlyDictionary<string, LogDirDescription>>> _nativeFutures;
+
+    // Keeps the native result alive while this instance is reachable.
+    private readonly SafeAdminResultHandle _native;
+
+    private DescribeLogDirsResult(
+        IReadOnlyDictionary<int, KafkaFuture<IReadOnlyDictionary<string, LogDirDescription>>> descriptions,
+        IReadOnlyDictionary<int, IKafkaFutureImpl<IReadOnlyDictionary<string, LogDirDescription>>> nativeFutures,
+        SafeAdminResultHandle native)
+    {
+        _descriptions = descriptions;
+        _nativeFutures = nativeFutures;
+        _native = native;
+    }
+
+    internal SafeAdminResultHandle Native => _native;
+
+    /// <summary>
+    /// Return a map from broker id to a future which yields that broker's log directories, keyed
+    /// by directory path.
+    /// </summary>
+    public IReadOnlyDictionary<int, KafkaFuture<IReadOnlyDictionary<string, LogDirDescription>>> Descriptions() => _descriptions;
+
+    /// <summary>
+    /// Return a future which yields every broker's log directories, keyed by broker id. It fails
+    /// if the description of any broker failed.
+    /// </summary>
+    public KafkaFuture<IReadOnlyDictionary<int, IReadOnlyDictionary<string, LogDirDescription>>> All()
+        => SyncAdminFutures.Of(FutureState.GatherAll(new KafkaFutureImpl<object>(true), _nativeFutures, EqualityComparer<int>.Default));
+
+    internal static DescribeLogDirsResult OfClient((
+        IReadOnlyDictionary<int, IKafkaFutureImpl<IReadOnlyDictionary<string, LogDirDescription>>> futures,
+        SafeAdminResultHandle native) native)
+    {
+        // Each native future is wrapped once, so repeated calls return the same public futures.
+        var descriptions = new Dictionary<int, KafkaFuture<IReadOnlyDictionary<string, LogDirDescription>>>(native.futures.Count);
+        foreach (var kv in native.futures)
+        {
+            descriptions.Add(kv.Key, SyncAdminFutures.Of(kv.Value));
+        }
+        return new DescribeLogDirsResult(descriptions, native.futures, native.native);
+    }
+}

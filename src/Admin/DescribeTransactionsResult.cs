@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using Confluent.Kafka.Common;
+using Confluent.Kafka.Internal;
+using Confluent.Kafka.Internal.Interop;
+
+namespace Confluent.Kafka.Admin
+{
+    /// <summary>
+    /// Result of a describe-transactions admin request. Aggregates one
+    /// <see cref="KafkaFuture{T}"/> per requested transactional id.
+    /// </summary>
+    public sealed class DescribeTransactionsResult
+    {
+        private readonly IReadOnlyDictionary<string, KafkaFuture<TransactionDescription>> _futures;
+        private readonly SafeAdminResultHandle _native;
+
+        /// <summary>
+        /// The constructor is private, so instances come only from OfClient.
+        /// </summary>
+        private DescribeTransactionsResult(
+            IReadOnlyDictionary<string, KafkaFuture<TransactionDescription>> futures,
+            SafeAdminResultHandle native)
+        {
+            _futures = futures;
+            _native = native;
+        }
+
+        internal SafeAdminResultHandle Native
+            => _native;
+
+        /// <returns> The future for a specific transactional id. </returns>
+        public KafkaFuture<TransactionDescription> Description(string transactionalId)
+        {
+            // The null check comes first because the backing Dictionary would throw
+            // ArgumentNullException on a null key. A null id is reported like any other id that
+            // was not requested.
+            if (transactionalId == null || !_futures.TryGetValue(transactionalId, out KafkaFuture<TransactionDescription> future))
+            {
+                throw new IllegalArgumentException("TransactionalId `" + JavaText.ValueOf(transactionalId) + "` was not included in the request");
+            }
+            return future;
+        }
+
+        /// <returns> A future to the map from transactional id to the result, or from transactional id to the exception that occurred. </returns>
+        public KafkaFuture<IReadOnlyDictionary<string, TransactionDescription>> All()
+        {
+            // The continuation below captures this local rather than the instance.
+            IReadOnlyDictionary<string, KafkaFuture<TransactionDescription>> source = _futures;
+            // AllOf takes an array, so the values are copied once. Their order does not matter
+            // because the result map is keyed by id.
+            var futuresArray = new KafkaFuture<TransactionDescription>[source.Count];
+            int i = 0;
+            foreach (KafkaFuture<TransactionDescription> future in source.Values)
+            {
+                futuresArray[i++] = future;
+            }
+            // The map is built inside the continuation, so the per-id futures are read only after
+            // AllOf has combined them. Each future contributes its value under its own id.
+            return KafkaFuture.AllOf(futuresArray).ThenApply<IReadOnlyDictionary<string, TransactionDescription>>(() =>
+            {
+                var results = new Dictionary<string, TransactionDescription>(source.Count, StringComparer.Ordinal);
+                foreach (KeyValuePair<string, KafkaFuture<TransactionDescription>> entry in source)
+                {
+                    // Each stored future also implements IKafkaFutureImpl<TransactionDescription>,
+                    // as OfClient built it.
+                    results.Add(entry.Key, ((IKafkaFutureImpl<TransactionDescription>)entry.Value).GetNowUnwrapped(null));
+                }
+                return results;
+            });
+        }
+
+        /// <summary>
+        /// This is the only way an instance is built. Each internal future is wrapped once here, so
+        /// repeated Description calls for the same id return the same future.
+        /// </summary>
+        internal static DescribeTransactionsResult OfClient(
+            (IReadOnlyDictionary<string, IKafkaFutureImpl<TransactionDescription>> Futures, SafeAdminResultHandle Native) native)
+        {
+            // Ordinal comparison means transactional ids must match exactly, including case.
+            var futures = new Dictionary<string, KafkaFuture<TransactionDescription>>(native.Futures.Count, StringComparer.Ordinal);
+            foreach (KeyValuePair<string, IKafkaFutureImpl<TransactionDescription>> entry in native.Futures)
+            {
+                futures.Add(entry.Key, SyncAdminFutures.Of(entry.Value));
+            }
+            return new DescribeTransactionsResult(futures, native.Native);
+        }
+    }
+}

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+using Confluent.Kafka.Common;
+using Confluent.Kafka.Internal;
+using Confluent.Kafka.Internal.Interop;
+
+namespace Confluent.Kafka.Admin
+{
+    /// <summary>
+    /// The result of the AdminClient ListOffsets. This is the result returned by AdminClient.ListOffsets.
+    /// </summary>
+    public sealed class ListOffsetsResult
+    {
+        /// <summary>
+        /// Filled by both constructors, but _nativeFutures is set only by OfClient. All checks it
+        /// for null to choose how to gather.
+        /// </summary>
+        private readonly IReadOnlyDictionary<TopicPartition, KafkaFuture<ListOffsetsResultInfo>> _futures;
+        private readonly IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<ListOffsetsResultInfo>> _nativeFutures;
+        private readonly SafeAdminResultHandle _native;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="ListOffsetsResult"/> class.
+        /// </summary>
+        /// <param name="futures">A dictionary of <see cref="TopicPartition"/> to <see cref="KafkaFuture{T}"/> containing the results of the ListOffsets operation. The futures can later be completed and returned by calling <see cref="PartitionResult(TopicPartition)"/></param>
+        public ListOffsetsResult(IReadOnlyDictionary<TopicPartition, KafkaFuture<ListOffsetsResultInfo>> futures)
+        {
+            if (futures == null)
+            {
+                throw new ArgumentNullException(nameof(futures));
+            }
+
+            // Defensive copy: later changes to the caller's dictionary do not reach this result.
+            // The copy uses TopicPartition's default equality whatever comparer the caller used.
+            var copy = new Dictionary<TopicPartition, KafkaFuture<ListOffsetsResultInfo>>(futures.Count);
+
+            foreach (var entry in futures)
+            {
+                // Guards against custom dictionary types that allow a null key.
+                if (entry.Key is null)
+                {
+                    throw new ArgumentNullException(nameof(futures), $"{nameof(futures)} must not contain null");
+                }
+
+                // Add throws if two keys are equal under the default equality, which is possible
+                // when the caller's dictionary used another comparer. Null values are accepted.
+                copy.Add(entry.Key, entry.Value);
+            }
+
+            _futures = copy;
+        }
+
+        private ListOffsetsResult(
+            IReadOnlyDictionary<TopicPartition, KafkaFuture<ListOffsetsResultInfo>> futures,
+            IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<ListOffsetsResultInfo>> nativeFutures,
+            SafeAdminResultHandle native)
+        {
+            _futures = futures;
+            _nativeFutures = nativeFutures;
+            _native = native;
+        }
+
+        internal SafeAdminResultHandle Native { get { return _native; } }
+
+        /// <summary>
+        /// Return the future for the given TopicPartition
+        /// <para>
+        /// The future will complete once a <see cref="ListOffsetsResultInfo"/> is yielded.
+        /// If the request fails for a given partition, that specific future will fail
+        /// </para>
+        /// </summary>
+        /// <param name="partition">The TopicPartition that corresponds to the future to return</param>
+        /// <returns>
+        /// A future which completes when the relevant offset is yielded
+        /// </returns>
+        public KafkaFuture<ListOffsetsResultInfo> PartitionResult(TopicPartition partition)
+        {
+            // A null partition, a missing key and a null future all give the same "not attempted"
+            // error.
+            if (partition == null ||
+                !_futures.TryGetValue(partition, out var future) ||
+                future is null)
+            {
+                throw new IllegalArgumentException(string.Format(CultureInfo.InvariantCulture, "List Offsets for partition \"{0}\" was not attempted", JavaText.ValueOf(partition)));
+            }
+
+            return future;
+        }
+
+        /// <summary>
+        /// Return a future that yields a map from TopicPartition to ListOffsetsResultInfo.
+        /// <para>
+        /// If any of the constituent futures fails, the returned future also completes with that
+        /// error.
+        /// </para>
+        /// </summary>
+        public KafkaFuture<IReadOnlyDictionary<TopicPartition, ListOffsetsResultInfo>> All()
+        {
+            // Only a result from the public constructor has no internal futures, so it gathers the
+            // public ones.
+            if (_nativeFutures == null)
+            {
+                return SyncAdminFutures.GatherAll(_futures, EqualityComparer<TopicPartition>.Default);
+            }
+
+            // A client-built result gathers the internal futures directly instead of the public
+            // wrappers.
+            return SyncAdminFutures.Of(FutureState.GatherAll(new KafkaFutureImpl<object>(true), _nativeFutures, EqualityComparer<TopicPartition>.Default));
+        }
+
+        internal static ListOffsetsResult OfClient((IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<ListOffsetsResultInfo>> Item1, SafeAdminResultHandle Item2) native)
+        {
+            var futures = new Dictionary<TopicPartition, KafkaFuture<ListOffsetsResultInfo>>(native.Item1.Count);
+            foreach(var kvp in native.Item1)
+            {
+                futures.Add(kvp.Key, SyncAdminFutures.Of(kvp.Value));
+            }
+
+            // Both maps come from the same source, so they hold the same partitions.
+            return new ListOffsetsResult(futures, native.Item1, native.Item2);
+        }
+
+        /// <summary>
+        /// The offset found for one partition.
+        /// </summary>
+        public sealed class ListOffsetsResultInfo
+        {
+            private readonly long _offset;
+            private readonly long _timestamp;
+            private readonly int? _leaderEpoch;
+
+            /// <param name="offset">The offset found.</param>
+            /// <param name="timestamp">The timestamp of the record at that offset.</param>
+            /// <param name="leaderEpoch">The leader epoch of the record at that offset, or null if unknown.</param>
+            public ListOffsetsResultInfo(long offset, long timestamp, int? leaderEpoch)
+            {
+                _offset = offset;
+                _timestamp = timestamp;
+                _leaderEpoch = leaderEpoch;
+            }
+
+            /// <returns>The offset found.</returns>
+            public long Offset() => _offset;
+
+            /// <returns>The timestamp of the record at that offset.</returns>
+            public long Timestamp() => _timestamp;
+
+            /// <returns>The leader epoch of the record at that offset, or null if unknown.</returns>
+            public int? LeaderEpoch() => _leaderEpoch;
+        }
+    }
+}

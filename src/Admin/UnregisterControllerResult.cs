@@ -1,0 +1,45 @@
+using Confluent.Kafka.Common;
+using Confluent.Kafka.Internal;
+using Confluent.Kafka.Internal.Interop;
+
+namespace Confluent.Kafka.Admin
+{
+    /// <summary>
+    ///     The result of an UnregisterController request.
+    /// </summary>
+    public sealed class UnregisterControllerResult
+    {
+        /// <summary>
+        /// There is one future for the whole request, with no per-item entries.
+        /// </summary>
+        private readonly IKafkaFutureImpl<object> _future;
+        private readonly SafeAdminResultHandle _native;
+
+        private UnregisterControllerResult(
+            IKafkaFutureImpl<object> future,
+            SafeAdminResultHandle native)
+        {
+            _future = future;
+            _native = native;
+        }
+
+        internal SafeAdminResultHandle Native => _native;
+
+        /// <summary>
+        ///     Returns the future which can be used to check whether the
+        ///     request completed successfully.
+        /// </summary>
+        public KafkaFuture All()
+        {
+            // The single future is passed to AllOf alone, so the combined future covers only this
+            // operation. A new one is built on each call.
+            return KafkaFuture.AllOf(SyncAdminFutures.Of(_future));
+        }
+
+        internal static UnregisterControllerResult OfClient(
+            (IKafkaFutureImpl<object> Future, SafeAdminResultHandle Native) native)
+        {
+            return new UnregisterControllerResult(native.Future, native.Native);
+        }
+    }
+}

@@ -68,6 +68,22 @@ namespace Confluent.Kafka.Common
         public abstract override string ToString();
 
         /// <summary>
+        ///     Waits for completion and throws the error on failure; the blocking twin of
+        ///     <c>AsyncKafkaFuture.Get</c>.
+        /// </summary>
+        public void Get() => ThenApply(() => true).Get();
+
+        /// <summary>
+        ///     As Get, bounded by <c>timeout</c>.
+        /// </summary>
+        public void Get(TimeSpan timeout) => ThenApply(() => true).Get(timeout);
+
+        /// <summary>
+        ///     As Get, bounded by <c>cancellationToken</c>.
+        /// </summary>
+        public void Get(CancellationToken cancellationToken) => ThenApply(() => true).Get(cancellationToken);
+
+        /// <summary>
         ///     A future that completes when all the given futures complete, with the first failure
         ///     observed if any failed.
         /// </summary>

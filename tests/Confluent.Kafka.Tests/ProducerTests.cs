@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Confluent.Kafka.Admin;
 using Confluent.Kafka.Common;
 using Confluent.Kafka.Common.Errors;
 using Confluent.Kafka.Common.Serialization;
@@ -37,18 +38,20 @@ namespace Confluent.Kafka.Tests
         [Fact]
         public void SendsCountOffsetsUpPerPartition()
         {
+            using (var admin = KafkaAdminClient.Create(Config()))
+                admin.CreateTopics(new[] { new NewTopic("send-two", 2, 1) }).All().Get();
             using var producer = NewProducer();
             var first = Enumerable.Range(0, 3)
-                .Select(i => producer.Send(new ProducerRecord<string, string>("send-a", 0, "key", "value-" + i)))
+                .Select(i => producer.Send(new ProducerRecord<string, string>("send-two", 0, "key", "value-" + i)))
                 .ToList();
             var second = Enumerable.Range(0, 2)
-                .Select(i => producer.Send(new ProducerRecord<string, string>("send-b", 0, null, "v" + i)))
+                .Select(i => producer.Send(new ProducerRecord<string, string>("send-two", 1, null, "v" + i)))
                 .ToList();
 
             for (int i = 0; i < first.Count; i++)
             {
                 RecordMetadata metadata = first[i].Get();
-                Assert.Equal("send-a", metadata.Topic());
+                Assert.Equal("send-two", metadata.Topic());
                 Assert.Equal(0, metadata.Partition());
                 Assert.Equal(i, metadata.Offset());
                 Assert.Equal(3, metadata.SerializedKeySize());
@@ -58,7 +61,8 @@ namespace Confluent.Kafka.Tests
             for (int i = 0; i < second.Count; i++)
             {
                 RecordMetadata metadata = second[i].Get();
-                Assert.Equal("send-b", metadata.Topic());
+                Assert.Equal("send-two", metadata.Topic());
+                Assert.Equal(1, metadata.Partition());
                 Assert.Equal(i, metadata.Offset());
                 Assert.Equal(-1, metadata.SerializedKeySize());
                 Assert.Equal(2, metadata.SerializedValueSize());

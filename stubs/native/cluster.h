@@ -12,9 +12,16 @@
 //   LogRecord    offset, timestamp + type, key/value (optional bytes), headers (optional values), producer
 //                id/epoch, transactional flag, txn state (None/Open/Committed/Aborted), and `control` for the
 //                commit/abort markers a transaction end writes (a marker takes an offset but is no data record).
-//   Group        committed offsets per TopicPartition (offset, leader epoch, metadata).
+//   Group        committed offsets per TopicPartition (offset, leader epoch, metadata); the members of its
+//                consumers (member id, client id, host, group instance id, subscription, assignment), generation,
+//                state, protocol type "consumer" and assignor "range" once a member joined (consumer.cpp keeps
+//                them; rebalance_group recomputes the assignment).
 //   TransactionState  producer id/epoch, state, timeout, partitions in the transaction, offsets sent to it per
 //                group (they become the group's committed offsets at commit).
+//   Security state  ACL bindings, client quotas per entity, SCRAM credentials per user and mechanism, delegation
+//                tokens, feature levels with their supported ranges, controller ids (admin_security.cpp).
+//   Records state  a partition's pending reassignment and its replicas' log dirs; dynamic broker configs
+//                (admin_records.cpp).
 //
 // Readers: read_uncommitted sees offsets [log_start_offset, high_watermark); read_committed sees offsets below
 // last_stable_offset() and skips records whose txn is Aborted. Both skip control markers.
@@ -95,6 +102,15 @@ struct LogRecord {
     ControlKind control = ControlKind::None;
 };
 
+/// A pending partition reassignment (admin_records.cpp). While pending, the partition's replicas are the target
+/// followed by the original replicas not in it, and its isr the original replicas; it completes (replicas and isr =
+/// target, a leader outside the target hands over to the target's first) once its adding replicas caught up, a
+/// fixed time after it started (see admin_records.cpp). Without adding replicas it completes at once.
+struct Reassignment {
+    std::vector<int32_t> original, target;
+    int64_t started_ms = 0;          // steady clock
+};
+
 struct Partition {
     int32_t id = 0;
     int32_t leader = -1;             // broker id, -1 = none
@@ -104,6 +120,10 @@ struct Partition {
     int64_t log_start_offset = 0;    // DeleteRecords moves it (and drops the records before it)
     int64_t high_watermark = 0;      // the next offset
     std::map<int64_t, int64_t> open_txns;   // producer id -> first offset of its open transaction here
+
+    // ---- reassignment and replica log dirs (admin_records.cpp)
+    std::optional<Reassignment> reassignment;          // the pending one, if any
+    std::map<int32_t, std::string> replica_log_dirs;   // broker id -> log dir of its replica (absent: its log_dir)
 
     /// The first offset of the oldest open transaction, else the high watermark.
     int64_t last_stable_offset() const;
@@ -118,6 +138,19 @@ struct Topic {
     bool internal = false;
     std::map<std::string, std::string> configs;   // set on the topic; the rest come from broker_defaults
     std::vector<Partition> partitions;
+
+    // ---- mock admin client controls (mock_admin.cpp sets them; ListTopics and DescribeTopics honour them)
+    bool marked_for_deletion = false;   // MarkTopicForDeletion: no longer listed or described
+    int32_t fetches_until_visible = 0;  // SetFetchesRemainingUntilVisible: hidden while > 0
+    /// One metadata fetch (a listing, or a description of this topic): true when the topic is visible; a hidden
+    /// topic that is not marked for deletion has one fetch fewer to go.
+    bool fetch_visible()
+    {
+        if (marked_for_deletion) return false;
+        if (fetches_until_visible <= 0) return true;
+        --fetches_until_visible;
+        return false;
+    }
 };
 
 struct Broker {
@@ -126,13 +159,42 @@ struct Broker {
     int32_t port = 9092;
     std::optional<std::string> rack;
     std::string log_dir;             // "/var/lib/kafka/data-<id>"
+
+    // ---- mock admin client (mock_admin.cpp): a broker with several log dirs (MockAdminClient.Builder.BrokerLogDirs)
+    std::vector<std::string> more_log_dirs;   // its log dirs after log_dir, each a log dir of the broker like it
 };
 
 // ---------------------------------------------------------------------------------------------- groups, txns
 
+/// A consumer group's state as a describe reports it.
+enum class GroupState { Empty, PreparingRebalance, CompletingRebalance, Stable, Dead };
+/// "Empty", "PreparingRebalance", "CompletingRebalance", "Stable", "Dead" (consumer.cpp).
+const char* group_state_name(GroupState state);
+
+/// One member of a consumer group (a subscribed consumer that joined at its poll).
+struct GroupMember {
+    std::string member_id;                        // "<client id or group instance id>-<uuid>"
+    std::string client_id;
+    std::string host;                             // "/127.0.0.1"
+    std::optional<std::string> group_instance_id; // static membership
+    std::vector<std::string> subscription;        // the subscribed topics that exist (a pattern's matches)
+    std::vector<TopicPartition> assignment;       // its range assignment in the current generation
+    int32_t synced_generation = -1;               // the generation whose assignment it has taken up
+    bool orphaned = false;                        // its consumer closed without leaving the group: it is removed
+    int64_t orphaned_at_ms = -1;                  //   once session_timeout_ms passed (steady clock)
+    int32_t session_timeout_ms = 45000;
+};
+
 struct Group {
     std::string id;
     std::map<TopicPartition, OffsetAndMetadata> committed;
+    std::vector<GroupMember> members;             // in join order
+    int32_t generation = 0;                       // bumped by every rebalance
+    /// Empty without members; PreparingRebalance after a rebalance until every member took up the new assignment
+    /// (at its next poll); then Stable.
+    GroupState state = GroupState::Empty;
+    std::string protocol_type;                    // "consumer" once a member joined ("" for offsets only)
+    std::string protocol;                         // the assignor: "range" once a member joined
 };
 
 enum class TxnState {
@@ -150,6 +212,57 @@ struct TransactionState {
     int64_t start_ms = -1;           // wall clock when it became Ongoing; -1 when none is open
     std::set<TopicPartition> partitions;
     std::map<std::string, std::map<TopicPartition, OffsetAndMetadata>> offsets;   // per group, until the end
+};
+
+// ---------------------------------------------------------------------------------------------- security state
+
+// ACL bindings, client quotas, SCRAM credentials, delegation tokens and feature levels, kept for the admin
+// operations of admin_security.cpp (which also uses the ACL structs and DelegationTokenState as its handles).
+// Enum codes as the managed enums number them: resource type 0..7, pattern type 0..4 (1 ANY, 2 MATCH,
+// 3 LITERAL, 4 PREFIXED), operation 0..15, permission type 0..3 (0 UNKNOWN, 1 ANY, 2 DENY, 3 ALLOW).
+
+struct ResourcePattern {
+    int8_t resource_type = 0;
+    std::string name;
+    int8_t pattern_type = 0;
+};
+
+struct AccessControlEntry {
+    std::string principal, host;
+    int8_t operation = 0, permission = 0;
+};
+
+struct AclBinding {
+    ResourcePattern pattern;
+    AccessControlEntry entry;
+};
+
+/// A client quota entity: entity type ("user", "client-id", "ip") -> name (nullopt = the type's default entity).
+using QuotaEntity = std::map<std::string, std::optional<std::string>>;
+
+/// One SCRAM credential of a user (per mechanism: 1 = SCRAM-SHA-256, 2 = SCRAM-SHA-512).
+struct ScramCredential {
+    int32_t iterations = 0;
+    std::vector<uint8_t> salt, salted_password;
+};
+
+struct KafkaPrincipal {
+    std::string type, name;
+    bool token_authenticated = false;
+};
+
+/// A delegation token: its id, HMAC, principals and times (ms since the epoch).
+struct DelegationTokenState {
+    std::string token_id;
+    std::vector<uint8_t> hmac;
+    KafkaPrincipal owner, requester;
+    std::vector<KafkaPrincipal> renewers;
+    int64_t issue_ms = 0, max_ms = 0, expiry_ms = 0;
+};
+
+/// A feature's supported version range and its finalized level (0 = not finalized).
+struct FeatureLevel {
+    int16_t min_supported = 0, max_supported = 0, level = 0;
 };
 
 // ---------------------------------------------------------------------------------------------- cluster
@@ -175,6 +288,24 @@ public:
     std::map<std::string, Group> groups;
     std::map<std::string, TransactionState> transactions;
     int64_t next_producer_id = 1000;
+
+    // ---- security state (admin_security.cpp)
+    std::vector<AclBinding> acls;                                     // no two equal
+    std::map<QuotaEntity, std::map<std::string, double>> quotas;       // entity -> quota key -> value
+    std::map<std::string, std::map<int8_t, ScramCredential>> scram_credentials;   // user -> mechanism -> credential
+    std::vector<DelegationTokenState> delegation_tokens;
+    std::map<std::string, FeatureLevel> features{{"kraft.version", {0, 1, 1}}, {"metadata.version", {1, 25, 25}}};
+    int64_t features_epoch = 0;                                       // bumped by every applied feature update
+    std::optional<std::vector<int32_t>> controllers;                  // controller ids; unset = every broker id
+
+    // ---- dynamic broker configs (admin_records.cpp): broker id -> broker config name -> value, set by
+    // IncrementalAlterConfigs on a BROKER resource (the defaults are broker_defaults and a table there)
+    std::map<int32_t, std::map<std::string, std::string>> broker_configs;
+
+    // ---- mock admin client (mock_admin.cpp): UpdateConsumerGroupOffsets names no group, so its offsets are
+    // committed offsets of every group id, known or not; a group's own later commits take precedence (the update
+    // also writes them into the groups that exist). Read them with group_offsets below.
+    std::map<TopicPartition, int64_t> mock_group_offsets;
 
     // ---- everything below: call with `mutex` held
 
@@ -219,6 +350,17 @@ public:
     /// state becomes CompleteCommit / CompleteAbort. Notifies `changed`.
     void end_transaction(TransactionState& txn, bool commit);
 };
+
+/// Recomputes the range assignment of the group's members over their subscriptions and bumps its generation; the
+/// state becomes Empty without members, else PreparingRebalance until every member took up the new assignment at
+/// its next poll (a member removed from `members` finds out at its next poll: its partitions are lost and it joins
+/// again). Notifies `changed`. Call with Cluster::mutex held (consumer.cpp).
+void rebalance_group(Cluster& cluster, Group& group);
+
+/// The committed offsets of group id `id` as ListConsumerGroupOffsets reports them: the group's own commits over
+/// the mock admin client's Cluster::mock_group_offsets (empty except on a mock's cluster), whether or not the
+/// cluster has the group. Call with Cluster::mutex held (mock_admin.cpp).
+std::map<TopicPartition, OffsetAndMetadata> group_offsets(const Cluster& cluster, const std::string& id);
 
 /// The process-wide cluster of a bootstrap.servers value (the same instance for the same string; kept for the
 /// life of the process).

@@ -140,11 +140,11 @@ public sealed class KafkaAdminClient : IAdmin, IDisposable
     // ---- Config ----
 
     public ListConfigResourcesResult ListConfigResources()
-        => ListConfigResources(Array.Empty<ConfigResourceType>(), new ListConfigResourcesOptions());
+        => ListConfigResources(null, new ListConfigResourcesOptions());
 
     /// <summary>
-    /// The parameterless overload passes an empty type array, not null, so this method never
-    /// receives null from it.
+    /// The parameterless overload passes null, which asks for the resources of every type; an
+    /// empty collection asks for none.
     /// </summary>
     public ListConfigResourcesResult ListConfigResources(IReadOnlyCollection<ConfigResourceType> configResourceTypes, ListConfigResourcesOptions options)
         => ListConfigResourcesResult.OfClient(_native.ListConfigResources(configResourceTypes, options));

@@ -305,7 +305,7 @@ internal sealed partial class NativeConsumer : IDisposable, IAsyncDisposable
     }
 
     /// <summary>
-    ///     Makes the next OffsetAndTimestamp query fail with the error, once.
+    ///     Makes the next commit or offsets request fail with the error, once.
     /// </summary>
     internal void SetOffsetsException(KafkaException? exception)
     {

@@ -97,6 +97,8 @@ namespace Confluent.Kafka.Internal.Interop
         /// <summary>SCRAM credential alterations.</summary>
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_UserScramCredentialUpsertion_new_err", CallingConvention = CallingConvention.Cdecl)]
         internal static extern IntPtr UserScramCredentialUpsertionNew(IntPtr user, sbyte mechanism, int iterations, IntPtr salt, int saltLength, IntPtr saltedPassword, int saltedPasswordLength, ref IntPtr outErr);
+        [DllImport("confluent_kafka", EntryPoint = "kafka_admin_UserScramCredentialDeletion_new_err", CallingConvention = CallingConvention.Cdecl)]
+        internal static extern IntPtr UserScramCredentialDeletionNew(IntPtr user, sbyte mechanism, ref IntPtr outErr);
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_UserScramCredentialAlteration_destroy_err", CallingConvention = CallingConvention.Cdecl)]
         internal static extern void UserScramCredentialAlterationDestroy(IntPtr alteration, ref IntPtr outErr);
 

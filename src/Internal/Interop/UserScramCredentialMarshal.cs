@@ -33,10 +33,19 @@ namespace Confluent.Kafka.Internal.Interop
         ///     mechanism's hash and sent together with the salt, the mechanism code and the
         ///     iterations. When no hash applies (an unknown mechanism) or the iterations are not
         ///     positive, an empty salted password is sent and the native side judges the request.
+        ///     A deletion sends the user and the mechanism code.
         ///     The caller destroys the result with <see cref="DestroyAlteration"/>.
         /// </summary>
         internal static unsafe IntPtr NewAlteration(UserScramCredentialAlteration alteration)
         {
+            if (alteration is UserScramCredentialDeletion deletion)
+            {
+                using var deletedUser = Utf8Marshal.Pin(deletion.User());
+                IntPtr deletionError = IntPtr.Zero;
+                IntPtr deleted = NativeMethods.UserScramCredentialDeletionNew(deletedUser.Pointer, (sbyte)deletion.Mechanism(), ref deletionError);
+                KafkaException.ThrowIfFfiFailed(ref deletionError);
+                return deleted;
+            }
             if (alteration is not UserScramCredentialUpsertion upsertion)
             {
                 throw new ArgumentException(

@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Confluent.Kafka.Admin;
+using Confluent.Kafka.Common;
+using Confluent.Kafka.Common.Acl;
+using Confluent.Kafka.Common.Errors;
+using Confluent.Kafka.Common.Quota;
+using Confluent.Kafka.Common.Resource;
+using Confluent.Kafka.Common.Security.Auth;
+using Xunit;
+
+namespace Confluent.Kafka.Tests
+{
+    public class AdminSecurityTests
+    {
+        // Three brokers (ids 0, 1, 2; every one a controller) in a cluster of this class's own.
+        private const string Servers = "admin-security-tests-0:9092,admin-security-tests-1:9092,admin-security-tests-2:9092";
+
+        private static Dictionary<string, object> Configs() => new() { ["bootstrap.servers"] = Servers };
+
+        private static void Done(KafkaFuture future) => future.ThenApply(() => true).Get();
+
+        private static Task DoneAsync(AsyncKafkaFuture future) => future.ThenApply(() => true).Get();
+
+        private static T FailsWith<T>(KafkaFuture future) where T : Exception
+            => Assert.IsType<T>(Assert.Throws<ExecutionException>(() => Done(future)).InnerException);
+
+        private static async Task<T> FailsWithAsync<T>(AsyncKafkaFuture future) where T : Exception
+            => Assert.IsType<T>((await Assert.ThrowsAsync<ExecutionException>(() => DoneAsync(future))).InnerException);
+
+        private static AclBinding Acl(ResourceType type, string name, PatternType pattern, string principal,
+            AclOperation operation, AclPermissionType permission)
+            => new AclBinding(new ResourcePattern(type, name, pattern),
+                new AccessControlEntry(principal, "*", operation, permission));
+
+        [Fact]
+        public async Task AclsAreCreatedDescribedWithAFilterAndDeleted()
+        {
+            var literal = Acl(ResourceType.TOPIC, "acl-orders", PatternType.LITERAL, "User:acl-alice", AclOperation.READ, AclPermissionType.ALLOW);
+            var prefixed = Acl(ResourceType.TOPIC, "acl-ord", PatternType.PREFIXED, "User:acl-bob", AclOperation.WRITE, AclPermissionType.ALLOW);
+            var group = Acl(ResourceType.GROUP, "acl-group", PatternType.LITERAL, "User:acl-alice", AclOperation.READ, AclPermissionType.DENY);
+            var invalid = Acl(ResourceType.TOPIC, "acl-orders", PatternType.MATCH, "User:acl-alice", AclOperation.READ, AclPermissionType.ALLOW);
+
+            using var admin = KafkaAdminClient.Create(Configs());
+            var created = admin.CreateAcls(new[] { literal, prefixed, group, invalid });
+            Done(created.Values()[literal]);
+            Done(created.Values()[prefixed]);
+            Done(created.Values()[group]);
+            FailsWith<InvalidRequestException>(created.Values()[invalid]);
+
+            // MATCH on a topic name: the literal binding of that name and the prefixed one that covers it.
+            var matching = admin.DescribeAcls(new AclBindingFilter(
+                new ResourcePatternFilter(ResourceType.TOPIC, "acl-orders", PatternType.MATCH),
+                new AccessControlEntryFilter(null, null, AclOperation.ANY, AclPermissionType.ANY))).Values().Get();
+            Assert.Equal(new[] { literal, prefixed }.ToHashSet(), matching.ToHashSet());
+
+            // ANY resource of any pattern type, one principal and permission.
+            var alicesDenials = admin.DescribeAcls(new AclBindingFilter(
+                new ResourcePatternFilter(ResourceType.ANY, null, PatternType.ANY),
+                new AccessControlEntryFilter("User:acl-alice", null, AclOperation.ANY, AclPermissionType.DENY))).Values().Get();
+            Assert.Equal(new[] { group }, alicesDenials);
+
+            await using var asyncAdmin = AsyncKafkaAdminClient.Create(Configs());
+            var alicesFilter = new AclBindingFilter(
+                new ResourcePatternFilter(ResourceType.ANY, null, PatternType.ANY),
+                new AccessControlEntryFilter("User:acl-alice", null, AclOperation.ANY, AclPermissionType.ANY));
+            var deleted = await asyncAdmin.DeleteAcls(new[] { alicesFilter }).Values()[alicesFilter].Get();
+            Assert.Equal(new[] { literal, group }.ToHashSet(), deleted.Values().Select(r => r.Binding()).ToHashSet());
+            Assert.All(deleted.Values(), r => Assert.Null(r.Exception()));
+
+            var left = await asyncAdmin.DescribeAcls(new AclBindingFilter(
+                new ResourcePatternFilter(ResourceType.ANY, "acl-ord", PatternType.ANY),
+                new AccessControlEntryFilter(null, null, AclOperation.ANY, AclPermissionType.ANY))).Values().Get();
+            Assert.Equal(new[] { prefixed }, left);
+            await FailsWithAsync<InvalidRequestException>(asyncAdmin.DescribeAcls(new AclBindingFilter(
+                new ResourcePatternFilter(ResourceType.UNKNOWN, null, PatternType.ANY),
+                new AccessControlEntryFilter(null, null, AclOperation.ANY, AclPermissionType.ANY))).Values());
+        }
+
+        [Fact]
+        public async Task QuotasAreSetDescribedAndRemoved()
+        {
+            var user = new ClientQuotaEntity(new Dictionary<string, string?> { ["user"] = "quota-alice" });
+            var userAndClient = new ClientQuotaEntity(new Dictionary<string, string?> { ["user"] = "quota-alice", ["client-id"] = "quota-app" });
+            var bogus = new ClientQuotaEntity(new Dictionary<string, string?> { ["bogus"] = "x" });
+            var ofAlice = new[] { ClientQuotaFilterComponent.OfEntity("user", "quota-alice") };
+
+            using var admin = KafkaAdminClient.Create(Configs());
+            var altered = admin.AlterClientQuotas(new[]
+            {
+                new ClientQuotaAlteration(user, new[]
+                {
+                    new ClientQuotaAlteration.Op("producer_byte_rate", 1024), new ClientQuotaAlteration.Op("consumer_byte_rate", 2048),
+                }),
+                new ClientQuotaAlteration(userAndClient, new[] { new ClientQuotaAlteration.Op("request_percentage", 50) }),
+                new ClientQuotaAlteration(bogus, new[] { new ClientQuotaAlteration.Op("producer_byte_rate", 1) }),
+            });
+            Done(altered.Values()[user]);
+            Done(altered.Values()[userAndClient]);
+            FailsWith<InvalidRequestException>(altered.Values()[bogus]);
+
+            var contains = admin.DescribeClientQuotas(ClientQuotaFilter.Contains(ofAlice)).Entities().Get();
+            Assert.Equal(2, contains.Count);
+            Assert.Equal(1024, contains[user]["producer_byte_rate"]);
+            Assert.Equal(50, contains[userAndClient]["request_percentage"]);
+            var only = admin.DescribeClientQuotas(ClientQuotaFilter.ContainsOnly(ofAlice)).Entities().Get();
+            Assert.Equal(new[] { user }, only.Keys);
+
+            // validateOnly changes nothing.
+            Done(admin.AlterClientQuotas(new[] { new ClientQuotaAlteration(user, new[] { new ClientQuotaAlteration.Op("producer_byte_rate", 1) }) },
+                new AlterClientQuotasOptions().ValidateOnly(true)).All());
+            Assert.Equal(1024, admin.DescribeClientQuotas(ClientQuotaFilter.ContainsOnly(ofAlice)).Entities().Get()[user]["producer_byte_rate"]);
+
+            await using var asyncAdmin = AsyncKafkaAdminClient.Create(Configs());
+            await DoneAsync(asyncAdmin.AlterClientQuotas(new[]
+            {
+                new ClientQuotaAlteration(user, new[] { new ClientQuotaAlteration.Op("producer_byte_rate", null) }),
+                new ClientQuotaAlteration(userAndClient, new[] { new ClientQuotaAlteration.Op("request_percentage", null) }),
+            }).All());
+            var after = await asyncAdmin.DescribeClientQuotas(ClientQuotaFilter.Contains(ofAlice)).Entities().Get();
+            Assert.Equal(new[] { user }, after.Keys);
+            Assert.Equal(new Dictionary<string, double> { ["consumer_byte_rate"] = 2048 }, after[user]);
+            await FailsWithAsync<InvalidRequestException>(asyncAdmin.DescribeClientQuotas(
+                ClientQuotaFilter.Contains(new[] { ClientQuotaFilterComponent.OfEntityType("bogus") })).Entities());
+        }
+
+        [Fact]
+        public async Task ScramCredentialsAreUpsertedDescribedAndDeleted()
+        {
+            using var admin = KafkaAdminClient.Create(Configs());
+            var upserted = admin.AlterUserScramCredentials(new UserScramCredentialAlteration[]
+            {
+                new UserScramCredentialUpsertion("scram-alice", new ScramCredentialInfo(ScramMechanism.SCRAM_SHA_256, 8192), "secret"),
+            });
+            Done(upserted.All());
+
+            var alice = admin.DescribeUserScramCredentials(new[] { "scram-alice" }).Description("scram-alice").Get();
+            Assert.Equal("scram-alice", alice.Name());
+            Assert.Equal(ScramMechanism.SCRAM_SHA_256, Assert.Single(alice.CredentialInfos()).Mechanism());
+            Assert.Equal(8192, alice.CredentialInfos()[0].Iterations());
+
+            var missing = admin.DescribeUserScramCredentials(new[] { "scram-alice", "scram-nobody" });
+            Assert.Equal("scram-nobody", FailsWith<ResourceNotFoundException>(missing.Description("scram-nobody")).Resource());
+            FailsWith<ResourceNotFoundException>(missing.All());
+            Assert.Equal(new[] { "scram-alice" }, missing.Users().Get());
+
+            await using var asyncAdmin = AsyncKafkaAdminClient.Create(Configs());
+            await DoneAsync(asyncAdmin.AlterUserScramCredentials(new UserScramCredentialAlteration[]
+            {
+                new UserScramCredentialUpsertion("scram-alice", new ScramCredentialInfo(ScramMechanism.SCRAM_SHA_512, 4096), "secret"),
+            }).Values()["scram-alice"]);
+            var all = await asyncAdmin.DescribeUserScramCredentials().All().Get();
+            Assert.Equal(new[] { ScramMechanism.SCRAM_SHA_256, ScramMechanism.SCRAM_SHA_512 },
+                all["scram-alice"].CredentialInfos().Select(i => i.Mechanism()).OrderBy(m => m));
+            await FailsWithAsync<ResourceNotFoundException>(asyncAdmin.DescribeUserScramCredentials().Description("scram-nobody"));
+
+            var deleted = asyncAdmin.AlterUserScramCredentials(new UserScramCredentialAlteration[]
+            {
+                new UserScramCredentialDeletion("scram-alice", ScramMechanism.SCRAM_SHA_256),
+                new UserScramCredentialDeletion("scram-nobody", ScramMechanism.SCRAM_SHA_256),
+            });
+            await DoneAsync(deleted.Values()["scram-alice"]);
+            await FailsWithAsync<ResourceNotFoundException>(deleted.Values()["scram-nobody"]);
+            var left = await asyncAdmin.DescribeUserScramCredentials(new[] { "scram-alice" }).Description("scram-alice").Get();
+            Assert.Equal(ScramMechanism.SCRAM_SHA_512, Assert.Single(left.CredentialInfos()).Mechanism());
+        }
+
+        [Fact]
+        public async Task DelegationTokensAreCreatedRenewedDescribedAndExpired()
+        {
+            var owner = new KafkaPrincipal("User", "token-alice");
+            var renewer = new KafkaPrincipal("User", "token-bob");
+
+            using var admin = KafkaAdminClient.Create(Configs());
+            var token = admin.CreateDelegationToken(new CreateDelegationTokenOptions()
+                .Owner(owner).Renewers(new[] { renewer }).MaxLifetimeMs(3_600_000)).DelegationToken().Get();
+            var info = token.TokenInfo();
+            Assert.NotEmpty(token.Hmac());
+            Assert.Equal("token-alice", info.Owner().GetName());
+            Assert.Equal("token-bob", Assert.Single(info.Renewers()).GetName());
+            Assert.Equal(3_600_000, info.MaxTimestamp() - info.IssueTimestamp());
+            Assert.True(info.ExpiryTimestamp() <= info.MaxTimestamp());
+
+            long renewed = admin.RenewDelegationToken(token.Hmac(), new RenewDelegationTokenOptions().RenewTimePeriodMs(60_000))
+                .ExpiryTimestamp().Get();
+            Assert.InRange(renewed, info.IssueTimestamp() + 60_000, info.MaxTimestamp());
+
+            await using var asyncAdmin = AsyncKafkaAdminClient.Create(Configs());
+            var described = await asyncAdmin.DescribeDelegationToken(new DescribeDelegationTokenOptions().Owners(new[] { owner }))
+                .DelegationTokens().Get();
+            var same = Assert.Single(described);
+            Assert.Equal(info.TokenId(), same.TokenInfo().TokenId());
+            Assert.Equal(token.Hmac(), same.Hmac());
+            Assert.Equal(renewed, same.TokenInfo().ExpiryTimestamp());
+
+            long expired = await asyncAdmin.ExpireDelegationToken(token.Hmac()).ExpiryTimestamp().Get();
+            Assert.True(expired <= DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
+            Assert.DoesNotContain(await asyncAdmin.DescribeDelegationToken().DelegationTokens().Get(),
+                t => t.TokenInfo().TokenId() == info.TokenId());
+            await FailsWithAsync<DelegationTokenNotFoundException>(asyncAdmin.RenewDelegationToken(token.Hmac()).ExpiryTimestamp());
+        }
+
+        [Fact]
+        public async Task FeaturesAreDescribedAndUpdated()
+        {
+            using var admin = KafkaAdminClient.Create(Configs());
+            var before = admin.DescribeFeatures().FeatureMetadata().Get();
+            Assert.Equal(1, before.SupportedFeatures()["metadata.version"].MinVersion());
+            Assert.Equal(25, before.SupportedFeatures()["metadata.version"].MaxVersion());
+            Assert.Equal(1, before.SupportedFeatures()["kraft.version"].MaxVersion());
+            Assert.Equal(25, before.FinalizedFeatures()["metadata.version"].MaxVersionLevel());
+
+            var refused = admin.UpdateFeatures(new Dictionary<string, FeatureUpdate>
+            {
+                ["metadata.version"] = new FeatureUpdate(20, UpgradeType.SAFE_DOWNGRADE),
+                ["kraft.version"] = new FeatureUpdate(0, UpgradeType.SAFE_DOWNGRADE),
+            });
+            FailsWith<InvalidUpdateVersionException>(refused.Values()["metadata.version"]);
+            Done(refused.Values()["kraft.version"]);
+            Done(admin.UpdateFeatures(new Dictionary<string, FeatureUpdate>
+            {
+                ["metadata.version"] = new FeatureUpdate(20, UpgradeType.UNSAFE_DOWNGRADE),
+            }).All());
+            Done(admin.UpdateFeatures(new Dictionary<string, FeatureUpdate> { ["metadata.version"] = new FeatureUpdate(25, UpgradeType.UPGRADE) },
+                new UpdateFeaturesOptions().ValidateOnly(true)).All());
+
+            await using var asyncAdmin = AsyncKafkaAdminClient.Create(Configs());
+            var after = await asyncAdmin.DescribeFeatures().FeatureMetadata().Get();
+            Assert.Equal(20, after.FinalizedFeatures()["metadata.version"].MaxVersionLevel());
+            Assert.False(after.FinalizedFeatures().ContainsKey("kraft.version"));
+            Assert.True(after.FinalizedFeaturesEpoch() > before.FinalizedFeaturesEpoch());
+            await FailsWithAsync<InvalidUpdateVersionException>(asyncAdmin.UpdateFeatures(new Dictionary<string, FeatureUpdate>
+            {
+                ["metadata.version"] = new FeatureUpdate(26, UpgradeType.UPGRADE),
+            }).All());
+            await DoneAsync(asyncAdmin.UpdateFeatures(new Dictionary<string, FeatureUpdate>
+            {
+                ["metadata.version"] = new FeatureUpdate(25, UpgradeType.UPGRADE),
+                ["kraft.version"] = new FeatureUpdate(1, UpgradeType.UPGRADE),
+            }).All());
+        }
+
+        [Fact]
+        public async Task ControllersAreUnregisteredOnce()
+        {
+            using var admin = KafkaAdminClient.Create(Configs());
+            Done(admin.UnregisterController(2).All());
+            FailsWith<UnknownControllerIdException>(admin.UnregisterController(2).All());
+
+            await using var asyncAdmin = AsyncKafkaAdminClient.Create(Configs());
+            await FailsWithAsync<UnknownControllerIdException>(asyncAdmin.UnregisterController(7).All());
+        }
+    }
+}

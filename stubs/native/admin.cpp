@@ -998,10 +998,10 @@ KAFKA_EXPORT void* kafka_admin_Admin_listTopicsWithOptions_err(void* admin, void
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
         bool internal = op.options.get<bool>("listInternal", false);
         Map* listings = new Map(free_cstr, delete_as<TopicListing>);
-        for (const auto& entry : op.cluster.topics)
+        for (auto& entry : op.cluster.topics)
         {
-            const Topic& t = entry.second;
-            if (t.internal && !internal) continue;
+            Topic& t = entry.second;
+            if (!t.fetch_visible() || (t.internal && !internal)) continue;   // hidden by the mock controls
             listings->entries.emplace_back(dup_cstr(t.name.c_str()), new TopicListing{t.name, t.id, t.internal});
         }
         op.ok("namesToListings", ResultKey::none(), listings, delete_as<Map>);
@@ -1027,7 +1027,8 @@ void* describe_topics(void* admin, const TopicCollection& topics, void* options,
         for (const auto& name : topics.names)
         {
             ResultKey key = ResultKey::of_string(name);
-            if (const Topic* t = op.cluster.find_topic(name))
+            Topic* t = op.cluster.find_topic(name);
+            if (t && t->fetch_visible())   // hidden by the mock controls: unknown
                 op.ok("topicNameValues", key, new TopicDescription(describe(op.cluster, *t, authorized)),
                       delete_as<TopicDescription>);
             else
@@ -1036,7 +1037,8 @@ void* describe_topics(void* admin, const TopicCollection& topics, void* options,
         for (const auto& id : topics.ids)
         {
             ResultKey key = ResultKey::of_uuid(id);
-            if (const Topic* t = op.cluster.find_topic_by_id(id))
+            Topic* t = op.cluster.find_topic_by_id(id);
+            if (t && t->fetch_visible())
                 op.ok("topicIdValues", key, new TopicDescription(describe(op.cluster, *t, authorized)),
                       delete_as<TopicDescription>);
             else

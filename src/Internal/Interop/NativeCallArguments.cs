@@ -183,8 +183,9 @@ namespace Confluent.Kafka.Internal.Interop
         internal nint TopicPartitionInfo(Common.TopicPartitionInfo info)
         {
             nint leader = info.Leader() != null ? Node(info.Leader()) : IntPtr.Zero;
-            nint replicas = NodeList(info.Replicas());
-            nint isr = NodeList(info.Isr());
+            // Null node lists pass as zero pointers, like a missing leader.
+            nint replicas = info.Replicas() != null ? NodeList(info.Replicas()) : IntPtr.Zero;
+            nint isr = info.Isr() != null ? NodeList(info.Isr()) : IntPtr.Zero;
             nint outErr = IntPtr.Zero;
             // The ELR variant is used only when both lists are present. With just one of them,
             // neither goes native.

@@ -42,16 +42,11 @@ namespace Confluent.Kafka.Tests
             return KafkaConsumer<string, string>.Create(configs, new StringDeserializer(), new StringDeserializer());
         }
 
-        // Waits for a future without a value.
-        private static void Done(KafkaFuture future) => future.ThenApply(() => true).Get();
-
-        private static Task DoneAsync(AsyncKafkaFuture future) => future.ThenApply(() => true).Get();
-
         private static T FailsWith<T>(KafkaFuture future) where T : Exception
-            => Assert.IsType<T>(Assert.Throws<ExecutionException>(() => Done(future)).InnerException);
+            => Assert.IsType<T>(Assert.Throws<ExecutionException>(() => future.Get()).InnerException);
 
         private static async Task<T> FailsWithAsync<T>(AsyncKafkaFuture future) where T : Exception
-            => Assert.IsType<T>((await Assert.ThrowsAsync<ExecutionException>(() => DoneAsync(future))).InnerException);
+            => Assert.IsType<T>((await Assert.ThrowsAsync<ExecutionException>(() => future.Get())).InnerException);
 
         [Fact]
         public void AnOpenTransactionIsDescribedListedAndAborted()
@@ -86,7 +81,7 @@ namespace Confluent.Kafka.Tests
             Assert.Equal(0, active.CurrentTransactionStartOffset());
             Assert.Equal(0, active.LastSequence());
 
-            Done(admin.AbortTransaction(new AbortTransactionSpec(tp, active.ProducerId(), (short)active.ProducerEpoch(), 0)).All());
+            admin.AbortTransaction(new AbortTransactionSpec(tp, active.ProducerId(), (short)active.ProducerEpoch(), 0)).All().Get();
             var after = admin.DescribeProducers(new[] { tp }).All().Get()[tp].ActiveProducers().Single();
             Assert.Null(after.CurrentTransactionStartOffset());
             Assert.Equal(0, after.CoordinatorEpoch());
@@ -103,7 +98,7 @@ namespace Confluent.Kafka.Tests
             var before = await admin.DescribeTransactions(new[] { "groups-txn-fenced" }).Description("groups-txn-fenced").Get();
 
             var fence = admin.FenceProducers(new[] { "groups-txn-fenced" });
-            await DoneAsync(fence.All());
+            await fence.All().Get();
             Assert.Equal(before.ProducerId(), await fence.ProducerId("groups-txn-fenced").Get());
             Assert.Equal((short)1, await fence.EpochId("groups-txn-fenced").Get());
             var after = await admin.DescribeTransactions(new[] { "groups-txn-fenced" }).All().Get();
@@ -119,7 +114,7 @@ namespace Confluent.Kafka.Tests
             var open = await Task.WhenAll(listed.Values.Select(f => f.Get()));
             Assert.Equal("groups-txn-terminated", open.SelectMany(l => l).Single().TransactionalId());
 
-            await DoneAsync(admin.ForceTerminateTransaction("groups-txn-terminated").Result());
+            await admin.ForceTerminateTransaction("groups-txn-terminated").Result().Get();
             Assert.Throws<ProducerFencedException>(() => terminated.CommitTransaction());
             Assert.Empty(await admin.ListTransactions(new ListTransactionsOptions().FilterStates(new[] { TransactionState.ONGOING }))
                 .All().Get());
@@ -129,7 +124,7 @@ namespace Confluent.Kafka.Tests
         public void AGroupIsListedAndDescribedWithItsMembersAndAssignments()
         {
             using var admin = KafkaAdminClient.Create(Configs());
-            Done(admin.CreateTopics(new[] { new NewTopic("group-described", 2, 1) }).All());
+            admin.CreateTopics(new[] { new NewTopic("group-described", 2, 1) }).All().Get();
             using var one = NewConsumer("groups-described", ("client.id", "member-one"), ("group.instance.id", "static-one"));
             using var two = NewConsumer("groups-described", ("client.id", "member-two"));
             one.Subscribe(new[] { "group-described" });
@@ -174,7 +169,7 @@ namespace Confluent.Kafka.Tests
             FailsWith<GroupIdNotFoundException>(admin.DescribeConsumerGroups(new[] { "groups-missing" }).All());
 
             // Without members named, every member is removed.
-            Done(admin.RemoveMembersFromConsumerGroup("groups-described", new RemoveMembersFromConsumerGroupOptions()).All());
+            admin.RemoveMembersFromConsumerGroup("groups-described", new RemoveMembersFromConsumerGroupOptions()).All().Get();
             var emptied = admin.DescribeClassicGroups(new[] { "groups-described" }).All().Get()["groups-described"];
             Assert.Equal(ClassicGroupState.EMPTY, emptied.State());
             Assert.Empty(emptied.Members());
@@ -184,7 +179,7 @@ namespace Confluent.Kafka.Tests
         public async Task GroupOffsetsAreListedAlteredAndDeleted()
         {
             await using var admin = AsyncKafkaAdminClient.Create(Configs());
-            await DoneAsync(admin.CreateTopics(new[] { new NewTopic("group-offsets", 2, 1), new NewTopic("group-offsets-other", 1, 1) }).All());
+            await admin.CreateTopics(new[] { new NewTopic("group-offsets", 2, 1), new NewTopic("group-offsets-other", 1, 1) }).All().Get();
             var tp0 = new TopicPartition("group-offsets", 0);
             var tp1 = new TopicPartition("group-offsets", 1);
             var other = new TopicPartition("group-offsets-other", 0);
@@ -213,7 +208,7 @@ namespace Confluent.Kafka.Tests
             await FailsWithAsync<UnknownMemberIdException>(refused.All());
             var subscribedTo = admin.DeleteConsumerGroupOffsets("groups-offsets", new[] { tp0, other });
             await FailsWithAsync<GroupSubscribedToTopicException>(subscribedTo.PartitionResult(tp0));
-            await DoneAsync(subscribedTo.PartitionResult(other));
+            await subscribedTo.PartitionResult(other).Get();
             await FailsWithAsync<GroupSubscribedToTopicException>(subscribedTo.All());
 
             consumer.Close();
@@ -222,9 +217,9 @@ namespace Confluent.Kafka.Tests
                 [tp0] = new OffsetAndMetadata(4),
                 [tp1] = new OffsetAndMetadata(5, "five"),
             });
-            await DoneAsync(altered.PartitionResult(tp1));
-            await DoneAsync(altered.All());
-            await DoneAsync(admin.DeleteConsumerGroupOffsets("groups-offsets", new[] { tp0 }).All());
+            await altered.PartitionResult(tp1).Get();
+            await altered.All().Get();
+            await admin.DeleteConsumerGroupOffsets("groups-offsets", new[] { tp0 }).All().Get();
             var after = await admin.ListConsumerGroupOffsets("groups-offsets").PartitionsToOffsetAndMetadata().Get();
             Assert.Equal(tp1, after.Single().Key);
             Assert.Equal(5, after[tp1].Offset());
@@ -235,7 +230,7 @@ namespace Confluent.Kafka.Tests
         public void AGroupIsDeletedOnceItsConsumersClosedAndItsStaticMemberWasRemoved()
         {
             using var admin = KafkaAdminClient.Create(Configs());
-            Done(admin.CreateTopics(new[] { new NewTopic("group-deleted", 1, 1) }).All());
+            admin.CreateTopics(new[] { new NewTopic("group-deleted", 1, 1) }).All().Get();
             var staticMember = NewConsumer("groups-deleted", ("group.instance.id", "static-deleted"));
             var dynamicMember = NewConsumer("groups-deleted");
             staticMember.Subscribe(new[] { "group-deleted" });
@@ -254,11 +249,11 @@ namespace Confluent.Kafka.Tests
             var missing = new MemberToRemove("static-missing");
             var removal = admin.RemoveMembersFromConsumerGroup("groups-deleted",
                 new RemoveMembersFromConsumerGroupOptions(new[] { new MemberToRemove("static-deleted"), missing }).Reason("test"));
-            Done(removal.MemberResult(new MemberToRemove("static-deleted")));
+            removal.MemberResult(new MemberToRemove("static-deleted")).Get();
             FailsWith<UnknownMemberIdException>(removal.MemberResult(missing));
             FailsWith<UnknownMemberIdException>(removal.All());
 
-            Done(admin.DeleteConsumerGroups(new[] { "groups-deleted" }).All());
+            admin.DeleteConsumerGroups(new[] { "groups-deleted" }).All().Get();
             Assert.DoesNotContain(admin.ListGroups().All().Get(), l => l.GroupId() == "groups-deleted");
             FailsWith<GroupIdNotFoundException>(admin.DeleteConsumerGroups(new[] { "groups-deleted" }).All());
             staticMember.Dispose();

@@ -20,17 +20,13 @@ namespace Confluent.Kafka.Tests
 
         private static Dictionary<string, object> Configs() => new() { ["bootstrap.servers"] = Servers };
 
-        private static void Done(KafkaFuture future) => future.ThenApply(() => true).Get();
-
-        private static Task DoneAsync(AsyncKafkaFuture future) => future.ThenApply(() => true).Get();
-
         private static T FailsWith<T>(KafkaFuture future) where T : Exception
-            => Assert.IsType<T>(Assert.Throws<ExecutionException>(() => Done(future)).InnerException);
+            => Assert.IsType<T>(Assert.Throws<ExecutionException>(() => future.Get()).InnerException);
 
         private static async Task<T> FailsWithAsync<T>(AsyncKafkaFuture future) where T : Exception
-            => Assert.IsType<T>((await Assert.ThrowsAsync<ExecutionException>(() => DoneAsync(future))).InnerException);
+            => Assert.IsType<T>((await Assert.ThrowsAsync<ExecutionException>(() => future.Get())).InnerException);
 
-        private static void CreateTopic(KafkaAdminClient admin, NewTopic topic) => Done(admin.CreateTopics(new[] { topic }).All());
+        private static void CreateTopic(KafkaAdminClient admin, NewTopic topic) => admin.CreateTopics(new[] { topic }).All().Get();
 
         // Writes values to partition 0 of the topic, with the given timestamps when there are any.
         private static void Produce(string topic, int count, long[] timestamps = null)
@@ -146,7 +142,7 @@ namespace Confluent.Kafka.Tests
             Assert.Empty(plain.Synonyms());
             Assert.Null(plain.Documentation());
 
-            Done(admin.IncrementalAlterConfigs(new Dictionary<ConfigResource, IReadOnlyCollection<AlterConfigOp>>
+            admin.IncrementalAlterConfigs(new Dictionary<ConfigResource, IReadOnlyCollection<AlterConfigOp>>
             {
                 [topic] = new[]
                 {
@@ -154,15 +150,15 @@ namespace Confluent.Kafka.Tests
                     new AlterConfigOp(new ConfigEntry("segment.bytes", "1048576"), OpType.SET),
                     new AlterConfigOp(new ConfigEntry("cleanup.policy", "compact"), OpType.APPEND),
                 },
-            }).All());
-            Done(admin.IncrementalAlterConfigs(new Dictionary<ConfigResource, IReadOnlyCollection<AlterConfigOp>>
+            }).All().Get();
+            admin.IncrementalAlterConfigs(new Dictionary<ConfigResource, IReadOnlyCollection<AlterConfigOp>>
             {
                 [topic] = new[] { new AlterConfigOp(new ConfigEntry("cleanup.policy", "delete"), OpType.SUBTRACT) },
-            }).All());
-            Done(admin.IncrementalAlterConfigs(new Dictionary<ConfigResource, IReadOnlyCollection<AlterConfigOp>>
+            }).All().Get();
+            admin.IncrementalAlterConfigs(new Dictionary<ConfigResource, IReadOnlyCollection<AlterConfigOp>>
             {
                 [topic] = new[] { new AlterConfigOp(new ConfigEntry("min.insync.replicas", "2"), OpType.SET) },
-            }, new AlterConfigsOptions().ValidateOnly(true)).All());
+            }, new AlterConfigsOptions().ValidateOnly(true)).All().Get();
             var altered = admin.DescribeConfigs(new[] { topic }).All().Get()[topic].Entries().ToDictionary(e => e.Name());
             Assert.Equal(("604800000", ConfigEntry.ConfigSource.DEFAULT_CONFIG), (altered["retention.ms"].Value(), altered["retention.ms"].Source()));
             Assert.Equal("1048576", altered["segment.bytes"].Value());
@@ -175,10 +171,10 @@ namespace Confluent.Kafka.Tests
                 [topic] = new[] { new AlterConfigOp(new ConfigEntry("no.such.config", "1"), OpType.SET) },
             });
             await FailsWithAsync<InvalidConfigurationException>(unknownName.Values()[topic]);
-            await DoneAsync(asyncAdmin.IncrementalAlterConfigs(new Dictionary<ConfigResource, IReadOnlyCollection<AlterConfigOp>>
+            await asyncAdmin.IncrementalAlterConfigs(new Dictionary<ConfigResource, IReadOnlyCollection<AlterConfigOp>>
             {
                 [broker] = new[] { new AlterConfigOp(new ConfigEntry("log.retention.ms", "5000"), OpType.SET) },
-            }).All());
+            }).All().Get();
             var brokerRetention = (await asyncAdmin.DescribeConfigs(new[] { broker }).Values()[broker].Get())
                 .Entries().Single(e => e.Name() == "log.retention.ms");
             Assert.Equal(("5000", ConfigEntry.ConfigSource.DYNAMIC_BROKER_CONFIG), (brokerRetention.Value(), brokerRetention.Source()));
@@ -201,15 +197,15 @@ namespace Confluent.Kafka.Tests
             CreateTopic(admin, new NewTopic("records-elect", new Dictionary<int, IReadOnlyList<int>> { [0] = new[] { 0, 1 } }));
             var tp = new TopicPartition("records-elect", 0);
             // Reordering the replicas takes effect at once and keeps the leader, which is no longer the preferred one.
-            Done(admin.AlterPartitionReassignments(new Dictionary<TopicPartition, NewPartitionReassignment>
+            admin.AlterPartitionReassignments(new Dictionary<TopicPartition, NewPartitionReassignment>
             {
                 [tp] = new NewPartitionReassignment(new[] { 1, 0 }),
-            }).All());
+            }).All().Get();
             Assert.Equal(0, admin.DescribeTopics(new[] { "records-elect" }).AllTopicNames().Get()["records-elect"].Partitions()[0].Leader().Id());
 
             var elected = admin.ElectLeaders(ElectionType.PREFERRED, new[] { tp });
             Assert.Null(elected.Partitions().Get()[tp]);
-            Done(elected.All());
+            elected.All().Get();
             var partition = admin.DescribeTopics(new[] { "records-elect" }).AllTopicNames().Get()["records-elect"].Partitions()[0];
             Assert.Equal(new[] { 1, 0 }, partition.Replicas().Select(n => n.Id()));
             Assert.Equal(1, partition.Leader().Id());
@@ -231,10 +227,10 @@ namespace Confluent.Kafka.Tests
             CreateTopic(admin, new NewTopic("records-reassign", new Dictionary<int, IReadOnlyList<int>> { [0] = new[] { 0, 1 } }));
             var tp = new TopicPartition("records-reassign", 0);
 
-            Done(admin.AlterPartitionReassignments(new Dictionary<TopicPartition, NewPartitionReassignment>
+            admin.AlterPartitionReassignments(new Dictionary<TopicPartition, NewPartitionReassignment>
             {
                 [tp] = new NewPartitionReassignment(new[] { 1, 2 }),
-            }).Values()[tp]);
+            }).Values()[tp].Get();
             var pending = admin.ListPartitionReassignments(new[] { tp }).Reassignments().Get()[tp];
             Assert.Equal(new[] { 1, 2, 0 }, pending.Replicas());
             Assert.Equal(new[] { 2 }, pending.AddingReplicas());
@@ -243,7 +239,7 @@ namespace Confluent.Kafka.Tests
 
             await using var asyncAdmin = AsyncKafkaAdminClient.Create(Configs());
             var cancel = new Dictionary<TopicPartition, NewPartitionReassignment> { [tp] = null };
-            await DoneAsync(asyncAdmin.AlterPartitionReassignments(cancel).All());
+            await asyncAdmin.AlterPartitionReassignments(cancel).All().Get();
             Assert.Empty(await asyncAdmin.ListPartitionReassignments(new[] { tp }).Reassignments().Get());
             var replicas = admin.DescribeTopics(new[] { "records-reassign" }).AllTopicNames().Get()["records-reassign"].Partitions()[0].Replicas();
             Assert.Equal(new[] { 0, 1 }, replicas.Select(n => n.Id()));
@@ -275,7 +271,7 @@ namespace Confluent.Kafka.Tests
 
             var onBroker2 = new TopicPartitionReplica("records-logdirs", 0, 2);
             var onBroker1 = new TopicPartitionReplica("records-logdirs", 0, 1);
-            Done(admin.AlterReplicaLogDirs(new Dictionary<TopicPartitionReplica, string> { [onBroker2] = "/var/lib/kafka/data-2" }).All());
+            admin.AlterReplicaLogDirs(new Dictionary<TopicPartitionReplica, string> { [onBroker2] = "/var/lib/kafka/data-2" }).All().Get();
             var infos = admin.DescribeReplicaLogDirs(new[] { onBroker2, onBroker1 }).All().Get();
             Assert.Equal(("/var/lib/kafka/data-2", 0L, (string)null), (infos[onBroker2].CurrentReplicaLogDir(),
                 infos[onBroker2].CurrentReplicaOffsetLag(), infos[onBroker2].FutureReplicaLogDir()));

@@ -20,15 +20,11 @@ namespace Confluent.Kafka.Tests
 
         private static Dictionary<string, object> Configs() => new() { ["bootstrap.servers"] = Servers };
 
-        private static void Done(KafkaFuture future) => future.ThenApply(() => true).Get();
-
-        private static Task DoneAsync(AsyncKafkaFuture future) => future.ThenApply(() => true).Get();
-
         private static T FailsWith<T>(KafkaFuture future) where T : Exception
-            => Assert.IsType<T>(Assert.Throws<ExecutionException>(() => Done(future)).InnerException);
+            => Assert.IsType<T>(Assert.Throws<ExecutionException>(() => future.Get()).InnerException);
 
         private static async Task<T> FailsWithAsync<T>(AsyncKafkaFuture future) where T : Exception
-            => Assert.IsType<T>((await Assert.ThrowsAsync<ExecutionException>(() => DoneAsync(future))).InnerException);
+            => Assert.IsType<T>((await Assert.ThrowsAsync<ExecutionException>(() => future.Get())).InnerException);
 
         private static AclBinding Acl(ResourceType type, string name, PatternType pattern, string principal,
             AclOperation operation, AclPermissionType permission)
@@ -45,9 +41,9 @@ namespace Confluent.Kafka.Tests
 
             using var admin = KafkaAdminClient.Create(Configs());
             var created = admin.CreateAcls(new[] { literal, prefixed, group, invalid });
-            Done(created.Values()[literal]);
-            Done(created.Values()[prefixed]);
-            Done(created.Values()[group]);
+            created.Values()[literal].Get();
+            created.Values()[prefixed].Get();
+            created.Values()[group].Get();
             FailsWith<InvalidRequestException>(created.Values()[invalid]);
 
             // MATCH on a topic name: the literal binding of that name and the prefixed one that covers it.
@@ -97,8 +93,8 @@ namespace Confluent.Kafka.Tests
                 new ClientQuotaAlteration(userAndClient, new[] { new ClientQuotaAlteration.Op("request_percentage", 50) }),
                 new ClientQuotaAlteration(bogus, new[] { new ClientQuotaAlteration.Op("producer_byte_rate", 1) }),
             });
-            Done(altered.Values()[user]);
-            Done(altered.Values()[userAndClient]);
+            altered.Values()[user].Get();
+            altered.Values()[userAndClient].Get();
             FailsWith<InvalidRequestException>(altered.Values()[bogus]);
 
             var contains = admin.DescribeClientQuotas(ClientQuotaFilter.Contains(ofAlice)).Entities().Get();
@@ -109,16 +105,16 @@ namespace Confluent.Kafka.Tests
             Assert.Equal(new[] { user }, only.Keys);
 
             // validateOnly changes nothing.
-            Done(admin.AlterClientQuotas(new[] { new ClientQuotaAlteration(user, new[] { new ClientQuotaAlteration.Op("producer_byte_rate", 1) }) },
-                new AlterClientQuotasOptions().ValidateOnly(true)).All());
+            admin.AlterClientQuotas(new[] { new ClientQuotaAlteration(user, new[] { new ClientQuotaAlteration.Op("producer_byte_rate", 1) }) },
+                new AlterClientQuotasOptions().ValidateOnly(true)).All().Get();
             Assert.Equal(1024, admin.DescribeClientQuotas(ClientQuotaFilter.ContainsOnly(ofAlice)).Entities().Get()[user]["producer_byte_rate"]);
 
             await using var asyncAdmin = AsyncKafkaAdminClient.Create(Configs());
-            await DoneAsync(asyncAdmin.AlterClientQuotas(new[]
+            await asyncAdmin.AlterClientQuotas(new[]
             {
                 new ClientQuotaAlteration(user, new[] { new ClientQuotaAlteration.Op("producer_byte_rate", null) }),
                 new ClientQuotaAlteration(userAndClient, new[] { new ClientQuotaAlteration.Op("request_percentage", null) }),
-            }).All());
+            }).All().Get();
             var after = await asyncAdmin.DescribeClientQuotas(ClientQuotaFilter.Contains(ofAlice)).Entities().Get();
             Assert.Equal(new[] { user }, after.Keys);
             Assert.Equal(new Dictionary<string, double> { ["consumer_byte_rate"] = 2048 }, after[user]);
@@ -134,7 +130,7 @@ namespace Confluent.Kafka.Tests
             {
                 new UserScramCredentialUpsertion("scram-alice", new ScramCredentialInfo(ScramMechanism.SCRAM_SHA_256, 8192), "secret"),
             });
-            Done(upserted.All());
+            upserted.All().Get();
 
             var alice = admin.DescribeUserScramCredentials(new[] { "scram-alice" }).Description("scram-alice").Get();
             Assert.Equal("scram-alice", alice.Name());
@@ -147,10 +143,10 @@ namespace Confluent.Kafka.Tests
             Assert.Equal(new[] { "scram-alice" }, missing.Users().Get());
 
             await using var asyncAdmin = AsyncKafkaAdminClient.Create(Configs());
-            await DoneAsync(asyncAdmin.AlterUserScramCredentials(new UserScramCredentialAlteration[]
+            await asyncAdmin.AlterUserScramCredentials(new UserScramCredentialAlteration[]
             {
                 new UserScramCredentialUpsertion("scram-alice", new ScramCredentialInfo(ScramMechanism.SCRAM_SHA_512, 4096), "secret"),
-            }).Values()["scram-alice"]);
+            }).Values()["scram-alice"].Get();
             var all = await asyncAdmin.DescribeUserScramCredentials().All().Get();
             Assert.Equal(new[] { ScramMechanism.SCRAM_SHA_256, ScramMechanism.SCRAM_SHA_512 },
                 all["scram-alice"].CredentialInfos().Select(i => i.Mechanism()).OrderBy(m => m));
@@ -161,7 +157,7 @@ namespace Confluent.Kafka.Tests
                 new UserScramCredentialDeletion("scram-alice", ScramMechanism.SCRAM_SHA_256),
                 new UserScramCredentialDeletion("scram-nobody", ScramMechanism.SCRAM_SHA_256),
             });
-            await DoneAsync(deleted.Values()["scram-alice"]);
+            await deleted.Values()["scram-alice"].Get();
             await FailsWithAsync<ResourceNotFoundException>(deleted.Values()["scram-nobody"]);
             var left = await asyncAdmin.DescribeUserScramCredentials(new[] { "scram-alice" }).Description("scram-alice").Get();
             Assert.Equal(ScramMechanism.SCRAM_SHA_512, Assert.Single(left.CredentialInfos()).Mechanism());
@@ -218,13 +214,13 @@ namespace Confluent.Kafka.Tests
                 ["kraft.version"] = new FeatureUpdate(0, UpgradeType.SAFE_DOWNGRADE),
             });
             FailsWith<InvalidUpdateVersionException>(refused.Values()["metadata.version"]);
-            Done(refused.Values()["kraft.version"]);
-            Done(admin.UpdateFeatures(new Dictionary<string, FeatureUpdate>
+            refused.Values()["kraft.version"].Get();
+            admin.UpdateFeatures(new Dictionary<string, FeatureUpdate>
             {
                 ["metadata.version"] = new FeatureUpdate(20, UpgradeType.UNSAFE_DOWNGRADE),
-            }).All());
-            Done(admin.UpdateFeatures(new Dictionary<string, FeatureUpdate> { ["metadata.version"] = new FeatureUpdate(25, UpgradeType.UPGRADE) },
-                new UpdateFeaturesOptions().ValidateOnly(true)).All());
+            }).All().Get();
+            admin.UpdateFeatures(new Dictionary<string, FeatureUpdate> { ["metadata.version"] = new FeatureUpdate(25, UpgradeType.UPGRADE) },
+                new UpdateFeaturesOptions().ValidateOnly(true)).All().Get();
 
             await using var asyncAdmin = AsyncKafkaAdminClient.Create(Configs());
             var after = await asyncAdmin.DescribeFeatures().FeatureMetadata().Get();
@@ -235,18 +231,18 @@ namespace Confluent.Kafka.Tests
             {
                 ["metadata.version"] = new FeatureUpdate(26, UpgradeType.UPGRADE),
             }).All());
-            await DoneAsync(asyncAdmin.UpdateFeatures(new Dictionary<string, FeatureUpdate>
+            await asyncAdmin.UpdateFeatures(new Dictionary<string, FeatureUpdate>
             {
                 ["metadata.version"] = new FeatureUpdate(25, UpgradeType.UPGRADE),
                 ["kraft.version"] = new FeatureUpdate(1, UpgradeType.UPGRADE),
-            }).All());
+            }).All().Get();
         }
 
         [Fact]
         public async Task ControllersAreUnregisteredOnce()
         {
             using var admin = KafkaAdminClient.Create(Configs());
-            Done(admin.UnregisterController(2).All());
+            admin.UnregisterController(2).All().Get();
             FailsWith<UnknownControllerIdException>(admin.UnregisterController(2).All());
 
             await using var asyncAdmin = AsyncKafkaAdminClient.Create(Configs());

@@ -18,16 +18,11 @@ namespace Confluent.Kafka.Tests
 
         private static Dictionary<string, object> Configs() => new() { ["bootstrap.servers"] = Servers };
 
-        // Waits for a future without a value.
-        private static void Done(KafkaFuture future) => future.ThenApply(() => true).Get();
-
-        private static Task DoneAsync(AsyncKafkaFuture future) => future.ThenApply(() => true).Get();
-
         private static T FailsWith<T>(KafkaFuture future) where T : Exception
-            => Assert.IsType<T>(Assert.Throws<ExecutionException>(() => Done(future)).InnerException);
+            => Assert.IsType<T>(Assert.Throws<ExecutionException>(() => future.Get()).InnerException);
 
         private static async Task<T> FailsWithAsync<T>(AsyncKafkaFuture future) where T : Exception
-            => Assert.IsType<T>((await Assert.ThrowsAsync<ExecutionException>(() => DoneAsync(future))).InnerException);
+            => Assert.IsType<T>((await Assert.ThrowsAsync<ExecutionException>(() => future.Get())).InnerException);
 
         [Fact]
         public void CreateTopicsReportsTheTopicAndRejectsBadRequests()
@@ -42,7 +37,7 @@ namespace Confluent.Kafka.Tests
                     [1] = new[] { 1, 2 },
                 }),
             });
-            Done(created.All());
+            created.All().Get();
             Assert.Equal(3, created.NumPartitions("create-counts").Get());
             Assert.Equal(2, created.ReplicationFactor("create-counts").Get());
             Assert.NotEqual(Uuid.ZERO_UUID, created.TopicId("create-counts").Get());
@@ -69,7 +64,7 @@ namespace Confluent.Kafka.Tests
         public void ListTopicsShowsInternalTopicsOnlyWhenAsked()
         {
             using var admin = KafkaAdminClient.Create(Configs());
-            Done(admin.CreateTopics(new[] { new NewTopic("__consumer_offsets", 1, 1), new NewTopic("list-plain", 1, 1) }).All());
+            admin.CreateTopics(new[] { new NewTopic("__consumer_offsets", 1, 1), new NewTopic("list-plain", 1, 1) }).All().Get();
 
             var plain = admin.ListTopics();
             Assert.Contains("list-plain", plain.Names().Get());
@@ -111,8 +106,8 @@ namespace Confluent.Kafka.Tests
             var created = admin.CreateTopics(new[] { new NewTopic("delete-by-name", 1, 1), new NewTopic("delete-by-id", 1, 1) });
             var id = created.TopicId("delete-by-id").Get();
 
-            Done(admin.DeleteTopics(new[] { "delete-by-name" }).All());
-            Done(admin.DeleteTopics(TopicCollection.OfTopicIds(new[] { id })).TopicIdValues()[id]);
+            admin.DeleteTopics(new[] { "delete-by-name" }).All().Get();
+            admin.DeleteTopics(TopicCollection.OfTopicIds(new[] { id })).TopicIdValues()[id].Get();
             var names = admin.ListTopics().Names().Get();
             Assert.DoesNotContain("delete-by-name", names);
             Assert.DoesNotContain("delete-by-id", names);
@@ -124,13 +119,13 @@ namespace Confluent.Kafka.Tests
         public void CreatePartitionsIncreasesButNeverDecreases()
         {
             using var admin = KafkaAdminClient.Create(Configs());
-            Done(admin.CreateTopics(new[] { new NewTopic("grow", 1, 1) }).All());
+            admin.CreateTopics(new[] { new NewTopic("grow", 1, 1) }).All().Get();
 
-            Done(admin.CreatePartitions(new Dictionary<string, NewPartitions> { ["grow"] = NewPartitions.IncreaseTo(2) }).All());
-            Done(admin.CreatePartitions(new Dictionary<string, NewPartitions>
+            admin.CreatePartitions(new Dictionary<string, NewPartitions> { ["grow"] = NewPartitions.IncreaseTo(2) }).All().Get();
+            admin.CreatePartitions(new Dictionary<string, NewPartitions>
             {
                 ["grow"] = NewPartitions.IncreaseTo(4, new[] { new[] { 1, 2 }, new[] { 2 } }),
-            }).All());
+            }).All().Get();
             var grown = admin.DescribeTopics(new[] { "grow" }).TopicNameValues()["grow"].Get();
             Assert.Equal(4, grown.Partitions().Count);
             Assert.Equal(new[] { 1, 2 }, grown.Partitions()[2].Replicas().Select(n => n.Id()));
@@ -155,7 +150,7 @@ namespace Confluent.Kafka.Tests
         public void ATopicCreatedByTheAdminIsWrittenByTheProducer()
         {
             using var admin = KafkaAdminClient.Create(Configs());
-            Done(admin.CreateTopics(new[] { new NewTopic("produced", 4, 1) }).All());
+            admin.CreateTopics(new[] { new NewTopic("produced", 4, 1) }).All().Get();
 
             using (var producer = KafkaProducer<string, string>.Create(Configs(), new StringSerializer(), new StringSerializer()))
             {
@@ -187,7 +182,7 @@ namespace Confluent.Kafka.Tests
         {
             await using var admin = AsyncKafkaAdminClient.Create(Configs());
             var created = admin.CreateTopics(new[] { new NewTopic("async-topic", 2, 2) });
-            await DoneAsync(created.All());
+            await created.All().Get();
             Assert.Equal(2, await created.ReplicationFactor("async-topic").Get());
             await FailsWithAsync<TopicExistsException>(admin.CreateTopics(new[] { new NewTopic("async-topic", 2, 2) }).All());
 
@@ -196,12 +191,12 @@ namespace Confluent.Kafka.Tests
             Assert.Equal(2, described.Partitions().Count);
             await FailsWithAsync<UnknownTopicOrPartitionException>(admin.DescribeTopics(new[] { "async-missing" }).AllTopicNames());
 
-            await DoneAsync(admin.CreatePartitions(new Dictionary<string, NewPartitions> { ["async-topic"] = NewPartitions.IncreaseTo(3) }).All());
+            await admin.CreatePartitions(new Dictionary<string, NewPartitions> { ["async-topic"] = NewPartitions.IncreaseTo(3) }).All().Get();
             await FailsWithAsync<InvalidPartitionsException>(admin.CreatePartitions(
                 new Dictionary<string, NewPartitions> { ["async-topic"] = NewPartitions.IncreaseTo(1) }).All());
 
             Assert.Equal(3, (await admin.DescribeCluster().Nodes().Get()).Count);
-            await DoneAsync(admin.DeleteTopics(new[] { "async-topic" }).All());
+            await admin.DeleteTopics(new[] { "async-topic" }).All().Get();
             Assert.DoesNotContain("async-topic", await admin.ListTopics().Names().Get());
         }
 

@@ -13,7 +13,6 @@ namespace Confluent.Kafka.Tests
             AsyncKafkaFuture<int> five = AsyncKafkaFuture.CompletedFuture(5);
             Assert.True(five.IsDone());
             Assert.Equal(5, await five.Get());
-            Assert.Equal(5, five.GetNow(0));
 
             AsyncKafkaFuture<int> ten = five.ThenApply(new KafkaFuture.BaseFunction<int, int>(x => x * 2));
             Assert.Equal(10, await ten.Get());

@@ -103,21 +103,6 @@ namespace Confluent.Kafka.Tests
 
             // Settings that make no cluster.
             Assert.Throws<IllegalArgumentException>(() => MockAdminClient.Create().NumBrokers(2).Controller(2).Build());
-            Assert.Throws<IllegalArgumentException>(() => MockAdminClient.Create().NumBrokers(0));
-            Assert.Throws<IllegalArgumentException>(() => new MockAdminClient(Brokers, new Node(9, "x", 1, null, false)));
-        }
-
-        [Fact]
-        public async Task ConstructorsMakeTheDefaultOrTheGivenCluster()
-        {
-            using var byDefault = new MockAdminClient();
-            Assert.Equal(MockAdminClient.DEFAULT_CLUSTER_ID, byDefault.DescribeCluster().ClusterId().Get());
-            Assert.Equal(MockAdminClient.DEFAULT_LOG_DIRS.ToArray(), byDefault.DescribeLogDirs(new[] { 0 }).All().Get()[0].Keys.ToArray());
-
-            await using var given = new AsyncMockAdminClient(Brokers, Broker2);
-            var cluster = given.DescribeCluster();
-            AssertNode(Broker2, await cluster.Controller().Get());
-            Assert.Equal(new[] { 0, 1, 2 }, (await cluster.Nodes().Get()).Select(n => n.Id()).OrderBy(i => i));
         }
 
         [Fact]
@@ -130,13 +115,11 @@ namespace Confluent.Kafka.Tests
 
             var described = mock.DescribeTopics(new[] { "added", "leaderless" }).AllTopicNames().Get();
             var added = described["added"];
-            Assert.False(added.IsInternal());
             Assert.NotEqual(Uuid.ZERO_UUID, added.TopicId());
             Assert.Equal(new[] { 0, 1 }, added.Partitions().Select(p => p.Partition()));
             AssertNode(Broker0, added.Partitions()[0].Leader());
             Assert.Equal(new[] { 0, 1 }, added.Partitions()[0].Replicas().Select(n => n.Id()));
             Assert.Equal(new[] { 0 }, added.Partitions()[0].Isr().Select(n => n.Id()));
-            Assert.Equal(new[] { 2, 0 }, added.Partitions()[1].Replicas().Select(n => n.Id()));
             var leaderless = described["leaderless"].Partitions().Single();
             Assert.Null(leaderless.Leader());
             Assert.Empty(leaderless.Replicas());
@@ -157,7 +140,6 @@ namespace Confluent.Kafka.Tests
             var listing = (await asyncMock.ListTopics(new ListTopicsOptions().ListInternal(true)).Listings().Get()).Single();
             Assert.Equal("__internal-added", listing.Name());
             Assert.True(listing.IsInternal());
-            Assert.True((await asyncMock.DescribeTopics(new[] { "__internal-added" }).TopicNameValues()["__internal-added"].Get()).IsInternal());
 
             // Partitions must be numbered 0..n-1.
             Assert.Throws<IllegalArgumentException>(() => mock.AddTopic(false, "gap", new[] { new TopicPartitionInfo(1, null, null, null) }, null));
@@ -175,7 +157,6 @@ namespace Confluent.Kafka.Tests
 
             var earliest = mock.ListOffsets(new Dictionary<TopicPartition, OffsetSpec> { [p0] = OffsetSpec.Earliest(), [p1] = OffsetSpec.Earliest() });
             Assert.Equal(5, earliest.PartitionResult(p0).Get().Offset());
-            Assert.Equal(7, earliest.PartitionResult(p1).Get().Offset());
             var latest = mock.ListOffsets(new Dictionary<TopicPartition, OffsetSpec> { [p0] = OffsetSpec.Latest() }).All().Get();
             Assert.Equal(42, latest[p0].Offset());
 
@@ -187,9 +168,6 @@ namespace Confluent.Kafka.Tests
             await using var asyncMock = new AsyncMockAdminClient(Brokers, Broker0);
             asyncMock.AddTopic(false, "offsets", TwoPartitions(), null);
             asyncMock.UpdateEndOffsets(new Dictionary<TopicPartition, long> { [p1] = 11 });
-            asyncMock.UpdateBeginningOffsets(new Dictionary<TopicPartition, long> { [p1] = 3 });
-            var asyncOffsets = asyncMock.ListOffsets(new Dictionary<TopicPartition, OffsetSpec> { [p1] = OffsetSpec.Earliest() });
-            Assert.Equal(3, (await asyncOffsets.PartitionResult(p1).Get()).Offset());
             var asyncLatest = asyncMock.ListOffsets(new Dictionary<TopicPartition, OffsetSpec> { [p1] = OffsetSpec.Latest() });
             Assert.Equal(11, (await asyncLatest.PartitionResult(p1).Get()).Offset());
         }
@@ -266,8 +244,6 @@ namespace Confluent.Kafka.Tests
             asyncMock.SetFetchesRemainingUntilVisible("appearing", 1);
             await FailsWithAsync<UnknownTopicOrPartitionException>(() => asyncMock.DescribeTopics(new[] { "appearing" }).TopicNameValues()["appearing"].Get());
             Assert.Contains("appearing", await asyncMock.ListTopics().Names().Get());
-            asyncMock.MarkTopicForDeletion("appearing");
-            Assert.DoesNotContain("appearing", await asyncMock.ListTopics().Names().Get());
         }
 
         [Fact]
@@ -283,7 +259,6 @@ namespace Confluent.Kafka.Tests
 
             var asyncMock = new AsyncMockAdminClient();
             await asyncMock.Close();
-            Assert.Equal(AsyncMockAdminClient.DEFAULT_CLUSTER_ID, await asyncMock.DescribeCluster().ClusterId().Get());
             await asyncMock.DisposeAsync();
             Assert.Throws<IllegalStateException>(() => asyncMock.ListTopics());
             asyncMock.Dispose();

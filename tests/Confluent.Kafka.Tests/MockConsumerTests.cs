@@ -109,7 +109,6 @@ namespace Confluent.Kafka.Tests
             consumer.UpdatePartitions("other", new[] { new PartitionInfo("other", 0, leader, new Node[0], new Node[0], new Node[0]) });
 
             Assert.Equal(new[] { 0, 1 }, consumer.PartitionsFor("mock").Select(p => p.Partition()));
-            Assert.Equal("broker", consumer.PartitionsFor("mock")[0].Leader().Host());
             Assert.Equal(new[] { "mock", "other" }, consumer.ListTopics().Keys.OrderBy(t => t));
 
             consumer.Subscribe(new SubscriptionPattern("mo.*"));

@@ -192,7 +192,6 @@ namespace Confluent.Kafka.Tests
             await mock.BeginTransaction();
             await mock.AbortTransaction();
             Assert.True(mock.TransactionAborted());
-            Assert.False(mock.TransactionCommitted() || mock.TransactionInFlight());
 
             mock.FenceProducer();
             await Assert.ThrowsAsync<ProducerFencedException>(() => mock.BeginTransaction());

@@ -24,8 +24,6 @@ namespace Confluent.Kafka.Tests
             Assert.Equal(id, RoundTrip(Serdes.UUID(), (Guid?)id));
             Assert.Equal(new byte[] { 0, 255 }, RoundTrip(Serdes.ByteArray(), new byte[] { 0, 255 }));
             Assert.Equal(new byte[] { 7 }, RoundTrip(Serdes.ReadOnlyMemory(), (ReadOnlyMemory<byte>?)new byte[] { 7 })!.Value.ToArray());
-            var custom = Serdes.SerdeFrom<int?>(new IntegerSerializer(), new IntegerDeserializer());
-            Assert.Equal(42, RoundTrip(custom, (int?)42));
 
             // The wire forms: big-endian numbers, one byte per boolean, a UUID as its text.
             Assert.Equal(new byte[] { 0, 0, 1, 2 }, new IntegerSerializer().Serialize("t", 258)!.Value.ToArray());

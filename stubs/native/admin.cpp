@@ -685,7 +685,6 @@ KAFKA_EXPORT void* kafka_admin_TopicCollection_ofTopicNames_err(void* topicNames
 KAFKA_EXPORT void* kafka_admin_TopicCollection_ofTopicIds_err(void* topicIds, void**)
 {
     auto* c = new TopicCollection();
-    c->by_id = true;
     for (void* id : items_of(topicIds))
         if (id) c->ids.push_back(*static_cast<Uuid*>(id));
     return c;

@@ -246,7 +246,6 @@ struct NewPartitions {
 
 /// TopicCollectionOfTopicNames / OfTopicIds.
 struct TopicCollection {
-    bool by_id = false;
     std::vector<std::string> names;
     std::vector<Uuid> ids;
 };

@@ -672,24 +672,7 @@ KAFKA_EXPORT void* kafka_admin_Admin_abortTransaction_err(void* admin, void* spe
                 return;
             }
         }
-        auto open = p->open_txns.find(request.producer_id);
-        if (open != p->open_txns.end())
-        {
-            for (int64_t o = std::max(open->second, p->log_start_offset); o < p->high_watermark; ++o)
-            {
-                LogRecord* r = p->at(o);
-                if (r && r->producer_id == request.producer_id && r->txn == RecordTxn::Open) r->txn = RecordTxn::Aborted;
-            }
-            p->open_txns.erase(open);
-        }
-        LogRecord marker;
-        marker.timestamp = now_ms();
-        marker.producer_id = request.producer_id;
-        marker.producer_epoch = request.producer_epoch;
-        marker.transactional = true;
-        marker.txn = RecordTxn::Aborted;
-        marker.control = ControlKind::Abort;
-        op.cluster.append(*p, std::move(marker));
+        op.cluster.write_marker(*p, request.producer_id, request.producer_epoch, false);
         op.ok("all", ResultKey::none());
     });
 }

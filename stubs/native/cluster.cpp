@@ -46,22 +46,6 @@ LogRecord* Partition::at(int64_t offset)
     return const_cast<LogRecord*>(static_cast<const Partition*>(this)->at(offset));
 }
 
-const char* txn_state_name(TxnState state)
-{
-    switch (state)
-    {
-    case TxnState::Empty: return "Empty";
-    case TxnState::Ongoing: return "Ongoing";
-    case TxnState::PrepareCommit: return "PrepareCommit";
-    case TxnState::PrepareAbort: return "PrepareAbort";
-    case TxnState::CompleteCommit: return "CompleteCommit";
-    case TxnState::CompleteAbort: return "CompleteAbort";
-    case TxnState::Dead: return "Dead";
-    case TxnState::PrepareEpochFence: return "PrepareEpochFence";
-    }
-    return "Unknown";
-}
-
 // ---------------------------------------------------------------------------------------------- cluster
 
 namespace {
@@ -319,33 +303,34 @@ void Cluster::add_offsets_to_transaction(TransactionState& txn, const std::strin
     for (const auto& entry : offsets) pending[entry.first] = entry.second;
 }
 
+void Cluster::write_marker(Partition& p, int64_t producer_id, int16_t producer_epoch, bool commit)
+{
+    RecordTxn outcome = commit ? RecordTxn::Committed : RecordTxn::Aborted;
+    auto open = p.open_txns.find(producer_id);
+    if (open != p.open_txns.end())
+    {
+        for (int64_t o = std::max(open->second, p.log_start_offset); o < p.high_watermark; ++o)
+        {
+            LogRecord* r = p.at(o);
+            if (r && r->producer_id == producer_id && r->txn == RecordTxn::Open) r->txn = outcome;
+        }
+        p.open_txns.erase(open);
+    }
+    LogRecord marker;
+    marker.timestamp = now_ms();
+    marker.producer_id = producer_id;
+    marker.producer_epoch = producer_epoch;
+    marker.transactional = true;
+    marker.txn = outcome;
+    marker.control = commit ? ControlKind::Commit : ControlKind::Abort;
+    append(p, std::move(marker));
+}
+
 void Cluster::end_transaction(TransactionState& txn, bool commit)
 {
     txn.state = commit ? TxnState::PrepareCommit : TxnState::PrepareAbort;
-    RecordTxn outcome = commit ? RecordTxn::Committed : RecordTxn::Aborted;
     for (const TopicPartition& tp : txn.partitions)
-    {
-        Partition* p = find_partition(tp);
-        if (!p) continue;
-        auto open = p->open_txns.find(txn.producer_id);
-        if (open != p->open_txns.end())
-        {
-            for (int64_t o = std::max(open->second, p->log_start_offset); o < p->high_watermark; ++o)
-            {
-                LogRecord* r = p->at(o);
-                if (r && r->producer_id == txn.producer_id && r->txn == RecordTxn::Open) r->txn = outcome;
-            }
-            p->open_txns.erase(open);
-        }
-        LogRecord marker;
-        marker.timestamp = now_ms();
-        marker.producer_id = txn.producer_id;
-        marker.producer_epoch = txn.producer_epoch;
-        marker.transactional = true;
-        marker.txn = outcome;
-        marker.control = commit ? ControlKind::Commit : ControlKind::Abort;
-        append(*p, std::move(marker));
-    }
+        if (Partition* p = find_partition(tp)) write_marker(*p, txn.producer_id, txn.producer_epoch, commit);
     if (commit)
     {
         for (const auto& per_group : txn.offsets)

@@ -168,8 +168,6 @@ struct Broker {
 
 /// A consumer group's state as a describe reports it.
 enum class GroupState { Empty, PreparingRebalance, CompletingRebalance, Stable, Dead };
-/// "Empty", "PreparingRebalance", "CompletingRebalance", "Stable", "Dead" (consumer.cpp).
-const char* group_state_name(GroupState state);
 
 /// One member of a consumer group (a subscribed consumer that joined at its poll).
 struct GroupMember {
@@ -200,8 +198,6 @@ struct Group {
 enum class TxnState {
     Empty, Ongoing, PrepareCommit, PrepareAbort, CompleteCommit, CompleteAbort, Dead, PrepareEpochFence
 };
-/// "Empty", "Ongoing", "PrepareCommit", ...
-const char* txn_state_name(TxnState state);
 
 struct TransactionState {
     std::string transactional_id;
@@ -344,6 +340,9 @@ public:
     /// Records offsets sent to the transaction for a group; the transaction becomes Ongoing.
     void add_offsets_to_transaction(TransactionState& txn, const std::string& group_id,
                                     const std::vector<std::pair<TopicPartition, OffsetAndMetadata>>& offsets);
+    /// Writes a commit or abort marker for a producer on the partition: its open records there become Committed /
+    /// Aborted and its open transaction there closes. Notifies `changed`.
+    void write_marker(Partition& partition, int64_t producer_id, int16_t producer_epoch, bool commit);
     /// Ends the transaction. Commit: its records become Committed and its offsets the groups' committed
     /// offsets. Abort: its records become Aborted and its offsets are dropped. Either way a control marker is
     /// appended to each of its partitions, the partitions' open transactions of the producer close, and the

@@ -94,6 +94,36 @@ bool parse_iso_duration_ms(const std::string& text, int64_t* ms)
     return true;
 }
 
+// ---------------------------------------------------------------------------------------------- messages
+
+std::string lower(std::string s)
+{
+    for (auto& ch : s) ch = static_cast<char>(std::tolower(static_cast<unsigned char>(ch)));
+    return s;
+}
+
+std::string partition_name(const TopicPartition& tp) { return tp.topic + "-" + std::to_string(tp.partition); }
+
+std::string partition_names(const std::vector<TopicPartition>& tps)
+{
+    std::string s = "[";
+    for (size_t i = 0; i < tps.size(); ++i) s += (i ? ", " : "") + partition_name(tps[i]);
+    return s + "]";
+}
+
+Error* no_current_assignment(const TopicPartition& tp)
+{
+    return make_error(code::ILLEGAL_STATE, "No current assignment for partition " + partition_name(tp));
+}
+
+Error* no_offset_error(const std::vector<TopicPartition>& partitions)
+{
+    auto view = std::make_shared<ErrorView>(ViewKind::ConsumerNoOffsetForPartition);
+    view->partitions = partitions;
+    return make_view_error(consumer_code::NO_OFFSET_FOR_PARTITION,
+                           "Undefined offset with no reset policy for partitions: " + partition_names(partitions), view);
+}
+
 // ---------------------------------------------------------------------------------------------- records
 
 void ConsumerRecord::bind_bytes()
@@ -200,9 +230,11 @@ Error* Consumer::run_listener(listener_fn fn, void* self, const std::vector<Topi
 
 void Consumer::keep_failure(Error* e)
 {
-    std::lock_guard<std::mutex> lock(kept_mutex_);
-    if (kept_failure_) delete e;
-    else kept_failure_ = e;
+    {
+        std::lock_guard<std::mutex> lock(kept_mutex_);
+        if (!kept_failure_) std::swap(kept_failure_, e);
+    }
+    delete e;   // a later failure is dropped outside the lock: a managed exception's release may run
 }
 
 void Consumer::post_commit_completion(const OffsetCommitCallback& cb,
@@ -270,19 +302,6 @@ bool Consumer::take_wakeup(void** err)
 }
 
 // ---------------------------------------------------------------------------------------------- groups
-
-const char* group_state_name(GroupState state)
-{
-    switch (state)
-    {
-    case GroupState::Empty: return "Empty";
-    case GroupState::PreparingRebalance: return "PreparingRebalance";
-    case GroupState::CompletingRebalance: return "CompletingRebalance";
-    case GroupState::Stable: return "Stable";
-    case GroupState::Dead: return "Dead";
-    }
-    return "Unknown";
-}
 
 namespace {
 
@@ -371,12 +390,6 @@ struct Settings {
     int32_t session_timeout_ms = 45000;
     int64_t default_api_timeout_ms = 60000;
 };
-
-std::string lower(std::string s)
-{
-    for (auto& ch : s) ch = static_cast<char>(std::tolower(static_cast<unsigned char>(ch)));
-    return s;
-}
 
 std::string trim(const std::string& s)
 {
@@ -479,20 +492,6 @@ Error* parse_settings(const ConsumerConfig& c, Settings& s)
         s.client_id = "consumer-" + (has_group ? *s.group_id + "-" : std::string()) +
                       std::to_string(client_sequence++);
     return nullptr;
-}
-
-std::string partition_name(const TopicPartition& tp) { return tp.topic + "-" + std::to_string(tp.partition); }
-
-std::string partition_names(const std::vector<TopicPartition>& tps)
-{
-    std::string s = "[";
-    for (size_t i = 0; i < tps.size(); ++i) s += (i ? ", " : "") + partition_name(tps[i]);
-    return s + "]";
-}
-
-Error* no_current_assignment(const TopicPartition& tp)
-{
-    return make_error(code::ILLEGAL_STATE, "No current assignment for partition " + partition_name(tp));
 }
 
 constexpr const char* k_group_id_required =
@@ -1062,15 +1061,6 @@ private:
         case ResetPolicy::ByDuration: return offset_for_time(p, now_ms() - s_.reset_duration_ms);
         default: return visible_end(p);
         }
-    }
-
-    static Error* no_offset_error(const std::vector<TopicPartition>& partitions)
-    {
-        auto view = std::make_shared<ErrorView>(ViewKind::ConsumerNoOffsetForPartition);
-        view->partitions = partitions;
-        return make_view_error(consumer_code::NO_OFFSET_FOR_PARTITION,
-                               "Undefined offset with no reset policy for partitions: " + partition_names(partitions),
-                               view);
     }
 
     Error* offsets_timeout(std::optional<int64_t> timeout_ms) const

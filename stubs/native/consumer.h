@@ -25,6 +25,20 @@ constexpr int32_t REBALANCE_IN_PROGRESS = 27;
 /// milliseconds; false when the text is no such duration.
 bool parse_iso_duration_ms(const std::string& text, int64_t* ms);
 
+// ---------------------------------------------------------------------------------------------- messages
+// Shared by the consumer and the mock consumer (consumer.cpp).
+
+/// An ASCII lower-case copy.
+std::string lower(std::string s);
+/// "<topic>-<partition>".
+std::string partition_name(const TopicPartition& tp);
+/// "[t-0, t-1]".
+std::string partition_names(const std::vector<TopicPartition>& tps);
+/// ILLEGAL_STATE: "No current assignment for partition <tp>".
+Error* no_current_assignment(const TopicPartition& tp);
+/// NO_OFFSET_FOR_PARTITION, with a ConsumerNoOffsetForPartition view of the partitions.
+Error* no_offset_error(const std::vector<TopicPartition>& partitions);
+
 // ---------------------------------------------------------------------------------------------- callback shapes
 
 /// Callback shapes of NativeMethods.cs / CompletionThread.cs (all cdecl).

@@ -263,12 +263,6 @@ void CallbackQueue::shutdown()
     }
 }
 
-bool CallbackQueue::is_shut_down()
-{
-    std::lock_guard<std::mutex> lock(mutex_);
-    return shut_down_;
-}
-
 // ---------------------------------------------------------------------------------------------- futures
 
 Future::~Future()

@@ -131,9 +131,6 @@ struct MetricValue {
     int64_t l = 0;
     int32_t i = 0;
     double d = 0;
-    static MetricValue of_string(std::string v) { MetricValue m; m.kind = 1; m.s = std::move(v); return m; }
-    static MetricValue of_long(int64_t v) { MetricValue m; m.kind = 2; m.l = v; return m; }
-    static MetricValue of_int(int32_t v) { MetricValue m; m.kind = 3; m.i = v; return m; }
     static MetricValue of_double(double v) { MetricValue m; m.kind = 4; m.d = v; return m; }
 };
 
@@ -304,7 +301,6 @@ public:
     /// Drops queued callbacks and stops notifying; when it returns no notify is still running.
     /// Call from the client's Destroy (not from inside a notify).
     void shutdown();
-    bool is_shut_down();
 
 private:
     std::mutex mutex_;

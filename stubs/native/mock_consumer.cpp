@@ -10,7 +10,6 @@
 #include "consumer.h"
 
 #include <algorithm>
-#include <cctype>
 #include <limits>
 #include <regex>
 
@@ -22,34 +21,6 @@ namespace {
 
 constexpr const char* k_closed = "This consumer has already been closed.";
 constexpr const char* k_mutually_exclusive = "Subscription to topics, partitions and pattern are mutually exclusive";
-
-std::string partition_name(const TopicPartition& tp) { return tp.topic + "-" + std::to_string(tp.partition); }
-
-std::string partition_names(const std::vector<TopicPartition>& tps)
-{
-    std::string s = "[";
-    for (size_t i = 0; i < tps.size(); ++i) s += (i ? ", " : "") + partition_name(tps[i]);
-    return s + "]";
-}
-
-Error* no_current_assignment(const TopicPartition& tp)
-{
-    return make_error(code::ILLEGAL_STATE, "No current assignment for partition " + partition_name(tp));
-}
-
-Error* no_offset_error(const std::vector<TopicPartition>& partitions)
-{
-    auto view = std::make_shared<ErrorView>(ViewKind::ConsumerNoOffsetForPartition);
-    view->partitions = partitions;
-    return make_view_error(consumer_code::NO_OFFSET_FOR_PARTITION,
-                           "Undefined offset with no reset policy for partitions: " + partition_names(partitions), view);
-}
-
-std::string lower(std::string s)
-{
-    for (auto& ch : s) ch = static_cast<char>(std::tolower(static_cast<unsigned char>(ch)));
-    return s;
-}
 
 /// The auto offset reset strategies of MockConsumer_new.
 enum class Reset { Earliest, Latest, None, ByDuration };
@@ -567,18 +538,22 @@ public:
     /// Stores the error (owned; NULL clears) for the next poll.
     void set_poll_error(Error* e)
     {
-        std::lock_guard<std::mutex> lock(mutex_);
-        delete poll_error_;
-        poll_error_ = e;
+        {
+            std::lock_guard<std::mutex> lock(mutex_);
+            std::swap(poll_error_, e);
+        }
+        delete e;   // the previous one, outside the lock: a managed exception's release may run
     }
 
     /// Stores the error (owned; NULL clears) for the next commit (CommitSync) or offsets request
     /// (BeginningOffsets, EndOffsets).
     void set_offsets_error(Error* e)
     {
-        std::lock_guard<std::mutex> lock(mutex_);
-        delete offsets_error_;
-        offsets_error_ = e;
+        {
+            std::lock_guard<std::mutex> lock(mutex_);
+            std::swap(offsets_error_, e);
+        }
+        delete e;   // the previous one, outside the lock: a managed exception's release may run
     }
 
     void schedule_nop_poll_task()

@@ -35,13 +35,6 @@ struct MockPending {
     std::shared_ptr<Future> future;
 };
 
-/// Fires once every record sent up to `upto` was delivered and its callback answered, or at the deadline.
-struct MockWaiter {
-    int64_t upto = 0;
-    int64_t deadline = -1;           // steady ms; -1 = none
-    std::function<void(bool timed_out)> fire;
-};
-
 /// Owned map char* -> map(TopicPartition -> OffsetAndMetadata) (MapDestroy frees the nested maps).
 Map* new_group_offsets_map(const GroupOffsets& offsets)
 {
@@ -106,8 +99,10 @@ private:
     void end_transaction_cb(bool commit, void_cb cb, void* opaque);
     /// Registers a waiter for the records sent up to `upto`; fires it at once if they are all answered.
     void when_answered(int64_t upto, int64_t deadline, std::function<void(bool)> fire);
-    std::vector<std::pair<MockWaiter, bool>> take_ready_waiters_locked(int64_t now);
-    static void fire_all(std::vector<std::pair<MockWaiter, bool>>& ready);
+    std::vector<std::pair<Waiter, bool>> take_ready_waiters_locked(int64_t now)
+    {
+        return take_ready_waiters(waiters_, unanswered_, now);
+    }
     void run_timer();
 
     const bool auto_complete_;
@@ -117,7 +112,7 @@ private:
     std::vector<ProducerRecordData> history_;
     int64_t last_seq_ = 0;
     std::set<int64_t> unanswered_;            // sent, callback not answered yet
-    std::vector<MockWaiter> waiters_;
+    std::vector<Waiter> waiters_;
     std::map<TopicPartition, int64_t> next_offset_;
     std::unique_ptr<Error> errors_[OpCount];
     bool closed_ = false;
@@ -197,15 +192,20 @@ void MockProducer::complete(MockPending& p, Error* e)
 bool MockProducer::complete_next(Error* e)
 {
     MockPending p;
+    bool none;
     {
         std::lock_guard<std::mutex> lock(mu_);
-        if (pending_.empty())
+        none = pending_.empty();
+        if (!none)
         {
-            delete e;
-            return false;
+            p = std::move(pending_.front());
+            pending_.pop_front();
         }
-        p = std::move(pending_.front());
-        pending_.pop_front();
+    }
+    if (none)
+    {
+        delete e;   // outside the lock: a managed exception's release may run
+        return false;
     }
     complete(p, e);
     return true;
@@ -228,7 +228,7 @@ void MockProducer::set_callback_result(int64_t callback_id, Error* result_err, v
 {
     // A callback's own failure is the callback's business; the record's outcome stands.
     delete result_err;
-    std::vector<std::pair<MockWaiter, bool>> ready;
+    std::vector<std::pair<Waiter, bool>> ready;
     {
         std::lock_guard<std::mutex> lock(mu_);
         if (unanswered_.erase(callback_id) == 0)
@@ -242,36 +242,12 @@ void MockProducer::set_callback_result(int64_t callback_id, Error* result_err, v
     fire_all(ready);
 }
 
-std::vector<std::pair<MockWaiter, bool>> MockProducer::take_ready_waiters_locked(int64_t now)
-{
-    std::vector<std::pair<MockWaiter, bool>> ready;
-    for (auto it = waiters_.begin(); it != waiters_.end();)
-    {
-        bool answered = unanswered_.empty() || *unanswered_.begin() > it->upto;
-        if (answered || (it->deadline >= 0 && now >= it->deadline))
-        {
-            ready.emplace_back(std::move(*it), !answered);
-            it = waiters_.erase(it);
-        }
-        else
-        {
-            ++it;
-        }
-    }
-    return ready;
-}
-
-void MockProducer::fire_all(std::vector<std::pair<MockWaiter, bool>>& ready)
-{
-    for (auto& entry : ready) entry.first.fire(entry.second);
-}
-
 void MockProducer::when_answered(int64_t upto, int64_t deadline, std::function<void(bool)> fire)
 {
-    std::vector<std::pair<MockWaiter, bool>> ready;
+    std::vector<std::pair<Waiter, bool>> ready;
     {
         std::lock_guard<std::mutex> lock(mu_);
-        waiters_.push_back(MockWaiter{upto, deadline, std::move(fire)});
+        waiters_.push_back(Waiter{upto, deadline, std::move(fire)});
         ready = take_ready_waiters_locked(steady_ms());
         if (deadline >= 0 && !waiters_.empty())
         {
@@ -348,14 +324,16 @@ MetricsView* MockProducer::metrics(void**) { return new MetricsView(); }
 
 void MockProducer::close_cb(std::optional<int64_t> timeout_ms, void_cb cb, void* opaque)
 {
+    bool again;
     {
         std::lock_guard<std::mutex> lock(mu_);
-        if (closed_)
-        {
-            post_void(cb, nullptr, opaque);
-            return;
-        }
+        again = closed_;
         closed_ = true;
+    }
+    if (again)
+    {
+        post_void(cb, nullptr, opaque);   // with no lock held
+        return;
     }
     if (timeout_ms && *timeout_ms <= 0)
     {
@@ -386,7 +364,7 @@ List* MockProducer::history()
 void MockProducer::clear()
 {
     std::deque<MockPending> dropped;
-    std::vector<std::pair<MockWaiter, bool>> ready;
+    std::vector<std::pair<Waiter, bool>> ready;
     {
         std::lock_guard<std::mutex> lock(mu_);
         history_.clear();

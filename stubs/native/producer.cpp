@@ -128,6 +128,31 @@ void Producer::abort_transaction_cb(void_cb cb, void* opaque)
     post_void(cb, e, opaque);
 }
 
+std::vector<std::pair<Waiter, bool>> take_ready_waiters(std::vector<Waiter>& waiters,
+                                                        const std::set<int64_t>& unanswered, int64_t now)
+{
+    std::vector<std::pair<Waiter, bool>> ready;
+    for (auto it = waiters.begin(); it != waiters.end();)
+    {
+        bool answered = unanswered.empty() || *unanswered.begin() > it->upto;
+        if (answered || (it->deadline >= 0 && now >= it->deadline))
+        {
+            ready.emplace_back(std::move(*it), !answered);
+            it = waiters.erase(it);
+        }
+        else
+        {
+            ++it;
+        }
+    }
+    return ready;
+}
+
+void fire_all(std::vector<std::pair<Waiter, bool>>& ready)
+{
+    for (auto& entry : ready) entry.first.fire(entry.second);
+}
+
 // ---------------------------------------------------------------------------------------------- KafkaProducer
 
 namespace {
@@ -197,13 +222,6 @@ struct Pending {
     std::shared_ptr<Future> future;
 };
 
-/// Fires once every record up to `upto` was delivered and answered, or at the deadline.
-struct Waiter {
-    int64_t upto = 0;
-    int64_t deadline = -1;           // steady ms; -1 = none
-    std::function<void(bool timed_out)> fire;
-};
-
 struct Counters {
     int64_t sent = 0, errors = 0, bytes = 0;
 };
@@ -237,11 +255,9 @@ private:
     /// Registers a waiter for the records sent so far (asking for them to be sent now); fires it at once if
     /// nothing is outstanding.
     void when_delivered(int64_t deadline, std::function<void(bool)> fire);
-    std::vector<std::pair<Waiter, bool>> take_ready_waiters_locked(int64_t now);
-    static void fire_all(std::vector<std::pair<Waiter, bool>>& ready);
-    bool answered_locked(int64_t upto) const
+    std::vector<std::pair<Waiter, bool>> take_ready_waiters_locked(int64_t now)
     {
-        return unreplied_.empty() || *unreplied_.begin() > upto;
+        return take_ready_waiters(waiters_, unreplied_, now);
     }
     void finish_close(void_cb cb, void* opaque);
     /// An error for a transactional call in the wrong state (NULL when allowed).
@@ -474,30 +490,6 @@ void KafkaProducer::fail_records(std::deque<Pending>& records, const Error& erro
     }
 }
 
-std::vector<std::pair<Waiter, bool>> KafkaProducer::take_ready_waiters_locked(int64_t now)
-{
-    std::vector<std::pair<Waiter, bool>> ready;
-    for (auto it = waiters_.begin(); it != waiters_.end();)
-    {
-        bool answered = answered_locked(it->upto);
-        if (answered || (it->deadline >= 0 && now >= it->deadline))
-        {
-            ready.emplace_back(std::move(*it), !answered);
-            it = waiters_.erase(it);
-        }
-        else
-        {
-            ++it;
-        }
-    }
-    return ready;
-}
-
-void KafkaProducer::fire_all(std::vector<std::pair<Waiter, bool>>& ready)
-{
-    for (auto& entry : ready) entry.first.fire(entry.second);
-}
-
 void KafkaProducer::when_delivered(int64_t deadline, std::function<void(bool)> fire)
 {
     std::vector<std::pair<Waiter, bool>> ready;
@@ -675,17 +667,19 @@ MetricsView* KafkaProducer::metrics(void**)
 
 void KafkaProducer::close_cb(std::optional<int64_t> timeout_ms, void_cb cb, void* opaque)
 {
+    bool again;
     {
         std::lock_guard<std::mutex> lock(mu_);
-        if (close_requested_)
-        {
-            // Closed already (or closing): nothing more to wait for here.
-            post_void(cb, nullptr, opaque);
-            return;
-        }
+        again = close_requested_;
         close_requested_ = true;
         closing_ = true;
         wake_.notify_all();
+    }
+    if (again)
+    {
+        // Closed already (or closing): nothing more to wait for here (posted with no lock held).
+        post_void(cb, nullptr, opaque);
+        return;
     }
     if (timeout_ms && *timeout_ms <= 0)
     {

@@ -50,6 +50,20 @@ struct DeliveryCallback {
     delivery_fn fn = nullptr;
 };
 
+/// A flush, commit, abort or close waiting for its records: fires once every record sent up to `upto` was delivered
+/// and its delivery callback answered, or at the deadline (KafkaProducer and the mock producer).
+struct Waiter {
+    int64_t upto = 0;
+    int64_t deadline = -1;           // steady ms; -1 = none
+    std::function<void(bool timed_out)> fire;
+};
+/// Takes out of `waiters` those that are ready at `now`, each with whether it timed out: all of its records are
+/// answered when no id up to its `upto` is still in `unanswered`. Call with the owner's lock held.
+std::vector<std::pair<Waiter, bool>> take_ready_waiters(std::vector<Waiter>& waiters,
+                                                        const std::set<int64_t>& unanswered, int64_t now);
+/// Fires them (call with no lock held).
+void fire_all(std::vector<std::pair<Waiter, bool>>& ready);
+
 /// The producer view. Operations with a `void** err` report failures there (set_error); the `..._cb` forms
 /// report exactly once through their callback, posted to `queue` (run by ProducerExecuteCallbacks). No lock may
 /// be held while posting. After the owner's Destroy: queue->shutdown(), so nothing is called any more.

@@ -57,8 +57,6 @@ namespace Confluent.Kafka.Admin
             _native = native;
         }
 
-        internal SafeAdminResultHandle Native => _native;
-
         /// <summary>
         ///     A map from entities to futures which can be used to check the
         ///     individual alter statuses.

@@ -46,8 +46,6 @@ public sealed class AsyncDescribeConsumerGroupsResult
         _native = native;
     }
 
-    internal SafeAdminResultHandle Native => _native;
-
     /// <summary>
     /// Return a map from group names to futures which can be used to obtain the description of each group.
     /// </summary>

@@ -28,8 +28,6 @@ public sealed class AsyncDescribeLogDirsResult
         _native = native;
     }
 
-    internal SafeAdminResultHandle Native => _native;
-
     /// <summary>
     /// Return a map from broker id to a future which yields that broker's log directories, keyed
     /// by directory path.

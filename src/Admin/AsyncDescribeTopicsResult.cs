@@ -35,8 +35,6 @@ public sealed class AsyncDescribeTopicsResult
         _native = native;
     }
 
-    internal SafeAdminResultHandle Native => _native;
-
     /// <summary>
     /// Return a map of topic IDs to futures which can be used to obtain the description of each
     /// topic, if the request used topic IDs. Otherwise return null.

@@ -24,8 +24,6 @@ namespace Confluent.Kafka.Admin
             _native = native;
         }
 
-        internal SafeAdminResultHandle Native => _native;
-
         /// <summary>
         ///     Returns the future which can be used to check whether the
         ///     request completed successfully.

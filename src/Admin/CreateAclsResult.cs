@@ -26,8 +26,6 @@ namespace Confluent.Kafka.Admin
             _native = native;
         }
 
-        internal SafeAdminResultHandle Native => _native;
-
         /// <summary>
         /// A map from ACL bindings to futures which can be used to check the status of the
         /// creation of each binding.

@@ -20,8 +20,6 @@ namespace Confluent.Kafka.Admin
             _native = native;
         }
 
-        internal SafeAdminResultHandle Native => _native;
-
         /// <summary>
         /// Returns a future which yields the created token.
         /// </summary>

@@ -18,8 +18,6 @@ namespace Confluent.Kafka.Admin
             _native = native;
         }
 
-        internal SafeAdminResultHandle Native => _native;
-
         /// <summary>
         /// Returns a future which yields the finalized and supported features.
         /// </summary>

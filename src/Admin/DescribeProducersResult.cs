@@ -30,8 +30,6 @@ public sealed class DescribeProducersResult
         _native = native;
     }
 
-    internal SafeAdminResultHandle Native => _native;
-
     /// <summary>
     /// Return the future which yields the active producers of the given partition.
     /// </summary>

@@ -28,8 +28,6 @@ public sealed class DescribeReplicaLogDirsResult
         _native = native;
     }
 
-    internal SafeAdminResultHandle Native => _native;
-
     /// <summary>
     /// Return a map from replica to a future which yields the log directories of that replica.
     /// </summary>

@@ -26,9 +26,6 @@ namespace Confluent.Kafka.Admin
             _native = native;
         }
 
-        internal SafeAdminResultHandle Native
-            => _native;
-
         /// <returns> The future for a specific transactional id. </returns>
         public KafkaFuture<TransactionDescription> Description(string transactionalId)
         {

@@ -18,9 +18,6 @@ namespace Confluent.Kafka.Admin
             _native = native;
         }
 
-        internal SafeAdminResultHandle Native
-            => _native;
-
         /// <returns> A future to the map from user name to the user's SCRAM credential description. </returns>
         public KafkaFuture<IReadOnlyDictionary<string, UserScramCredentialsDescription>> All()
             => SyncAdminFutures.Of(NativeAdminClient.DescribeUserScramCredentialsAll(_native, AdminFlavour.Sync));

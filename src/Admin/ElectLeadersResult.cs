@@ -24,9 +24,6 @@ namespace Confluent.Kafka.Admin
             _native = native;
         }
 
-        internal SafeAdminResultHandle Native
-            => _native;
-
         /// <summary>
         /// Get a future for the topic partitions for which a leader election was attempted.
         /// </summary>

@@ -21,9 +21,6 @@ namespace Confluent.Kafka.Admin
             _native = native;
         }
 
-        internal SafeAdminResultHandle Native
-            => _native;
-
         /// <summary>
         /// Returns a future which yields expiry timestamp.
         /// </summary>

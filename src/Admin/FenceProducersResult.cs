@@ -23,9 +23,6 @@ namespace Confluent.Kafka.Admin
             _native = native;
         }
 
-        internal SafeAdminResultHandle Native
-            => _native;
-
         /// <remarks>
         /// Upon success, the epoch of the transactional id was bumped and any active transactions
         /// were aborted.

@@ -21,14 +21,6 @@ namespace Confluent.Kafka.Admin
         private readonly IReadOnlyDictionary<string, KafkaFuture<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>> _futures;
         private readonly SafeAdminResultHandle _native;
 
-        internal ListConsumerGroupOffsetsResult(
-            IReadOnlyDictionary<string, KafkaFuture<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>> futures)
-        {
-            // This constructor rejects null but never sets _native, so Native is always null on
-            // this path.
-            _futures = futures ?? throw new ArgumentNullException(nameof(futures));
-        }
-
         private ListConsumerGroupOffsetsResult(
             IReadOnlyDictionary<string, KafkaFuture<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>> futures,
             SafeAdminResultHandle native)
@@ -36,8 +28,6 @@ namespace Confluent.Kafka.Admin
             _futures = futures;
             _native = native;
         }
-
-        internal SafeAdminResultHandle Native { get { return _native; } }
 
         /// <summary>
         /// Return a future which yields a map of topic partitions to OffsetAndMetadata objects.

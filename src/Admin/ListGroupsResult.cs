@@ -36,8 +36,6 @@ namespace Confluent.Kafka.Admin
             _native = native;
         }
 
-        internal SafeAdminResultHandle Native { get { return _native; } }
-
         /// <summary>
         /// Maps the tuple fields straight through without null checks.
         /// </summary>

@@ -62,8 +62,6 @@ namespace Confluent.Kafka.Admin
             _native = native;
         }
 
-        internal SafeAdminResultHandle Native { get { return _native; } }
-
         /// <summary>
         /// Return the future for the given TopicPartition
         /// <para>

@@ -25,8 +25,6 @@ namespace Confluent.Kafka.Admin
             _native = native;
         }
 
-        internal SafeAdminResultHandle Native { get { return _native; } }
-
         /// <summary>
         /// Callers receive every partition's reassignment together, or none if that single future
         /// fails.

@@ -14,6 +14,9 @@ namespace Confluent.Kafka.Admin
     {
         private readonly KafkaFuture<IReadOnlyDictionary<string, TopicListing>> _future;
 
+        // Keeps the native result alive while this instance is reachable.
+        private readonly SafeAdminResultHandle _native;
+
         /// <summary>
         ///     Initializes a new instance of the <see cref="ListTopicsResult"/> class.
         /// </summary>
@@ -22,11 +25,8 @@ namespace Confluent.Kafka.Admin
         internal ListTopicsResult(KafkaFuture<IReadOnlyDictionary<string, TopicListing>> future, SafeAdminResultHandle native = null)
         {
             _future = future;
-            // Native is null when the caller omits it, so readers of Native must allow for null.
-            Native = native;
+            _native = native;
         }
-
-        internal SafeAdminResultHandle Native { get; }
 
         /// <summary>
         ///  Gets a future which yields a map of topic names to listings.

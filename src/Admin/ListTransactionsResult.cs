@@ -30,8 +30,6 @@ namespace Confluent.Kafka.Admin
             this._native = native;
         }
 
-        internal SafeAdminResultHandle Native { get { return _native; } }
-
         /// <summary>
         ///     Returns a future which yields a collection of TransactionListing objects.
         /// </summary>

@@ -23,8 +23,6 @@ public sealed class RemoveMembersFromConsumerGroupResult
         _removeAll = removeAll;
     }
 
-    internal SafeAdminResultHandle Native => _native;
-
     /// <summary>
     /// Return a future which indicates whether the given member was removed.
     /// </summary>

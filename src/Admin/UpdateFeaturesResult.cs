@@ -25,8 +25,6 @@ namespace Confluent.Kafka.Admin
             _native = native;
         }
 
-        internal SafeAdminResultHandle Native => _native;
-
         /// <summary>
         /// A map from feature names to futures which can be used to check the status of the
         /// update of each feature.

@@ -66,7 +66,7 @@ namespace Confluent.Kafka.Internal
         {
             if (topic == IntPtr.Zero) return;
             IntPtr error2 = IntPtr.Zero;
-            NativeMethods.NewTopicDestroy(topic, ref error2);
+            NativeMethods.NewTopicDestroy(topic, out error2);
             ReleaseError(error2);
         }
 
@@ -110,10 +110,10 @@ namespace Confluent.Kafka.Internal
             switch (setter)
             {
                 case "TimeoutMs":
-                    NativeMethods.ListTopicsOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), ref outErr);
+                    NativeMethods.ListTopicsOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), out outErr);
                     return;
                 case "ListInternal":
-                    NativeMethods.ListTopicsOptionsSetListInternal(native, options.ShouldListInternal() ? (sbyte)1 : (sbyte)0, ref outErr);
+                    NativeMethods.ListTopicsOptionsSetListInternal(native, options.ShouldListInternal() ? (sbyte)1 : (sbyte)0, out outErr);
                     return;
                 default:
                     throw new System.InvalidOperationException("ListTopicsOptions has no C setter for " + setter + ".");
@@ -148,13 +148,13 @@ namespace Confluent.Kafka.Internal
             switch (setter)
             {
                 case "TimeoutMs":
-                    NativeMethods.DescribeClusterOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), ref outErr);
+                    NativeMethods.DescribeClusterOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), out outErr);
                     return;
                 case "IncludeAuthorizedOperations":
-                    NativeMethods.DescribeClusterOptionsSetIncludeAuthorizedOperations(native, options.IncludeAuthorizedOperations() ? (sbyte)1 : (sbyte)0, ref outErr);
+                    NativeMethods.DescribeClusterOptionsSetIncludeAuthorizedOperations(native, options.IncludeAuthorizedOperations() ? (sbyte)1 : (sbyte)0, out outErr);
                     return;
                 case "IncludeFencedBrokers":
-                    NativeMethods.DescribeClusterOptionsSetIncludeFencedBrokers(native, options.IncludeFencedBrokers() ? (sbyte)1 : (sbyte)0, ref outErr);
+                    NativeMethods.DescribeClusterOptionsSetIncludeFencedBrokers(native, options.IncludeFencedBrokers() ? (sbyte)1 : (sbyte)0, out outErr);
                     return;
                 default:
                     throw new System.InvalidOperationException("DescribeClusterOptions has no C setter for " + setter + ".");
@@ -220,10 +220,10 @@ namespace Confluent.Kafka.Internal
             switch (setter)
             {
                 case "TimeoutMs":
-                    NativeMethods.DeleteTopicsOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), ref outErr);
+                    NativeMethods.DeleteTopicsOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), out outErr);
                     return;
                 case "RetryOnQuotaViolation":
-                    NativeMethods.DeleteTopicsOptionsSetRetryOnQuotaViolation(native, options.ShouldRetryOnQuotaViolation() ? (sbyte)1 : (sbyte)0, ref outErr);
+                    NativeMethods.DeleteTopicsOptionsSetRetryOnQuotaViolation(native, options.ShouldRetryOnQuotaViolation() ? (sbyte)1 : (sbyte)0, out outErr);
                     return;
                 default:
                     throw new System.InvalidOperationException("DeleteTopicsOptions has no C setter for " + setter + ".");
@@ -279,13 +279,13 @@ namespace Confluent.Kafka.Internal
             switch (setter)
             {
                 case "TimeoutMs":
-                    NativeMethods.DescribeTopicsOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), ref outErr);
+                    NativeMethods.DescribeTopicsOptionsSetTimeoutMs(native, ToNativeTimeoutMs(options.TimeoutMs()), out outErr);
                     return;
                 case "IncludeAuthorizedOperations":
-                    NativeMethods.DescribeTopicsOptionsSetIncludeAuthorizedOperations(native, options.IncludeAuthorizedOperations() ? (sbyte)1 : (sbyte)0, ref outErr);
+                    NativeMethods.DescribeTopicsOptionsSetIncludeAuthorizedOperations(native, options.IncludeAuthorizedOperations() ? (sbyte)1 : (sbyte)0, out outErr);
                     return;
                 case "PartitionSizeLimitPerResponse":
-                    NativeMethods.DescribeTopicsOptionsSetPartitionSizeLimitPerResponse(native, options.PartitionSizeLimitPerResponse(), ref outErr);
+                    NativeMethods.DescribeTopicsOptionsSetPartitionSizeLimitPerResponse(native, options.PartitionSizeLimitPerResponse(), out outErr);
                     return;
                 default:
                     throw new System.InvalidOperationException("DescribeTopicsOptions has no C setter for " + setter + ".");
@@ -329,7 +329,7 @@ namespace Confluent.Kafka.Internal
                     // ones already taken.
                     list = NewTopicNameList(names.TopicNames(), nameof(topics), pins);
                     var error2 = IntPtr.Zero;
-                    IntPtr collection = NativeMethods.TopicCollectionOfTopicNames(list, ref error2);
+                    IntPtr collection = NativeMethods.TopicCollectionOfTopicNames(list, out error2);
                     KafkaException.ThrowIfFfiFailed(ref error2);
                     return collection;
                 }
@@ -350,13 +350,13 @@ namespace Confluent.Kafka.Internal
                         var error2 = IntPtr.Zero;
                         // The signed halves are reinterpreted bit for bit, not range-checked. For
                         // example, -1 becomes 18446744073709551615.
-                        uuids[index++] = NativeMethods.UuidNew((ulong)id.GetMostSignificantBits(), (ulong)id.GetLeastSignificantBits(), ref error2);
+                        uuids[index++] = NativeMethods.UuidNew((ulong)id.GetMostSignificantBits(), (ulong)id.GetLeastSignificantBits(), out error2);
                         KafkaException.ThrowIfFfiFailed(ref error2);
                     }
 
                     list = NewList(uuids);
                     var error = IntPtr.Zero;
-                    IntPtr collection = NativeMethods.TopicCollectionOfTopicIds(list, ref error);
+                    IntPtr collection = NativeMethods.TopicCollectionOfTopicIds(list, out error);
                     KafkaException.ThrowIfFfiFailed(ref error);
                     return collection;
                 }
@@ -402,7 +402,7 @@ namespace Confluent.Kafka.Internal
             if (collection != IntPtr.Zero)
             {
                 var error = IntPtr.Zero;
-                NativeMethods.TopicCollectionDestroy(collection, ref error);
+                NativeMethods.TopicCollectionDestroy(collection, out error);
                 ReleaseError(error);
             }
         }
@@ -412,7 +412,7 @@ namespace Confluent.Kafka.Internal
             if (uuid != IntPtr.Zero)
             {
                 var error = IntPtr.Zero;
-                NativeMethods.UuidDestroy(uuid, ref error);
+                NativeMethods.UuidDestroy(uuid, out error);
                 ReleaseError(error);
             }
         }

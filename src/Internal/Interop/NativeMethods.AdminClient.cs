@@ -203,10 +203,10 @@ namespace Confluent.Kafka.Internal.Interop
         internal static extern IntPtr DeleteTopicsOptionsNew(ref IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_DeleteTopicsOptions_setRetryOnQuotaViolation_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void DeleteTopicsOptionsSetRetryOnQuotaViolation(IntPtr options, sbyte retryOnQuotaViolation, ref IntPtr outErr);
+        internal static extern void DeleteTopicsOptionsSetRetryOnQuotaViolation(IntPtr options, sbyte retryOnQuotaViolation, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_DeleteTopicsOptions_setTimeoutMs_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void DeleteTopicsOptionsSetTimeoutMs(IntPtr options, int timeoutMs, ref IntPtr outErr);
+        internal static extern void DeleteTopicsOptionsSetTimeoutMs(IntPtr options, int timeoutMs, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_DeleteTopicsOptions_destroy_err", CallingConvention = CallingConvention.Cdecl)]
         internal static extern void DeleteTopicsOptionsDestroy(IntPtr options, ref IntPtr outErr);
@@ -231,13 +231,13 @@ namespace Confluent.Kafka.Internal.Interop
         internal static extern IntPtr DescribeTopicsOptionsNew(ref IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_DescribeTopicsOptions_setIncludeAuthorizedOperations_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void DescribeTopicsOptionsSetIncludeAuthorizedOperations(IntPtr options, sbyte includeAuthorizedOperations, ref IntPtr outErr);
+        internal static extern void DescribeTopicsOptionsSetIncludeAuthorizedOperations(IntPtr options, sbyte includeAuthorizedOperations, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_DescribeTopicsOptions_setPartitionSizeLimitPerResponse_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void DescribeTopicsOptionsSetPartitionSizeLimitPerResponse(IntPtr options, int partitionSizeLimitPerResponse, ref IntPtr outErr);
+        internal static extern void DescribeTopicsOptionsSetPartitionSizeLimitPerResponse(IntPtr options, int partitionSizeLimitPerResponse, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_DescribeTopicsOptions_setTimeoutMs_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void DescribeTopicsOptionsSetTimeoutMs(IntPtr options, int timeoutMs, ref IntPtr outErr);
+        internal static extern void DescribeTopicsOptionsSetTimeoutMs(IntPtr options, int timeoutMs, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_DescribeTopicsOptions_destroy_err", CallingConvention = CallingConvention.Cdecl)]
         internal static extern void DescribeTopicsOptionsDestroy(IntPtr options, ref IntPtr outErr);
@@ -262,10 +262,10 @@ namespace Confluent.Kafka.Internal.Interop
         internal static extern IntPtr ListTopicsOptionsNew(ref IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_ListTopicsOptions_setListInternal_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void ListTopicsOptionsSetListInternal(IntPtr options, sbyte listInternal, ref IntPtr outErr);
+        internal static extern void ListTopicsOptionsSetListInternal(IntPtr options, sbyte listInternal, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_ListTopicsOptions_setTimeoutMs_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void ListTopicsOptionsSetTimeoutMs(IntPtr options, int timeoutMs, ref IntPtr outErr);
+        internal static extern void ListTopicsOptionsSetTimeoutMs(IntPtr options, int timeoutMs, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_ListTopicsOptions_destroy_err", CallingConvention = CallingConvention.Cdecl)]
         internal static extern void ListTopicsOptionsDestroy(IntPtr options, ref IntPtr outErr);
@@ -347,13 +347,13 @@ namespace Confluent.Kafka.Internal.Interop
         internal static extern IntPtr DescribeClusterOptionsNew(ref IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_DescribeClusterOptions_setIncludeAuthorizedOperations_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void DescribeClusterOptionsSetIncludeAuthorizedOperations(IntPtr options, sbyte includeAuthorizedOperations, ref IntPtr outErr);
+        internal static extern void DescribeClusterOptionsSetIncludeAuthorizedOperations(IntPtr options, sbyte includeAuthorizedOperations, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_DescribeClusterOptions_setIncludeFencedBrokers_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void DescribeClusterOptionsSetIncludeFencedBrokers(IntPtr options, sbyte includeFencedBrokers, ref IntPtr outErr);
+        internal static extern void DescribeClusterOptionsSetIncludeFencedBrokers(IntPtr options, sbyte includeFencedBrokers, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_DescribeClusterOptions_setTimeoutMs_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void DescribeClusterOptionsSetTimeoutMs(IntPtr options, int timeoutMs, ref IntPtr outErr);
+        internal static extern void DescribeClusterOptionsSetTimeoutMs(IntPtr options, int timeoutMs, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_DescribeClusterOptions_destroy_err", CallingConvention = CallingConvention.Cdecl)]
         internal static extern void DescribeClusterOptionsDestroy(IntPtr options, ref IntPtr outErr);
@@ -1308,7 +1308,7 @@ namespace Confluent.Kafka.Internal.Interop
         internal static extern void NewTopicSetConfigs(IntPtr newTopic, IntPtr configs, ref IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_NewTopic_destroy_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void NewTopicDestroy(IntPtr newTopic, ref IntPtr outErr);
+        internal static extern void NewTopicDestroy(IntPtr newTopic, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_OffsetSpec_forTimestamp_err", CallingConvention = CallingConvention.Cdecl)]
         internal static extern IntPtr OffsetSpecForTimestamp(long timestamp, ref IntPtr outErr);
@@ -1341,13 +1341,13 @@ namespace Confluent.Kafka.Internal.Interop
         internal static extern void RecordsToDeleteDestroy(IntPtr recordsToDelete, ref IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_TopicCollection_ofTopicIds_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern IntPtr TopicCollectionOfTopicIds(IntPtr topicIds, ref IntPtr outErr);
+        internal static extern IntPtr TopicCollectionOfTopicIds(IntPtr topicIds, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_TopicCollection_ofTopicNames_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern IntPtr TopicCollectionOfTopicNames(IntPtr topicNames, ref IntPtr outErr);
+        internal static extern IntPtr TopicCollectionOfTopicNames(IntPtr topicNames, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_TopicCollection_destroy_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void TopicCollectionDestroy(IntPtr topicCollection, ref IntPtr outErr);
+        internal static extern void TopicCollectionDestroy(IntPtr topicCollection, out IntPtr outErr);
 
         /// <summary>Feature objects: feature metadata, version ranges, feature updates and upgrade types.</summary>
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_FeatureMetadata_finalizedFeatures_err", CallingConvention = CallingConvention.Cdecl)]

@@ -300,10 +300,10 @@ namespace Confluent.Kafka.Internal.Interop
 
         /// <summary>Uuid.</summary>
         [DllImport("confluent_kafka", EntryPoint = "kafka_common_Uuid_new_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern IntPtr UuidNew(ulong mostSignificantBits, ulong leastSignificantBits, ref IntPtr outErr);
+        internal static extern IntPtr UuidNew(ulong mostSignificantBits, ulong leastSignificantBits, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_common_Uuid_destroy_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern void UuidDestroy(IntPtr uuid, ref IntPtr outErr);
+        internal static extern void UuidDestroy(IntPtr uuid, out IntPtr outErr);
 
         /// <summary>SubscriptionPattern.</summary>
         [DllImport("confluent_kafka", EntryPoint = "kafka_common_SubscriptionPattern_new_err", CallingConvention = CallingConvention.Cdecl)]

@@ -140,11 +140,11 @@ namespace Confluent.Kafka.Admin
             => AsyncDescribeClusterResult.OfClient(_native.DescribeCluster(options));
 
         /// <summary>
-        /// The no-argument form passes null, which asks for the resources of every type. The
-        /// two-argument overload hands whatever it receives straight through.
+        /// The no-argument form passes an empty type collection, not null. The two-argument
+        /// overload hands whatever it receives straight through.
         /// </summary>
         public AsyncListConfigResourcesResult ListConfigResources()
-            => ListConfigResources(null, new ListConfigResourcesOptions());
+            => ListConfigResources(Array.Empty<ConfigResourceType>(), new ListConfigResourcesOptions());
 
         public AsyncListConfigResourcesResult ListConfigResources(IReadOnlyCollection<ConfigResourceType> configResourceTypes, ListConfigResourcesOptions options)
             => AsyncListConfigResourcesResult.OfClient(_native.ListConfigResources(configResourceTypes, options));

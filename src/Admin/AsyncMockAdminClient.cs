@@ -145,7 +145,7 @@ namespace Confluent.Kafka.Admin {
 
         /// <summary>Similar to the KafkaAdminClient API.</summary>
         public AsyncListConfigResourcesResult ListConfigResources()
-            => ListConfigResources(null, new ListConfigResourcesOptions());
+            => ListConfigResources(System.Array.Empty<ConfigResourceType>(), new ListConfigResourcesOptions());
 
         /// <summary>Similar to the KafkaAdminClient API.</summary>
         public AsyncListConfigResourcesResult ListConfigResources(IReadOnlyCollection<ConfigResourceType> configResourceTypes, ListConfigResourcesOptions options)

@@ -140,11 +140,11 @@ public sealed class KafkaAdminClient : IAdmin, IDisposable
     // ---- Config ----
 
     public ListConfigResourcesResult ListConfigResources()
-        => ListConfigResources(null, new ListConfigResourcesOptions());
+        => ListConfigResources(Array.Empty<ConfigResourceType>(), new ListConfigResourcesOptions());
 
     /// <summary>
-    /// The parameterless overload passes null, which asks for the resources of every type; an
-    /// empty collection asks for none.
+    /// The parameterless overload passes an empty type array, not null, so this method never
+    /// receives null from it.
     /// </summary>
     public ListConfigResourcesResult ListConfigResources(IReadOnlyCollection<ConfigResourceType> configResourceTypes, ListConfigResourcesOptions options)
         => ListConfigResourcesResult.OfClient(_native.ListConfigResources(configResourceTypes, options));

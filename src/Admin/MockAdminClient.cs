@@ -318,11 +318,11 @@ public sealed class MockAdminClient : IAdmin, IDisposable
         DescribeClusterResult.OfClient(_native.DescribeCluster(options ?? new DescribeClusterOptions()));
 
     /// <summary>
-    /// The no-argument form passes null, which asks for the resources of every type, together
-    /// with default options.
+    /// The no-argument form passes an empty type collection, not null, together with default
+    /// options.
     /// </summary>
     public ListConfigResourcesResult ListConfigResources() =>
-        ListConfigResources(null, new ListConfigResourcesOptions());
+        ListConfigResources(Array.Empty<ConfigResourceType>(), new ListConfigResourcesOptions());
 
     public ListConfigResourcesResult ListConfigResources(IReadOnlyCollection<ConfigResourceType> configResourceTypes, ListConfigResourcesOptions? options) =>
         ListConfigResourcesResult.OfClient(_native.ListConfigResources(configResourceTypes, options ?? new ListConfigResourcesOptions()));

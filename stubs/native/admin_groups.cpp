@@ -6,10 +6,10 @@
 // is in the process.
 //
 // Coordinators: a group id or a transactional id is coordinated by the broker its hash picks (coordinator_of), the
-// same broker for every operation. Groups made by the consumers here use the classic protocol: their type is
-// CLASSIC, their protocol type "consumer" and their assignor "range" (consumer.cpp); a group that only has
-// committed offsets has no protocol type (a simple consumer group). A producer's state on a partition (what
-// DescribeProducers reports) is derived from the partition's log.
+// same broker for every operation. A group made by the consumers here has the type of the group.protocol its first
+// member joined with (CONSUMER or CLASSIC), the protocol type "consumer" and the assignor "range" (consumer.cpp); a
+// group that only has committed offsets is CLASSIC with no protocol type (a simple consumer group). A producer's
+// state on a partition (what DescribeProducers reports) is derived from the partition's log.
 #include "admin.h"
 
 #include <algorithm>
@@ -212,9 +212,6 @@ const GroupTypeToken* group_type_token(int32_t code)
     return &tokens[code >= 0 && code <= 4 ? code : 0];
 }
 
-/// Every group here uses the classic protocol.
-constexpr int32_t CLASSIC_GROUP_TYPE = 2;
-
 /// The operations a describe reports when asked (READ, DELETE, DESCRIBE, DESCRIBE_CONFIGS, ALTER_CONFIGS).
 const std::vector<int8_t> GROUP_OPERATIONS = {3, 6, 8, 10, 11};
 
@@ -245,6 +242,7 @@ struct GroupDescription {
     bool simple = false;                 // no protocol type: a group that only has committed offsets
     std::string protocol_type;           // "consumer", or ""
     std::string protocol;                // the assignor ("range"), or ""
+    int32_t type = 2;                    // the group's GroupType code
     const GroupStateToken* state = nullptr;
     Node coordinator;
     std::vector<MemberDescription> members;
@@ -286,6 +284,7 @@ GroupDescription describe_group(const Cluster& cluster, const Group& g, bool aut
     d.simple = g.protocol_type.empty();
     d.protocol_type = g.protocol_type;
     d.protocol = g.protocol;
+    d.type = g.type;
     d.state = group_state_token(group_state_code(g.state));
     d.coordinator = cluster.node(coordinator_of(cluster, g.id));
     for (const auto& m : g.members)
@@ -826,7 +825,8 @@ KAFKA_EXPORT const char* kafka_admin_ConsumerGroupDescription_partitionAssignor_
 
 KAFKA_EXPORT void* kafka_admin_ConsumerGroupDescription_type_err(void* description, void** err)
 {
-    return description_of(description, err) ? const_cast<GroupTypeToken*>(group_type_token(CLASSIC_GROUP_TYPE)) : nullptr;
+    auto* d = description_of(description, err);
+    return d ? const_cast<GroupTypeToken*>(group_type_token(d->type)) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_admin_ConsumerGroupDescription_groupState_err(void* description, void** err)
@@ -847,7 +847,7 @@ KAFKA_EXPORT void* kafka_admin_ConsumerGroupDescription_authorizedOperations_err
     return d ? operation_list(*d) : nullptr;
 }
 
-/// -1 (none): epochs belong to groups of the consumer protocol, not to classic groups.
+/// -1 (none): the stand-in keeps no epochs of the consumer protocol, and classic groups have none.
 KAFKA_EXPORT int32_t kafka_admin_ConsumerGroupDescription_groupEpoch_err(void* description, void** err)
 {
     (void)description_of(description, err);
@@ -1040,11 +1040,11 @@ KAFKA_EXPORT void* kafka_admin_Admin_listGroups_err(void* admin, void* options, 
             const Group* g = find_group(op.cluster, id);
             int32_t state = group_state_code(g->state);
             if (!states.empty() && std::find(states.begin(), states.end(), state) == states.end()) continue;
-            if (!types.empty() && std::find(types.begin(), types.end(), CLASSIC_GROUP_TYPE) == types.end()) continue;
+            if (!types.empty() && std::find(types.begin(), types.end(), g->type) == types.end()) continue;
             if (!protocol_types.empty() &&
                 std::find(protocol_types.begin(), protocol_types.end(), g->protocol_type) == protocol_types.end())
                 continue;
-            listings.push_back(GroupListing{g->id, group_type_token(CLASSIC_GROUP_TYPE), g->protocol_type,
+            listings.push_back(GroupListing{g->id, group_type_token(g->type), g->protocol_type,
                                             group_state_token(state)});
         }
         for (const char* family : {"all", "valid"})

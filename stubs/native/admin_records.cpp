@@ -863,15 +863,16 @@ KC_ADMIN_OPTIONS(ListConfigResources)
 KC_ADMIN_RESULT_DESTROY(ListConfigResources)
 KC_ADMIN_OWNED_ACCESSOR(ListConfigResources, all, "all")
 
-/// configResourceTypes: a List of ConfigResourceType singletons, or NULL for every type. The "all" future is a
-/// List of ConfigResource*: the topics (TOPIC), the brokers (BROKER) and the groups (GROUP) of the cluster.
+/// configResourceTypes: a List of ConfigResourceType singletons; NULL or an empty List asks for every type. The
+/// "all" future is a List of ConfigResource*: the topics (TOPIC), the brokers (BROKER) and the groups (GROUP) of the
+/// cluster.
 KAFKA_EXPORT void* kafka_admin_Admin_listConfigResources_err(void* admin, void* configResourceTypes, void* options,
                                                              void** err)
 {
-    bool all = configResourceTypes == nullptr;
     std::set<int8_t> types;
     for (void* item : items_of(configResourceTypes))
         if (item) types.insert(static_cast<ConfigResourceType*>(item)->id);
+    bool all = items_of(configResourceTypes).empty();
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
         const Cluster& c = op.cluster;
         List* resources = new List(delete_as<ConfigResource>);

@@ -193,6 +193,8 @@ struct Group {
     GroupState state = GroupState::Empty;
     std::string protocol_type;                    // "consumer" once a member joined ("" for offsets only)
     std::string protocol;                         // the assignor: "range" once a member joined
+    int32_t type = 2;                             // GroupType code of the group.protocol its first member joined
+                                                  //   with: 1 CONSUMER, 2 CLASSIC (also for offsets only)
 };
 
 enum class TxnState {
@@ -299,8 +301,8 @@ public:
     std::map<int32_t, std::map<std::string, std::string>> broker_configs;
 
     // ---- mock admin client (mock_admin.cpp): UpdateConsumerGroupOffsets names no group, so its offsets are
-    // committed offsets of every group id, known or not; a group's own later commits take precedence (the update
-    // also writes them into the groups that exist). Read them with group_offsets below.
+    // committed offsets of every group id, known or not: the update writes them into the groups that exist, a group
+    // added later starts from them (group), and a group id that no group has lists them (group_offsets below).
     std::map<TopicPartition, int64_t> mock_group_offsets;
 
     // ---- everything below: call with `mutex` held
@@ -356,9 +358,9 @@ public:
 /// again). Notifies `changed`. Call with Cluster::mutex held (consumer.cpp).
 void rebalance_group(Cluster& cluster, Group& group);
 
-/// The committed offsets of group id `id` as ListConsumerGroupOffsets reports them: the group's own commits over
-/// the mock admin client's Cluster::mock_group_offsets (empty except on a mock's cluster), whether or not the
-/// cluster has the group. Call with Cluster::mutex held (mock_admin.cpp).
+/// The committed offsets of group id `id` as ListConsumerGroupOffsets reports them: the group's own commits, or,
+/// when the cluster has no such group, the mock admin client's Cluster::mock_group_offsets (empty except on a
+/// mock's cluster). Call with Cluster::mutex held (mock_admin.cpp).
 std::map<TopicPartition, OffsetAndMetadata> group_offsets(const Cluster& cluster, const std::string& id);
 
 /// The process-wide cluster of a bootstrap.servers value (the same instance for the same string; kept for the

@@ -389,6 +389,7 @@ struct Settings {
     bool exclude_internal_topics = true;
     int32_t session_timeout_ms = 45000;
     int64_t default_api_timeout_ms = 60000;
+    int32_t group_type = 2;                       // group.protocol: 1 consumer, 2 classic
 };
 
 std::string trim(const std::string& s)
@@ -470,6 +471,13 @@ Error* parse_settings(const ConsumerConfig& c, Settings& s)
         if (l == "read_committed") s.read_committed = true;
         else if (l == "read_uncommitted") s.read_committed = false;
         else return invalid("isolation.level", *level, "String must be one of: read_committed, read_uncommitted");
+    }
+    if (auto protocol = c.get("group.protocol"))
+    {
+        std::string p = lower(trim(*protocol));
+        if (p == "consumer") s.group_type = 1;
+        else if (p != "classic")
+            return invalid("group.protocol", *protocol, "String must be one of (case insensitive): CONSUMER, CLASSIC");
     }
     bool has_group = s.group_id && !s.group_id->empty();
     s.auto_commit = has_group;
@@ -1311,6 +1319,7 @@ private:
         m.session_timeout_ms = s_.session_timeout_ms;
         layout_ = layout_locked(m.subscription);
         member_id_ = m.member_id;
+        if (g.members.empty()) g.type = s_.group_type;
         g.members.push_back(std::move(m));
         joined_ = true;
         rebalance_group(*cluster_, g);

@@ -191,11 +191,10 @@ void seed_offsets(void* mock, void* newOffsets, void** err, Set set)
 
 std::map<TopicPartition, OffsetAndMetadata> group_offsets(const Cluster& cluster, const std::string& id)
 {
+    auto group = cluster.groups.find(id);
+    if (group != cluster.groups.end()) return group->second.committed;
     std::map<TopicPartition, OffsetAndMetadata> offsets;
     for (const auto& entry : cluster.mock_group_offsets) offsets[entry.first] = OffsetAndMetadata{entry.second, -1, ""};
-    auto group = cluster.groups.find(id);
-    if (group != cluster.groups.end())
-        for (const auto& entry : group->second.committed) offsets[entry.first] = entry.second;
     return offsets;
 }
 
@@ -478,8 +477,8 @@ KAFKA_EXPORT void kafka_admin_MockAdminClient_updateEndOffsets_err(void* mock, v
     });
 }
 
-/// The call names no group: the offsets become committed offsets of every group id (group_offsets), those of the
-/// groups the cluster has included.
+/// The call names no group: the offsets become committed offsets of every group id: of the groups the cluster
+/// has, of those it adds later (Cluster::group), and of the ids it has no group for (group_offsets).
 KAFKA_EXPORT void kafka_admin_MockAdminClient_updateConsumerGroupOffsets_err(void* mock, void* newOffsets, void** err)
 {
     seed_offsets(mock, newOffsets, err, [](Cluster& c, const TopicPartition& tp, int64_t offset) {

@@ -167,6 +167,28 @@ namespace Confluent.Kafka.Tests
         }
 
         [Fact]
+        public void AGroupHasTheTypeOfItsMembersGroupProtocol()
+        {
+            using var admin = KafkaAdminClient.Create(Configs());
+            admin.CreateTopics(new[] { new NewTopic("group-typed", 1, 1) }).All().Get();
+            using var consumerProtocol = NewConsumer("groups-typed-consumer", ("group.protocol", "consumer"));
+            using var classicProtocol = NewConsumer("groups-typed-classic", ("group.protocol", "classic"));
+            foreach (var consumer in new[] { consumerProtocol, classicProtocol })
+            {
+                consumer.Subscribe(new[] { "group-typed" });
+                consumer.Poll(TimeSpan.Zero);
+            }
+
+            IEnumerable<string> Listed(GroupType type) => admin.ListGroups(new ListGroupsOptions().WithTypes(new[] { type }))
+                .All().Get().Select(l => l.GroupId()).Where(id => id.StartsWith("groups-typed-"));
+            Assert.Equal(new[] { "groups-typed-consumer" }, Listed(GroupType.CONSUMER));
+            Assert.Equal(new[] { "groups-typed-classic" }, Listed(GroupType.CLASSIC));
+            var described = admin.DescribeConsumerGroups(new[] { "groups-typed-consumer", "groups-typed-classic" }).All().Get();
+            Assert.Equal(GroupType.CONSUMER, described["groups-typed-consumer"].Type());
+            Assert.Equal(GroupType.CLASSIC, described["groups-typed-classic"].Type());
+        }
+
+        [Fact]
         public async Task GroupOffsetsAreListedAlteredAndDeleted()
         {
             await using var admin = AsyncKafkaAdminClient.Create(Configs());

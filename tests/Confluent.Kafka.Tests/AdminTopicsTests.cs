@@ -191,6 +191,7 @@ namespace Confluent.Kafka.Tests
             var admin = AsyncKafkaAdminClient.Create(Configs());
             await admin.Close(TimeSpan.FromSeconds(5));
             await admin.Close();
+            Assert.Throws<IllegalStateException>(() => admin.ListTopics());
             await admin.DisposeAsync();
 
             AsyncKafkaAdminClient.Create(Configs()).Dispose();

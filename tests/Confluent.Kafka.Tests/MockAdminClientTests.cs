@@ -191,6 +191,10 @@ namespace Confluent.Kafka.Tests
             Assert.Equal(20, mock.ListConsumerGroupOffsets("committing").PartitionsToOffsetAndMetadata().Get()[p0].Offset());
             mock.UpdateConsumerGroupOffsets(new Dictionary<TopicPartition, long> { [p0] = 25 });
             Assert.Equal(25, mock.ListConsumerGroupOffsets("committing").PartitionsToOffsetAndMetadata().Get()[p0].Offset());
+            // A delete removes the group's offsets, the updated ones included; other group ids still report them.
+            mock.DeleteConsumerGroupOffsets("committing", new[] { p0, p1 }).All().Get();
+            Assert.Empty(mock.ListConsumerGroupOffsets("committing").PartitionsToOffsetAndMetadata().Get());
+            Assert.Equal(25, mock.ListConsumerGroupOffsets("any-group").PartitionsToOffsetAndMetadata().Get()[p0].Offset());
 
             await using var asyncMock = new AsyncMockAdminClient(Brokers, Broker0);
             asyncMock.AddTopic(false, "group-offsets", TwoPartitions(), null);

@@ -279,8 +279,7 @@ Group& Cluster::group(const std::string& id)
     bool added = groups.count(id) == 0;
     Group& g = groups[id];
     g.id = id;
-    if (added)
-        for (const auto& entry : mock_group_offsets) g.committed[entry.first] = OffsetAndMetadata{entry.second, -1, ""};
+    if (added) g.committed = mock_group_offsets;
     return g;
 }
 

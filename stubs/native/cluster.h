@@ -303,7 +303,7 @@ public:
     // ---- mock admin client (mock_admin.cpp): UpdateConsumerGroupOffsets names no group, so its offsets are
     // committed offsets of every group id, known or not: the update writes them into the groups that exist, a group
     // added later starts from them (group), and a group id that no group has lists them (group_offsets below).
-    std::map<TopicPartition, int64_t> mock_group_offsets;
+    std::map<TopicPartition, OffsetAndMetadata> mock_group_offsets;
 
     // ---- everything below: call with `mutex` held
 

@@ -192,10 +192,7 @@ void seed_offsets(void* mock, void* newOffsets, void** err, Set set)
 std::map<TopicPartition, OffsetAndMetadata> group_offsets(const Cluster& cluster, const std::string& id)
 {
     auto group = cluster.groups.find(id);
-    if (group != cluster.groups.end()) return group->second.committed;
-    std::map<TopicPartition, OffsetAndMetadata> offsets;
-    for (const auto& entry : cluster.mock_group_offsets) offsets[entry.first] = OffsetAndMetadata{entry.second, -1, ""};
-    return offsets;
+    return group != cluster.groups.end() ? group->second.committed : cluster.mock_group_offsets;
 }
 
 }  // namespace kc
@@ -482,7 +479,7 @@ KAFKA_EXPORT void kafka_admin_MockAdminClient_updateEndOffsets_err(void* mock, v
 KAFKA_EXPORT void kafka_admin_MockAdminClient_updateConsumerGroupOffsets_err(void* mock, void* newOffsets, void** err)
 {
     seed_offsets(mock, newOffsets, err, [](Cluster& c, const TopicPartition& tp, int64_t offset) {
-        c.mock_group_offsets[tp] = offset;
-        for (auto& group : c.groups) group.second.committed[tp] = OffsetAndMetadata{offset, -1, ""};
+        c.mock_group_offsets[tp] = OffsetAndMetadata{offset, -1, ""};
+        for (auto& group : c.groups) group.second.committed[tp] = c.mock_group_offsets[tp];
     });
 }

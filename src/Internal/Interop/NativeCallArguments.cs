@@ -9,7 +9,7 @@ namespace Confluent.Kafka.Internal.Interop
     /// <summary>
     ///     A call's parameters as native values: pinned strings, containers built element by element,
     ///     blocks for the scalar-carrying maps. One value owns every allocation the call made —
-    ///     <see cref="Dispose"/> releases them once the call has returned: containers first, in reverse
+    ///     <see cref="Dispose"/> releases them once the call has returned: containers first, in
     ///     creation order, then everything else.
     /// </summary>
     internal sealed class NativeCallArguments : IDisposable
@@ -132,8 +132,8 @@ namespace Confluent.Kafka.Internal.Interop
         }
 
         /// <summary>
-        /// Inner lists are created after the outer one, so the reverse pass in Dispose destroys
-        /// them before it.
+        /// Inner lists are created after the outer one, so the pass in Dispose destroys the outer
+        /// one before them.
         /// </summary>
         internal nint StringListList(IReadOnlyList<IReadOnlyList<string>> values)
         {
@@ -219,7 +219,7 @@ namespace Confluent.Kafka.Internal.Interop
         {
             // Every container, and every non-container once all of those are gone: an element freed
             // while a container still holds it would leave the container carrying a dangling pointer.
-            for (int i = _handles.Count - 1; i >= 0; i--)
+            for (int i = 0; i < _handles.Count; i++)
             {
                 if (_handles[i].kind == Kind.List || _handles[i].kind == Kind.Map)
                     Destroy(_handles[i]);

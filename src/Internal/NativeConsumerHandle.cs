@@ -194,10 +194,17 @@ internal sealed class NativeConsumerHandle : IDisposable
     {
         using var args = new NativeCallArguments();
         IntPtr list = args.TopicPartitionList(partitions);
-        IntPtr err = IntPtr.Zero;
-        IntPtr map = timeoutMs is long timeout
-            ? NativeMethods.ConsumerHandleBeginningOffsetsWithTimeout(_handle, list, timeout, ref err)
-            : NativeMethods.ConsumerHandleBeginningOffsets(_handle, list, ref err);
+        IntPtr err;
+        IntPtr map;
+        do
+        {
+            err = IntPtr.Zero;
+            map = timeoutMs is long timeout
+                ? NativeMethods.ConsumerHandleBeginningOffsetsWithTimeout(_handle, list, timeout, ref err)
+                : NativeMethods.ConsumerHandleBeginningOffsets(_handle, list, ref err);
+        }
+        while (_owner.OwnWakeRaised(ref err));
+
         KafkaException.ThrowIfFfiFailed(ref err);
         return LongOffsetMapMarshal.CopyOutAndDestroy(map);
     }
@@ -207,10 +214,17 @@ internal sealed class NativeConsumerHandle : IDisposable
     {
         using var args = new NativeCallArguments();
         IntPtr list = args.TopicPartitionList(partitions);
-        IntPtr err = IntPtr.Zero;
-        IntPtr map = timeoutMs is long timeout
-            ? NativeMethods.ConsumerHandleEndOffsetsWithTimeout(_handle, list, timeout, ref err)
-            : NativeMethods.ConsumerHandleEndOffsets(_handle, list, ref err);
+        IntPtr err;
+        IntPtr map;
+        do
+        {
+            err = IntPtr.Zero;
+            map = timeoutMs is long timeout
+                ? NativeMethods.ConsumerHandleEndOffsetsWithTimeout(_handle, list, timeout, ref err)
+                : NativeMethods.ConsumerHandleEndOffsets(_handle, list, ref err);
+        }
+        while (_owner.OwnWakeRaised(ref err));
+
         KafkaException.ThrowIfFfiFailed(ref err);
         return LongOffsetMapMarshal.CopyOutAndDestroy(map);
     }
@@ -229,10 +243,17 @@ internal sealed class NativeConsumerHandle : IDisposable
             timestampsToSearch.Partitions,
             timestampsToSearch.Timestamps,
             timestampsToSearch.Count);
-        IntPtr err = IntPtr.Zero;
-        IntPtr found = timeoutMs is long timeout
-            ? NativeMethods.ConsumerHandleOffsetsForTimesWithTimeout(_handle, map, timeout, ref err)
-            : NativeMethods.ConsumerHandleOffsetsForTimes(_handle, map, ref err);
+        IntPtr err;
+        IntPtr found;
+        do
+        {
+            err = IntPtr.Zero;
+            found = timeoutMs is long timeout
+                ? NativeMethods.ConsumerHandleOffsetsForTimesWithTimeout(_handle, map, timeout, ref err)
+                : NativeMethods.ConsumerHandleOffsetsForTimes(_handle, map, ref err);
+        }
+        while (_owner.OwnWakeRaised(ref err));
+
         KafkaException.ThrowIfFfiFailed(ref err);
         return NativeConsumer.CopyOffsetsForTimes(found, timestampsToSearch);
     }

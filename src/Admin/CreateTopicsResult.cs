@@ -92,7 +92,7 @@ namespace Confluent.Kafka.Admin
         {
             if (_native != null)
             {
-                // The already-resolved first future stands in for the fan-out future. The
+                // A new cancellable future stands in for the fan-out future. The
                 // per-topic native futures are copied into a list for the gather.
                 return FutureState.AllOf(new KafkaFutureImpl<object>(true), new List<IKafkaFutureImpl>(_native.Values.Values));
             }

@@ -505,8 +505,8 @@ internal sealed partial class NativeConsumer : IDisposable, IAsyncDisposable
             snapshot, cancellationToken);
     }
 
-    // The callback registration is parked once the native side accepted it; a synchronous failure
-    // releases it.
+    // The callback registration is parked when the native side reports a failure; once accepted,
+    // the callback's own completion releases it.
     private Task SubmitCommitWithRegistration(Func<bool, CommitCallbackRegistration> root, OffsetsSnapshot? snapshot,
         CancellationToken cancellationToken)
     {

@@ -198,20 +198,20 @@ namespace Confluent.Kafka.Internal
             nint classPointer, bool withPump,
             IReadOnlyList<KeyValuePair<string, string>> prepared, SerdeDisposal disposal)
         {
-            nint view = IntPtr.Zero;
-            var queue = KafkaConsumerAsConsumer(classPointer, ref view);
-            // A non-zero view means the conversion failed. The class pointer has no other owner
+            nint error = IntPtr.Zero;
+            var view = KafkaConsumerAsConsumer(classPointer, ref error);
+            // A non-zero error means the conversion failed. The class pointer has no other owner
             // yet, so it is destroyed here before the conversion error is thrown. The destroy's
             // own error is freed and discarded so that the conversion error is the one reported.
-            if (view != IntPtr.Zero)
+            if (error != IntPtr.Zero)
             {
                 nint destroyError = IntPtr.Zero;
                 KafkaConsumerDestroy(classPointer, ref destroyError);
                 FreeError(ref destroyError);
-                KafkaException.ThrowIfFfiFailed(ref view);
+                KafkaException.ThrowIfFfiFailed(ref error);
             }
 
-            SafeConsumerHandle handle = new SafeKafkaConsumerHandle(queue, classPointer);
+            SafeConsumerHandle handle = new SafeKafkaConsumerHandle(view, classPointer);
             var consumer = Start(
                 handle, groupIdDefined: ConfigMarshal.TextOf(prepared, GroupIdConfig) != null,
                 withPump, disposal);
@@ -689,7 +689,7 @@ namespace Confluent.Kafka.Internal
             CancellationToken cancellationToken)
         {
             ConsumerRecords<TKey, TValue> records = null;
-            ExceptionDispatchInfo renderFailure = null;
+            ExceptionDispatchInfo slotCopyFailure = null;
             nint rawRecords;
             try
             {
@@ -714,7 +714,7 @@ namespace Confluent.Kafka.Internal
                 if (slots != null)
                 {
                     try { records = ConsumerRecordsMarshal.CopyOut(rawRecords, slots); }
-                    catch (Exception ex) { renderFailure = ExceptionDispatchInfo.Capture(ex); }
+                    catch (Exception ex) { slotCopyFailure = ExceptionDispatchInfo.Capture(ex); }
                 }
             }
             finally { ExitUse(completion.UseOwner); }
@@ -769,15 +769,12 @@ namespace Confluent.Kafka.Internal
                 // Runs whether decoding finished, threw or was skipped, so the native batch is
                 // always released. It also frees whichever managed buffer owns decoded bytes: the
                 // memory-aware copy's handle first, otherwise the async copy's batch.
-                nint native = rawRecords;
-                var owned = decoded;
-                owned ??= copy?.Batch;
-                await ReleaseRecordsAsync(native, owned).ConfigureAwait(false);
+                await ReleaseRecordsAsync(rawRecords, decoded ?? copy?.Batch).ConfigureAwait(false);
             }
 
             // A failed slot copy is rethrown only now, after the use was exited and the batch
             // released.
-            renderFailure?.Throw();
+            slotCopyFailure?.Throw();
 
             // Mock slot records are kept when cancelled; only a cancelled poll with no records
             // throws.

@@ -414,12 +414,12 @@ namespace Confluent.Kafka.Internal
                 return;
             }
 
-            int generation;
+            int owner;
             try
             {
                 // If entering the use fails, every position is traced and nothing is thrown. The
                 // caller still returns records or throws the deserialization failure.
-                generation = EnterUse(UseKind.Owned, 0);
+                owner = EnterUse(UseKind.Owned, 0);
             }
             catch (Exception exception)
             {
@@ -451,7 +451,7 @@ namespace Confluent.Kafka.Internal
             finally
             {
                 // Paired with the EnterUse above on every path.
-                ExitUse(generation);
+                ExitUse(owner);
             }
         }
 
@@ -538,7 +538,7 @@ namespace Confluent.Kafka.Internal
             CallSync(
                 arguments =>
                 {
-                    IntPtr subscXhandle = subscription(arguments);
+                    IntPtr nativeSubscription = subscription(arguments);
                     ListenerRegistration registration = ListenerRegistration.Root(listener, _reporter);
                     bool nativeCalled = false;
                     bool accepted = false;
@@ -547,11 +547,11 @@ namespace Confluent.Kafka.Internal
                     bool notRegistered = unsubscribes;
                     try
                     {
-                        IntPtr callbackXhandle = registration.NewHandle();
+                        IntPtr listenerHandle = registration.NewHandle();
                         try
                         {
                             IntPtr error = IntPtr.Zero;
-                            subscribe(_handle, subscXhandle, callbackXhandle, ref error);
+                            subscribe(_handle, nativeSubscription, listenerHandle, ref error);
                             // Set even when the call reported an error, so the registration is
                             // settled rather than released outright. It stays false only when
                             // NewHandle throws, because the native call is then never reached.
@@ -563,7 +563,7 @@ namespace Confluent.Kafka.Internal
                         }
                         finally
                         {
-                            ListenerRegistration.DestroyHandle(callbackXhandle);
+                            ListenerRegistration.DestroyHandle(listenerHandle);
                         }
                     }
                     finally
@@ -782,7 +782,7 @@ namespace Confluent.Kafka.Internal
             }
 
             string[] array = new string[topics.Count];
-            int distinct = 0;
+            int index = 0;
             foreach (string topic in topics)
             {
                 if (topic == null)
@@ -791,7 +791,7 @@ namespace Confluent.Kafka.Internal
                         GroupIdMissing ? GroupIdNotDefined() : new IllegalArgumentException(NullSubscribeTopicMessage);
                 }
 
-                array[distinct++] = topic;
+                array[index++] = topic;
             }
 
             // Runs only after every entry has passed the null check, so a null anywhere outranks a

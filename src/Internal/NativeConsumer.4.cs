@@ -227,14 +227,14 @@ namespace Confluent.Kafka.Internal
         /// </summary>
         private void CheckInAUse(Action checks, UseKind kind = UseKind.Owned)
         {
-            var result = EnterUse(kind);
-            try { checks(); } finally { ExitUse(result); }
+            var owner = EnterUse(kind);
+            try { checks(); } finally { ExitUse(owner); }
         }
 
         private T CheckInAUse<T>(Func<T> checks, UseKind kind = UseKind.Owned)
         {
-            var result = EnterUse(kind);
-            try { return checks(); } finally { ExitUse(result); }
+            var owner = EnterUse(kind);
+            try { return checks(); } finally { ExitUse(owner); }
         }
 
         /// <summary>
@@ -309,8 +309,8 @@ namespace Confluent.Kafka.Internal
         {
             // A missing group id outranks a NUL string in the offsets. A null snapshot is reported
             // as a null key, or as the group id error when no group id is set.
-            if (snapshot is not null) return snapshot.Value.NulMessage is not { } mes ? null
-                : GroupIdMissing ? GroupIdNotDefined() : OffsetsSnapshot.NulString(mes);
+            if (snapshot is not null) return snapshot.Value.NulMessage is not { } nulMessage ? null
+                : GroupIdMissing ? GroupIdNotDefined() : OffsetsSnapshot.NulString(nulMessage);
             return NullCommitKey();
         }
 
@@ -477,16 +477,16 @@ namespace Confluent.Kafka.Internal
             {
                 return QuerySync(arguments =>
                 {
-                    // The native call fills nativePartition by reference. ThrowIfWaitingCallFailed
+                    // The native call fills error by reference. ThrowIfWaitingCallFailed
                     // reads it afterwards to decide whether the wait failed.
-                    var nativePartition = IntPtr.Zero;
+                    var error = IntPtr.Zero;
                     // A present timeout selects the timed native call; null uses the untimed one.
                     var result = timeoutMs is { } ms
                         ? NativeMethods.ConsumerPositionWithTimeout(
-                            _handle, arguments.TopicPartition(partition.Topic(), partition.Partition()), ms, ref nativePartition)
+                            _handle, arguments.TopicPartition(partition.Topic(), partition.Partition()), ms, ref error)
                         : NativeMethods.ConsumerPosition(
-                            _handle, arguments.TopicPartition(partition.Topic(), partition.Partition()), ref nativePartition);
-                    ThrowIfWaitingCallFailed(ref nativePartition);
+                            _handle, arguments.TopicPartition(partition.Topic(), partition.Partition()), ref error);
+                    ThrowIfWaitingCallFailed(ref error);
                     return result;
                 });
             }

@@ -352,11 +352,9 @@ namespace Confluent.Kafka.Internal
             // both with PositionNotAssigned and neither with the no-current-assignment wording.
             if (IsNeverAssigned(partition))
             {
-                Exception exception = IsMock
+                throw IsMock
                     ? new IllegalArgumentException(PositionNotAssigned)
                     : new IllegalStateException(PositionNotAssigned);
-
-                throw exception;
             }
         }
 
@@ -522,7 +520,7 @@ namespace Confluent.Kafka.Internal
             // reset under the owner lock before the error is raised, so a later close can begin
             // again. Any other status, including another failure, falls through and marks the
             // consumer closed.
-            if (error != IntPtr.Zero && NativeMethods.Code(error) == -2)
+            if (error != IntPtr.Zero && NativeMethods.Code(error) == LocalConcurrentModification)
             {
                 lock (_owner)
                 {

@@ -551,7 +551,7 @@ internal sealed partial class NativeConsumer : IDisposable, IAsyncDisposable
         // - the whole call-and-wait, assignment and all, already behind it in
         // invocation order, the same order a wait's return is read - is the
         // wake and nothing else.
-        if (!OwnWakeOutcome(-1, interrupted, false))
+        if (!OwnWakeOutcome(ConsumerCompletion.NoOwnWake, interrupted, false))
         {
             return false;
         }
@@ -639,7 +639,7 @@ internal sealed partial class NativeConsumer : IDisposable, IAsyncDisposable
     ///     ended in the meantime. Returns whether this was the close's
     ///     own wakeup; a caller's keeps looping either way.
     /// </summary>
-    private bool OwnWakeOutcome(long mark, bool interrupted, bool ending)
+    private bool OwnWakeOutcome(long mark, bool interrupted, bool cancelled)
     {
         lock (_wakeups)
         {
@@ -651,13 +651,13 @@ internal sealed partial class NativeConsumer : IDisposable, IAsyncDisposable
 
                 _ownWakeLeft = false;
 
-                return ownHere && !ending;
+                return ownHere && !cancelled;
             }
 
             // For example, with a mark of 3 and _userWakeups still 3, the flag is raised. A
             // CountUserWakeup in between moves the count to 4 and clears the flag, so nothing is
             // raised.
-            if (mark != -1 && mark == _userWakeups)
+            if (mark != ConsumerCompletion.NoOwnWake && mark == _userWakeups)
             {
                 _ownWakeLeft = true;
             }

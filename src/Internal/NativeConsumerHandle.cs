@@ -21,14 +21,14 @@ using PartitionOffsets = System.Collections.Generic.IReadOnlyDictionary<Confluen
 ///   drives a consumer at a time, so at most one call per consumer runs at any
 ///   moment and a single consumer-owned handle serves them all for its whole life.
 ///   This wrapper exists only for consumer paths that block on asynchronous work,
-///   owns the wake-handoff bookkeeping (its own <c>ERR__DESTROY</c> is a wake handoff
+///   owns the wake-handoff bookkeeping (an interruption by its own wake-up is a wake handoff
 ///   and is retried out) and is itself only ever owned by its <see cref="NativeConsumer"/>.
 /// </remarks>
 internal sealed class NativeConsumerHandle : IDisposable
 {
     /// <summary>
-    /// Only used to count and recognise this consumer's own wake-ups. Every blocking loop below
-    /// asks it whether an error is such a wake-up.
+    /// Recognises this consumer's own wake-ups, which every blocking loop below asks it about,
+    /// and supplies the commit scope, the commit-callback registrations and the committed-map copy.
     /// </summary>
     private readonly NativeConsumer _owner;
     private readonly SafeConsumerReentrancyHandle _handle;
@@ -299,9 +299,9 @@ internal sealed class NativeConsumerHandle : IDisposable
     internal ConsumerGroupMetadataImpl GroupMetadata()
     {
         IntPtr err = IntPtr.Zero;
-        var list = NativeMethods.ConsumerHandleGroupMetadata(_handle, ref err);
+        var metadata = NativeMethods.ConsumerHandleGroupMetadata(_handle, ref err);
         KafkaException.ThrowIfFfiFailed(ref err);
-        return ConsumerGroupMetadataMarshal.CopyOutAndKeep(list);
+        return ConsumerGroupMetadataMarshal.CopyOutAndKeep(metadata);
     }
 
     internal void CommitSync(long? timeoutMs)

@@ -56,18 +56,17 @@ internal sealed partial class NativeAdminClient : IDisposable
 
                 var sources = new Dictionary<int, NativeFutureSource<IReadOnlyCollection<TransactionListing>>>();
                 var borrows = new List<SafeKafkaFutureHandle>();
-                IReadOnlyDictionary<int, IKafkaFutureImpl<IReadOnlyCollection<TransactionListing>>> futures;
                 try
                 {
-                    nint ignoreErr_ = IntPtr.Zero;
-                    int size = NativeMethods.MapSize(map, ref ignoreErr_);
-                    KafkaException.ThrowIfFfiFailed(ref ignoreErr_);
+                    nint err = IntPtr.Zero;
+                    int size = NativeMethods.MapSize(map, ref err);
+                    KafkaException.ThrowIfFfiFailed(ref err);
                     for (int i = 0; i < size; ++i)
                     {
-                        nint keyPtr = NativeMethods.MapKey(map, i, ref ignoreErr_);
-                        KafkaException.ThrowIfFfiFailed(ref ignoreErr_);
-                        nint innerPtr = NativeMethods.MapValue(map, i, ref ignoreErr_);
-                        KafkaException.ThrowIfFfiFailed(ref ignoreErr_);
+                        nint keyPtr = NativeMethods.MapKey(map, i, ref err);
+                        KafkaException.ThrowIfFfiFailed(ref err);
+                        nint innerPtr = NativeMethods.MapValue(map, i, ref err);
+                        KafkaException.ThrowIfFfiFailed(ref err);
                         // Each inner future is wrapped as a borrow against _outer, not as an owned
                         // handle.
                         var borrow = SafeKafkaFutureHandle.Borrowed(innerPtr, _outer);

@@ -686,7 +686,6 @@ namespace Confluent.Kafka.Internal
         internal (IKafkaFutureImpl<object>, SafeAdminResultHandle) UnregisterController(
             int controllerId, UnregisterControllerOptions options)
         {
-            var controller = controllerId;
             // The use is held while the request is issued, so the handle cannot be torn down
             // mid-call. The returned result handle goes to the caller together with the future.
             EnterUse();
@@ -696,7 +695,7 @@ namespace Confluent.Kafka.Internal
                     NewUnregisterControllerOptions(options), s_destroyUnregisterControllerOptions,
                     (nativeClient, nativeOptions, out outError) =>
                         NativeMethods.AdminUnregisterControllerReplicas(
-                            nativeClient, controller, nativeOptions, out outError),
+                            nativeClient, controllerId, nativeOptions, out outError),
                     s_destroyUnregisterControllerResult);
                 return (StartOwnedFuture(result, s_unregisterControllerAll, s_noValue), result);
             }

@@ -150,8 +150,7 @@ namespace Confluent.Kafka.Internal
 				// The group id stays pinned until the method returns, which covers the native call
 				// that reads group.Pointer.
 				using var group = Utf8Marshal.Pin(groupId);
-				var native = NewRemoveMembersFromConsumerGroupOptions(options);
-				return CallWithOptions(native, s_destroyRemoveMembersFromConsumerGroupOptions,
+				return CallWithOptions(NewRemoveMembersFromConsumerGroupOptions(options), s_destroyRemoveMembersFromConsumerGroupOptions,
 					(admin, opts, out err) => NativeMethods.AdminRemoveMembersFromConsumerGroupWithOptions(admin, group.Pointer, opts, out err),
 					s_destroyRemoveMembersFromConsumerGroupResult);
 			}

@@ -45,7 +45,7 @@ namespace Confluent.Kafka.Internal
                     }
                 }
 
-                // The TopicPartition-to-LogDirPath map itself.
+                // The pinned log-directory paths, which the native map holds as its values.
                 var pinnedLogDirs = new List<Utf8Marshal.PinnedUtf8String>(logDirs.Count);
                 // All validation happens above, before any native allocation, so an invalid entry
                 // throws with nothing to free. Entries of nativeReplicas that were never built

@@ -322,10 +322,10 @@ namespace Confluent.Kafka.Internal
             try
             {
                 nint native = NativeElectionType(ElectionTypeMethods.RequireDefined(electionType));
-                nint[] naturalsToDispose;
+                nint[] partitionNatives;
                 // Built outside the try. On failure NewElectionPartitions frees what it made
                 // itself; on success the finally below frees the list and the partitions.
-                nint list = NewElectionPartitions(partitions, out naturalsToDispose);
+                nint list = NewElectionPartitions(partitions, out partitionNatives);
                 SafeAdminResultHandle handle;
                 try
                 {
@@ -336,7 +336,7 @@ namespace Confluent.Kafka.Internal
                 }
                 finally
                 {
-                    FreeElectionPartitions(list, naturalsToDispose);
+                    FreeElectionPartitions(list, partitionNatives);
                 }
 
                 var future = StartOwnedFuture<IReadOnlyDictionary<TopicPartition, Exception>>(
@@ -457,7 +457,7 @@ namespace Confluent.Kafka.Internal
                 }
 
                 var partitions = new List<TopicPartition>(reassignments.Count);
-                var natives = new List<NewPartitionReassignment>(reassignments.Count);
+                var targets = new List<NewPartitionReassignment>(reassignments.Count);
                 var seen = new HashSet<TopicPartition>();
                 foreach (KeyValuePair<TopicPartition, NewPartitionReassignment> entry in reassignments)
                 {
@@ -480,11 +480,11 @@ namespace Confluent.Kafka.Internal
                         nameof(reassignments));
                     // seen uses TopicPartition's default equality. Two keys that the dictionary's
                     // own comparer keeps apart but that compare equal here are sent once, with the
-                    // first value in enumeration order. partitions and natives stay index-aligned.
+                    // first value in enumeration order. partitions and targets stay index-aligned.
                     if (seen.Add(entry.Key))
                     {
                         partitions.Add(entry.Key);
-                        natives.Add(entry.Value);
+                        targets.Add(entry.Value);
                     }
                 }
 
@@ -500,7 +500,7 @@ namespace Confluent.Kafka.Internal
                     for (int i = 0; i < partitions.Count; i++)
                     {
                         topicPartitionNatives[i] = NewNativeTopicPartition(partitions[i]);
-                        NewPartitionReassignment target = natives[i];
+                        NewPartitionReassignment target = targets[i];
                         // A null target leaves its slot zero, and the partition goes into the map
                         // with a zero value.
                         if (target != null)
@@ -509,8 +509,7 @@ namespace Confluent.Kafka.Internal
                         }
                         MapPut(map, topicPartitionNatives[i], reassignmentNatives[i]);
                     }
-                    nint nativeOptions = NewAlterPartitionReassignmentsOptions(options);
-                    handle = CallWithOptions(nativeOptions,
+                    handle = CallWithOptions(NewAlterPartitionReassignmentsOptions(options),
                         s_destroyAlterPartitionReassignmentsOptions,
                         (admin, native, out err) =>
                             NativeMethods.AlterPartitionReassignments(admin, map, native, out err),

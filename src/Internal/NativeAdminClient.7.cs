@@ -62,7 +62,7 @@ namespace Confluent.Kafka.Internal
                     }
                 }
 
-                // the alteration is the key: values are not echoed
+                // the user name is the key: values are not echoed
                 return (StartMapFutures(result, s_alterUserScramCredentialsValues, s_stringKey, StringComparer.Ordinal, s_noValue), result);
             }
             finally
@@ -630,8 +630,8 @@ namespace Confluent.Kafka.Internal
             // are given addresses inside it. With assignments {0: [1, 2], 1: [2, 3]}, total is 2
             // keys + 4 replicas = 6 and the layout is [0, 1, 2, 1, 2, 3]: key 0 in slot 0 with its
             // replicas in slots 1 and 2, key 1 in slot 3 with its replicas in slots 4 and 5.
-            var address = new int[total];
-            var pin = GCHandle.Alloc(address, GCHandleType.Pinned);
+            var buffer = new int[total];
+            var pin = GCHandle.Alloc(buffer, GCHandleType.Pinned);
             var lists = new List<nint>(assignments.Count);
             nint map = IntPtr.Zero;
             try
@@ -646,7 +646,7 @@ namespace Confluent.Kafka.Internal
                     // The key slot is claimed before the replicas so each key comes just ahead of
                     // its own replica run. MapPut reads this slot only after the list is filled.
                     int keySlot = offset++;
-                    address[keySlot] = assignment.Key;
+                    buffer[keySlot] = assignment.Key;
                     var replicas = NativeMethods.ListNew(ref err);
                     KafkaException.ThrowIfFfiFailed(ref err);
                     // Each list is recorded as soon as it exists, so the finally block frees it
@@ -654,8 +654,8 @@ namespace Confluent.Kafka.Internal
                     lists.Add(replicas);
                     foreach (var replica in assignment.Value)
                     {
-                        address[offset] = replica;
-                        // An address is the base plus 4 bytes per int slot, so slot 4 lies 16
+                        buffer[offset] = replica;
+                        // An buffer is the base plus 4 bytes per int slot, so slot 4 lies 16
                         // bytes past the base.
                         NativeMethods.ListAdd(replicas, @base + offset * 4, ref err);
                         KafkaException.ThrowIfFfiFailed(ref err);

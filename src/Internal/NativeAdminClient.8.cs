@@ -19,16 +19,16 @@ namespace Confluent.Kafka.Internal
         /// </summary>
         private static IntPtr NewList(IntPtr[] elements)
         {
-            IntPtr error2 = IntPtr.Zero;
-            IntPtr list = NativeMethods.ListNew(ref error2);
-            KafkaException.ThrowIfFfiFailed(ref error2);
+            IntPtr error = IntPtr.Zero;
+            IntPtr list = NativeMethods.ListNew(ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
 
             try
             {
                 foreach (IntPtr element in elements)
                 {
-                    NativeMethods.ListAdd(list, element, ref error2);
-                    KafkaException.ThrowIfFfiFailed(ref error2);
+                    NativeMethods.ListAdd(list, element, ref error);
+                    KafkaException.ThrowIfFfiFailed(ref error);
                 }
 
                 return list;
@@ -47,27 +47,27 @@ namespace Confluent.Kafka.Internal
             // A zero handle is accepted so that finally blocks can call this when the list was
             // never created.
             if (list == IntPtr.Zero) return;
-            IntPtr error2 = IntPtr.Zero;
-            NativeMethods.ListDestroy(list, ref error2);
+            IntPtr error = IntPtr.Zero;
+            NativeMethods.ListDestroy(list, ref error);
             // Errors from destroy are freed, not thrown, because this runs inside finally blocks
             // where a new exception would replace the one already in flight.
-            ReleaseError(error2);
+            ReleaseError(error);
         }
 
         private static void DestroyMap(IntPtr map)
         {
             if (map == IntPtr.Zero) return;
-            IntPtr error2 = IntPtr.Zero;
-            NativeMethods.MapDestroy(map, ref error2);
-            ReleaseError(error2);
+            IntPtr error = IntPtr.Zero;
+            NativeMethods.MapDestroy(map, ref error);
+            ReleaseError(error);
         }
 
         internal static void DestroyNewTopic(IntPtr topic)
         {
             if (topic == IntPtr.Zero) return;
-            IntPtr error2 = IntPtr.Zero;
-            NativeMethods.NewTopicDestroy(topic, out error2);
-            ReleaseError(error2);
+            IntPtr error = IntPtr.Zero;
+            NativeMethods.NewTopicDestroy(topic, out error);
+            ReleaseError(error);
         }
 
         private static void ReleaseError(IntPtr error)
@@ -87,8 +87,7 @@ namespace Confluent.Kafka.Internal
             EnterUse();
             try
             {
-                IntPtr native = NewListTopicsOptions(options);
-                SafeAdminResultHandle result = CallWithOptions(native, s_destroyListTopicsOptions, s_adminListTopicsWithOptions, s_destroyListTopicsResult);
+                SafeAdminResultHandle result = CallWithOptions(NewListTopicsOptions(options), s_destroyListTopicsOptions, s_adminListTopicsWithOptions, s_destroyListTopicsResult);
                 return (StartOwnedFuture<IReadOnlyDictionary<string, TopicListing>>(result, s_listTopicsNamesToListings, s_copyOutTopicListings), result);
             }
             finally { ExitUse(); }
@@ -129,8 +128,7 @@ namespace Confluent.Kafka.Internal
             EnterUse();
             try
             {
-                IntPtr native = NewDescribeClusterOptions(options);
-                SafeAdminResultHandle result = CallWithOptions(native, s_destroyDescribeClusterOptions, s_adminDescribeClusterWithOptions, s_destroyDescribeClusterResult);
+                SafeAdminResultHandle result = CallWithOptions(NewDescribeClusterOptions(options), s_destroyDescribeClusterOptions, s_adminDescribeClusterWithOptions, s_destroyDescribeClusterResult);
                 return (StartOwnedFuture<IReadOnlyCollection<Node>>(result, s_describeClusterNodes, s_copyOutNodes),
                         StartOwnedFuture<Node>(result, s_describeClusterController, s_copyOutController),
                         StartOwnedFuture<string>(result, s_describeClusterClusterId, s_copyOutClusterId),
@@ -193,7 +191,7 @@ namespace Confluent.Kafka.Internal
             EnterUse();
             try
             {
-                // Zero until built, so the finally block is a no-op when NewTopicNameList throws.
+                // Zero until built, so DestroyList in the finally block does nothing when NewTopicNameList throws.
                 IntPtr list = IntPtr.Zero;
                 // Pins must outlive the native call, because the list holds raw pointers into the
                 // pinned UTF-8 text. They are released only after the list is destroyed.
@@ -328,9 +326,9 @@ namespace Confluent.Kafka.Internal
                     // Pins are collected as they are made, so a failure partway still releases the
                     // ones already taken.
                     list = NewTopicNameList(names.TopicNames(), nameof(topics), pins);
-                    var error2 = IntPtr.Zero;
-                    IntPtr collection = NativeMethods.TopicCollectionOfTopicNames(list, out error2);
-                    KafkaException.ThrowIfFfiFailed(ref error2);
+                    var error = IntPtr.Zero;
+                    IntPtr collection = NativeMethods.TopicCollectionOfTopicNames(list, out error);
+                    KafkaException.ThrowIfFfiFailed(ref error);
                     return collection;
                 }
                 finally { DestroyList(list); ReleasePins(pins); }
@@ -347,11 +345,11 @@ namespace Confluent.Kafka.Internal
                     int index = 0;
                     foreach (Uuid id in idCollection.TopicIds())
                     {
-                        var error2 = IntPtr.Zero;
+                        var uuidError = IntPtr.Zero;
                         // The signed halves are reinterpreted bit for bit, not range-checked. For
                         // example, -1 becomes 18446744073709551615.
-                        uuids[index++] = NativeMethods.UuidNew((ulong)id.GetMostSignificantBits(), (ulong)id.GetLeastSignificantBits(), out error2);
-                        KafkaException.ThrowIfFfiFailed(ref error2);
+                        uuids[index++] = NativeMethods.UuidNew((ulong)id.GetMostSignificantBits(), (ulong)id.GetLeastSignificantBits(), out uuidError);
+                        KafkaException.ThrowIfFfiFailed(ref uuidError);
                     }
 
                     list = NewList(uuids);

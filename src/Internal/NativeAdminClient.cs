@@ -76,7 +76,7 @@ namespace Confluent.Kafka.Internal
 
                 var futures = StartMapFutures(handle, s_createAclsValues, s_aclBindingKey,
                     EqualityComparer<AclBinding>.Default, s_noValue);
-                return ((IReadOnlyDictionary<AclBinding, IKafkaFutureImpl<object>>)futures, handle);
+                return (futures, handle);
             }
             finally
             {
@@ -221,8 +221,7 @@ namespace Confluent.Kafka.Internal
 
                 var futures = StartMapFutures(handle, s_deleteAclsValues, s_aclBindingFilterKey,
                     EqualityComparer<AclBindingFilter>.Default, s_copyOutFilterResults);
-                return ((IReadOnlyDictionary<AclBindingFilter, IKafkaFutureImpl<DeleteAclsResult.FilterResults>>)futures,
-                    handle);
+                return (futures, handle);
             }
             finally
             {
@@ -340,7 +339,7 @@ namespace Confluent.Kafka.Internal
 
                 var futures = StartMapFutures(handle, s_describeConfigsValues, s_configResourceKey,
                     s_configResourceComparer, s_copyOutConfig);
-                return ((IReadOnlyDictionary<ConfigResource, IKafkaFutureImpl<Admin.Config>>)futures, handle);
+                return (futures, handle);
             }
             finally
             {
@@ -491,7 +490,7 @@ namespace Confluent.Kafka.Internal
                 }
                 var futures = StartMapFutures(handle, s_alterConfigsValues, s_configResourceKey,
                     s_configResourceComparer, s_noValue);
-                return ((IReadOnlyDictionary<ConfigResource, IKafkaFutureImpl<object>>)futures, handle);
+                return (futures, handle);
             }
             finally
             {

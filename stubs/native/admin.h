@@ -12,7 +12,7 @@
 //     `KC_ADMIN_INT_SETTER(Op, setBrokerId, "brokerId")` (int32), `KC_ADMIN_LONG_SETTER(...)` (int64), or by hand:
 //     `if (auto* o = need<AdminOptions>(options, err, "options")) o->set("key", value);`; the body reads with
 //     `op.options.get<T>("key", default)` (T = the stored type: bool, int32_t, int64_t, whatever was set).
-//  2. Result: `KC_ADMIN_RESULT_DESTROY(DeleteRecords)`. Accessors, by the shape admin.md §4.0 gives them:
+//  2. Result: `KC_ADMIN_RESULT_DESTROY(DeleteRecords)`. Accessors, by the shape of the managed accessor:
 //       map of key -> future       KC_ADMIN_MAP_ACCESSOR(DeleteRecords, lowWatermarks, "lowWatermarks")
 //       owned future (unkeyed)     KC_ADMIN_OWNED_ACCESSOR(UnregisterController, all, "all")
 //       borrowed future (unkeyed)  KC_ADMIN_BORROWED_ACCESSOR(CreateDelegationToken, delegationToken, "token")
@@ -44,7 +44,7 @@
 //     recorded gives a future failed with ILLEGAL_ARGUMENT.
 //     Request-level failures (bad arguments) go to err and the call returns NULL (use `need<T>`, `fail`).
 //  4. Model objects: readers return strings/sub-objects borrowed from their object, and NEW owned lists where
-//     admin.md says "owned" (List with a deleter frees its elements; a List without one only the container).
+//     the managed copy-out frees them (List with a deleter frees its elements; a List without one only the container).
 //     Enum-like handles are singletons (never destroyed): see acl_operation(), config_source(), ...
 //  5. Mock admin client: derive from Admin over new_private_cluster(...); every Admin* export works on it.
 //     Override Admin::intercept() to fail a whole request (TimeoutNextRequest): the body then runs against a
@@ -52,7 +52,7 @@
 //
 // Worked examples: the operations at the end of admin.cpp (CreateTopics: a map plus keyed families;
 // ListTopics / DescribeCluster: unkeyed owned futures; DescribeTopics / DeleteTopics: maps keyed by name or id).
-// Shared helpers here for other operations: topic_config_of (a topic's Config, for DescribeConfigs),
+// Shared helpers here for other operations: topic_config_of (a topic's Config, for CreateTopics' "config" future),
 // ConfigResource / ConfigEntry / TopicPartitionReplica model objects, acl_operation (AclOperation singletons).
 #pragma once
 
@@ -323,7 +323,7 @@ struct TopicDescription {
     Uuid id;
 };
 
-/// "xxxxxxxx-..." style text of an id (for messages and keys).
+/// The id as 22 characters of URL-safe base64 (no padding): the text of result keys and delegation token ids.
 std::string uuid_text(const Uuid& id);
 
 }  // namespace kc

@@ -446,10 +446,10 @@ KAFKA_EXPORT void* kafka_admin_DescribeTransactionsResult_description_err(void* 
 
 /// Futures "description" by transactional id: a TransactionDescription*; an unknown id fails with
 /// TRANSACTIONAL_ID_NOT_FOUND.
-KAFKA_EXPORT void* kafka_admin_Admin_describeTransactionsWithOptions_err(void* admin, void* groupIds, void* options,
+KAFKA_EXPORT void* kafka_admin_Admin_describeTransactionsWithOptions_err(void* admin, void* transactionalIds, void* options,
                                                                          void** err)
 {
-    std::vector<std::string> ids = copy_strings(groupIds);
+    std::vector<std::string> ids = copy_strings(transactionalIds);
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
         for (const auto& id : ids)
         {
@@ -576,10 +576,10 @@ KAFKA_EXPORT void* kafka_admin_FenceProducersResult_epochId_err(void* result, vo
 /// Futures by transactional id: "producerId" an int64_t*, "epochId" an int16_t*, the new producer id and epoch
 /// (fence() bumps the epoch and aborts the open transaction, so the producer's next transactional call fails with
 /// PRODUCER_FENCED). An unknown id fails with TRANSACTIONAL_ID_NOT_FOUND.
-KAFKA_EXPORT void* kafka_admin_Admin_fenceProducersWithOptions_err(void* admin, void* groupIds, void* options,
+KAFKA_EXPORT void* kafka_admin_Admin_fenceProducersWithOptions_err(void* admin, void* transactionalIds, void* options,
                                                                    void** err)
 {
-    std::vector<std::string> ids = copy_strings(groupIds);
+    std::vector<std::string> ids = copy_strings(transactionalIds);
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
         for (const auto& id : ids)
         {

@@ -126,7 +126,7 @@ struct ClientQuotaAlteration {
 
 /// The handle a UserScramCredentialUpsertionNew or UserScramCredentialDeletionNew makes
 /// (UserScramCredentialAlterationDestroy frees it). A deletion carries only the user and the mechanism.
-struct ScramUpsertion {
+struct ScramAlteration {
     std::string user;
     int8_t mechanism = 0;
     ScramCredential credential;
@@ -935,7 +935,7 @@ KAFKA_EXPORT void* kafka_admin_UserScramCredentialUpsertion_new_err(const char* 
                                                                     int32_t saltLength, const uint8_t* saltedPassword,
                                                                     int32_t saltedPasswordLength, void**)
 {
-    auto* u = new ScramUpsertion();
+    auto* u = new ScramAlteration();
     u->user = to_string(user);
     u->mechanism = mechanism;
     u->credential.iterations = iterations;
@@ -947,7 +947,7 @@ KAFKA_EXPORT void* kafka_admin_UserScramCredentialUpsertion_new_err(const char* 
 
 KAFKA_EXPORT void* kafka_admin_UserScramCredentialDeletion_new_err(const char* user, int8_t mechanism, void**)
 {
-    auto* u = new ScramUpsertion();
+    auto* u = new ScramAlteration();
     u->user = to_string(user);
     u->mechanism = mechanism;
     u->deletion = true;
@@ -956,7 +956,7 @@ KAFKA_EXPORT void* kafka_admin_UserScramCredentialDeletion_new_err(const char* u
 
 KAFKA_EXPORT void kafka_admin_UserScramCredentialAlteration_destroy_err(void* alteration, void**)
 {
-    delete static_cast<ScramUpsertion*>(alteration);
+    delete static_cast<ScramAlteration*>(alteration);
 }
 
 KAFKA_EXPORT const char* kafka_admin_UserScramCredentialsDescription_name_err(void* description, void** err)
@@ -1062,11 +1062,11 @@ KC_ADMIN_MAP_ACCESSOR(AlterUserScramCredentials, values, "values")
 KAFKA_EXPORT void* kafka_admin_Admin_alterUserScramCredentials_err(void* admin, void* alterations, void* options,
                                                                    void** err)
 {
-    std::vector<ScramUpsertion> upsertions;
+    std::vector<ScramAlteration> requests;
     for (void* item : items_of(alterations))
-        if (item) upsertions.push_back(*static_cast<ScramUpsertion*>(item));
+        if (item) requests.push_back(*static_cast<ScramAlteration*>(item));
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
-        for (const auto& u : upsertions)
+        for (const auto& u : requests)
         {
             ResultKey key = ResultKey::of_string(u.user);
             const ScramCredential& c = u.credential;

@@ -515,7 +515,7 @@ constexpr const char* k_closed = "This consumer has already been closed.";
 class KafkaConsumer final : public Consumer {
 public:
     KafkaConsumer(Settings settings, std::shared_ptr<Cluster> cluster)
-        : s_(std::move(settings)), cluster_(std::move(cluster))
+        : settings_(std::move(settings)), cluster_(std::move(cluster))
     {
         last_auto_commit_ms_ = steady_ms();
     }
@@ -682,7 +682,7 @@ public:
         case Resolved::Unknown: break;
         }
         fail(err, code::REQUEST_TIMEOUT,
-             "Timeout of " + std::to_string(timeout_ms.value_or(s_.default_api_timeout_ms)) +
+             "Timeout of " + std::to_string(timeout_ms.value_or(settings_.default_api_timeout_ms)) +
                  "ms expired before the position for partition " + partition_name(tp) + " could be determined");
         return -1;
     }
@@ -871,7 +871,7 @@ public:
         for (const auto& entry : cluster_->topics)
         {
             const Topic& t = entry.second;
-            if (t.internal && s_.exclude_internal_topics) continue;
+            if (t.internal && settings_.exclude_internal_topics) continue;
             std::vector<PartitionInfo> infos;
             for (const auto& p : t.partitions) infos.push_back(cluster_->partition_info(t, p));
             out.emplace_back(t.name, std::move(infos));
@@ -888,10 +888,10 @@ public:
         }
         std::lock_guard<std::mutex> lock(cluster_->mutex);
         ConsumerGroupMetadata m;
-        m.group_id = *s_.group_id;
+        m.group_id = *settings_.group_id;
         m.generation_id = joined_ ? generation_ : -1;
         m.member_id = joined_ ? member_id_ : std::string();
-        m.group_instance_id = s_.group_instance_id;
+        m.group_instance_id = settings_.group_instance_id;
         return m;
     }
 
@@ -900,7 +900,7 @@ public:
         std::lock_guard<std::mutex> lock(cluster_->mutex);
         auto* view = new MetricsView();
         auto add = [&](const char* name, const char* group, const char* description, double value) {
-            view->add(MetricName{name, group, description, {{"client-id", s_.client_id}}}, MetricValue::of_double(value));
+            view->add(MetricName{name, group, description, {{"client-id", settings_.client_id}}}, MetricValue::of_double(value));
         };
         add("records-consumed-total", "consumer-fetch-manager-metrics", "The total number of records consumed",
             static_cast<double>(records_consumed_));
@@ -919,7 +919,7 @@ public:
         std::lock_guard<std::mutex> lock(cluster_->mutex);
         if (!subscribed())
             return fail(err, code::ILLEGAL_STATE, "Tried to force a rebalance but consumer does not have a group.");
-        if (joined_) rebalance_group(*cluster_, cluster_->group(*s_.group_id));
+        if (joined_) rebalance_group(*cluster_, cluster_->group(*settings_.group_id));
     }
 
     void close(const CloseOptions& options, void** err) override
@@ -934,7 +934,7 @@ public:
         std::vector<TopicPartition> revoked;
         {
             std::lock_guard<std::mutex> lock(cluster_->mutex);
-            if (s_.auto_commit && !assigned_.empty()) commit_locked(consumed_locked());
+            if (settings_.auto_commit && !assigned_.empty()) commit_locked(consumed_locked());
             if (subscribed() && joined_ && listener_ && !assigned_.empty())
             {
                 listener = listener_;
@@ -945,7 +945,7 @@ public:
         {
             std::lock_guard<std::mutex> lock(cluster_->mutex);
             bool leave = options.op == MembershipOp::LeaveGroup ||
-                         (options.op == MembershipOp::Default && !s_.group_instance_id);
+                         (options.op == MembershipOp::Default && !settings_.group_instance_id);
             if (leave) leave_locked();
             else orphan_locked();
             mode_ = Mode::None;
@@ -985,7 +985,7 @@ private:
         int32_t generation = -1;
     };
 
-    const Settings s_;
+    const Settings settings_;
     const std::shared_ptr<Cluster> cluster_;
     // ---- guarded by cluster_->mutex
     Mode mode_ = Mode::None;
@@ -1003,7 +1003,7 @@ private:
     int64_t last_auto_commit_ms_ = 0;
     int64_t records_consumed_ = 0, commits_ = 0, rebalances_ = 0;
 
-    bool has_group() const { return s_.group_id && !s_.group_id->empty(); }
+    bool has_group() const { return settings_.group_id && !settings_.group_id->empty(); }
     bool subscribed() const { return mode_ == Mode::Topics || mode_ == Mode::Pattern; }
 
     static void keep_first(Error*& first, Error* e)
@@ -1026,7 +1026,7 @@ private:
 
     Group* find_group_locked()
     {
-        auto it = cluster_->groups.find(*s_.group_id);
+        auto it = cluster_->groups.find(*settings_.group_id);
         return it == cluster_->groups.end() ? nullptr : &it->second;
     }
 
@@ -1045,7 +1045,7 @@ private:
 
     int64_t visible_end(const Partition& p) const
     {
-        return s_.read_committed ? p.last_stable_offset() : p.high_watermark;
+        return settings_.read_committed ? p.last_stable_offset() : p.high_watermark;
     }
 
     /// The first offset at or after a timestamp, else the end.
@@ -1063,10 +1063,10 @@ private:
     /// Where the reset policy starts reading (not for ResetPolicy::None).
     int64_t reset_offset(const Partition& p) const
     {
-        switch (s_.reset)
+        switch (settings_.reset)
         {
         case ResetPolicy::Earliest: return p.log_start_offset;
-        case ResetPolicy::ByDuration: return offset_for_time(p, now_ms() - s_.reset_duration_ms);
+        case ResetPolicy::ByDuration: return offset_for_time(p, now_ms() - settings_.reset_duration_ms);
         default: return visible_end(p);
         }
     }
@@ -1074,7 +1074,7 @@ private:
     Error* offsets_timeout(std::optional<int64_t> timeout_ms) const
     {
         return make_error(code::REQUEST_TIMEOUT, "Failed to get offsets by times in " +
-                                                     std::to_string(timeout_ms.value_or(s_.default_api_timeout_ms)) + "ms");
+                                                     std::to_string(timeout_ms.value_or(settings_.default_api_timeout_ms)) + "ms");
     }
 
     /// Finds the fetch position: a seek's, the committed offset, else the reset policy.
@@ -1096,7 +1096,7 @@ private:
                 st.position = it->second.offset;
                 st.epoch = it->second.leader_epoch;
             }
-            else if (s_.reset == ResetPolicy::None)
+            else if (settings_.reset == ResetPolicy::None)
             {
                 return Resolved::NoOffset;
             }
@@ -1135,7 +1135,7 @@ private:
             Assigned& st = assigned_[tp];
             Partition* p = cluster_->find_partition(tp);
             if (!p || (st.position >= p->log_start_offset && st.position <= p->high_watermark)) continue;
-            if (s_.reset == ResetPolicy::None) out_of_range.emplace_back(tp, st.position);
+            if (settings_.reset == ResetPolicy::None) out_of_range.emplace_back(tp, st.position);
             else st.position = reset_offset(*p);
         }
         if (!out_of_range.empty())
@@ -1149,7 +1149,7 @@ private:
         }
 
         auto out = std::make_unique<ConsumerRecords>();
-        int32_t remaining = s_.max_poll_records;
+        int32_t remaining = settings_.max_poll_records;
         size_t start = next_start_++ % order.size();
         for (size_t i = 0; i < order.size() && remaining > 0; ++i)
         {
@@ -1166,7 +1166,7 @@ private:
                 if (!r) break;
                 ++pos;
                 if (r->control != ControlKind::None) continue;
-                if (s_.read_committed && r->txn == RecordTxn::Aborted) continue;
+                if (settings_.read_committed && r->txn == RecordTxn::Aborted) continue;
                 auto record = std::make_unique<ConsumerRecord>();
                 record->topic = tp.topic;
                 record->partition = tp.partition;
@@ -1209,16 +1209,16 @@ private:
     {
         ++commits_;
         if (offsets.empty()) return;
-        Group& g = cluster_->group(*s_.group_id);
+        Group& g = cluster_->group(*settings_.group_id);
         for (const auto& entry : offsets) g.committed[entry.first] = entry.second;
         cluster_->changed.notify_all();
     }
 
     void maybe_auto_commit_locked()
     {
-        if (!s_.auto_commit) return;
+        if (!settings_.auto_commit) return;
         int64_t now = steady_ms();
-        if (now - last_auto_commit_ms_ < s_.auto_commit_interval_ms) return;
+        if (now - last_auto_commit_ms_ < settings_.auto_commit_interval_ms) return;
         last_auto_commit_ms_ = now;
         auto offsets = consumed_locked();
         if (!offsets.empty()) commit_locked(offsets);
@@ -1277,7 +1277,7 @@ private:
         {
             for (const auto& entry : cluster_->topics)
             {
-                if (entry.second.internal && s_.exclude_internal_topics) continue;
+                if (entry.second.internal && settings_.exclude_internal_topics) continue;
                 if (std::regex_match(entry.first, regex_)) out.push_back(entry.first);
             }
         }
@@ -1297,12 +1297,12 @@ private:
 
     void join_locked()
     {
-        Group& g = cluster_->group(*s_.group_id);
-        if (s_.group_instance_id)
+        Group& g = cluster_->group(*settings_.group_id);
+        if (settings_.group_instance_id)
         {
             // A static member takes over the place of an earlier member with its instance id.
             g.members.erase(std::remove_if(g.members.begin(), g.members.end(),
-                                           [&](const GroupMember& m) { return m.group_instance_id == s_.group_instance_id; }),
+                                           [&](const GroupMember& m) { return m.group_instance_id == settings_.group_instance_id; }),
                             g.members.end());
         }
         Uuid u = cluster_->new_uuid();
@@ -1311,15 +1311,15 @@ private:
                       static_cast<unsigned>((u.msb >> 16) & 0xffff), static_cast<unsigned>(u.msb & 0xffff),
                       static_cast<unsigned>(u.lsb >> 48), static_cast<unsigned long long>(u.lsb & 0xffffffffffffULL));
         GroupMember m;
-        m.member_id = (s_.group_instance_id ? *s_.group_instance_id : s_.client_id) + "-" + suffix;
-        m.client_id = s_.client_id;
+        m.member_id = (settings_.group_instance_id ? *settings_.group_instance_id : settings_.client_id) + "-" + suffix;
+        m.client_id = settings_.client_id;
         m.host = "/127.0.0.1";
-        m.group_instance_id = s_.group_instance_id;
+        m.group_instance_id = settings_.group_instance_id;
         m.subscription = resolve_topics_locked();
-        m.session_timeout_ms = s_.session_timeout_ms;
+        m.session_timeout_ms = settings_.session_timeout_ms;
         layout_ = layout_locked(m.subscription);
         member_id_ = m.member_id;
-        if (g.members.empty()) g.type = s_.group_type;
+        if (g.members.empty()) g.type = settings_.group_type;
         g.members.push_back(std::move(m));
         joined_ = true;
         rebalance_group(*cluster_, g);
@@ -1330,7 +1330,7 @@ private:
         if (!joined_) return;
         joined_ = false;
         generation_ = -1;
-        Group& g = cluster_->group(*s_.group_id);
+        Group& g = cluster_->group(*settings_.group_id);
         auto it = std::find_if(g.members.begin(), g.members.end(),
                                [&](const GroupMember& m) { return m.member_id == member_id_; });
         member_id_.clear();
@@ -1344,7 +1344,7 @@ private:
     {
         if (!joined_) return;
         joined_ = false;
-        Group& g = cluster_->group(*s_.group_id);
+        Group& g = cluster_->group(*settings_.group_id);
         if (GroupMember* m = find_member(g, member_id_))
         {
             m->orphaned = true;
@@ -1372,7 +1372,7 @@ private:
     Plan plan_locked()
     {
         Plan plan;
-        Group& g = cluster_->group(*s_.group_id);
+        Group& g = cluster_->group(*settings_.group_id);
         if (joined_)
         {
             GroupMember* m = find_member(g, member_id_);
@@ -1424,7 +1424,7 @@ private:
         }
         {
             std::lock_guard<std::mutex> lock(cluster_->mutex);
-            if (s_.auto_commit && !assigned_.empty()) commit_locked(consumed_locked());
+            if (settings_.auto_commit && !assigned_.empty()) commit_locked(consumed_locked());
         }
         if (plan.listener && !plan.revoked.empty())
             first = run_listener(plan.listener->revoked, plan.listener->self, plan.revoked);
@@ -1435,7 +1435,7 @@ private:
             {
                 for (const auto& tp : plan.assigned) assigned_[tp] = Assigned();
                 generation_ = plan.generation;
-                Group& g = cluster_->group(*s_.group_id);
+                Group& g = cluster_->group(*settings_.group_id);
                 if (GroupMember* m = find_member(g, member_id_))
                 {
                     m->synced_generation = plan.generation;

@@ -214,7 +214,7 @@ struct Error {
 };
 
 Error* make_error(int32_t code, std::string message, Error* cause = nullptr);
-/// An error with a payload view (e.g. make_view_error(29, "...", view with topics)).
+/// An error with a payload view (e.g. make_view_error(code::TOPIC_AUTHORIZATION, "...", view with topics)).
 Error* make_view_error(int32_t code, std::string message, std::shared_ptr<const ErrorView> view);
 /// A new error carrying a managed exception (opaque, released with release when the last copy dies).
 Error* make_local_callback_error(std::string message, void* opaque, release_fn release);

@@ -899,7 +899,7 @@ void KafkaProducer::end_transaction_when_delivered(bool commit, std::function<vo
         return;
     }
     {
-        // Sends wait for the end of the transaction (they fail meanwhile).
+        // Sends are refused until the transaction has ended.
         std::lock_guard<std::mutex> lock(mu_);
         ending_txn_ = true;
     }

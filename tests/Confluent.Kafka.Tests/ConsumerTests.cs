@@ -149,8 +149,8 @@ namespace Confluent.Kafka.Tests
             two.Subscribe(new[] { topic }, second);
             two.Poll(TimeSpan.Zero);
             one.Poll(TimeSpan.Zero);
-            var mine = one.Assignment().Concat(two.Assignment()).Select(p => p.Partition()).OrderBy(p => p);
-            Assert.Equal(new[] { 0, 1 }, mine);
+            var bothAssignments = one.Assignment().Concat(two.Assignment()).Select(p => p.Partition()).OrderBy(p => p);
+            Assert.Equal(new[] { 0, 1 }, bothAssignments);
             Assert.Single(one.Assignment());
             Assert.Equal(new[] { "revoked 0,1", "assigned " + one.Assignment().Single().Partition() }, first.TakeEvents());
             Assert.Equal(new[] { "assigned " + two.Assignment().Single().Partition() }, second.TakeEvents());

@@ -940,7 +940,7 @@ namespace Confluent.Kafka.Internal.Interop
         internal static extern void DescribeTransactionsOptionsDestroy(IntPtr options, ref IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_Admin_describeTransactionsWithOptions_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern IntPtr AdminDescribeTransactionsWithOptions(SafeAdminClientHandle admin, IntPtr groupIds, IntPtr options, out IntPtr outErr);
+        internal static extern IntPtr AdminDescribeTransactionsWithOptions(SafeAdminClientHandle admin, IntPtr transactionalIds, IntPtr options, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_DescribeTransactionsResult_description_err", CallingConvention = CallingConvention.Cdecl)]
         internal static extern IntPtr DescribeTransactionsResultDescription(IntPtr result, IntPtr key, out IntPtr outErr);
@@ -959,7 +959,7 @@ namespace Confluent.Kafka.Internal.Interop
         internal static extern void FenceProducersOptionsDestroy(IntPtr options, ref IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_Admin_fenceProducersWithOptions_err", CallingConvention = CallingConvention.Cdecl)]
-        internal static extern IntPtr AdminFenceProducersWithOptions(SafeAdminClientHandle admin, IntPtr groupIds, IntPtr options, out IntPtr outErr);
+        internal static extern IntPtr AdminFenceProducersWithOptions(SafeAdminClientHandle admin, IntPtr transactionalIds, IntPtr options, out IntPtr outErr);
 
         [DllImport("confluent_kafka", EntryPoint = "kafka_admin_FenceProducersResult_epochId_err", CallingConvention = CallingConvention.Cdecl)]
         internal static extern IntPtr FenceProducersResultEpochId(IntPtr result, IntPtr key, out IntPtr outErr);

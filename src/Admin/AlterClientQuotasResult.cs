@@ -43,7 +43,7 @@ namespace Confluent.Kafka.Admin
             }
 
             // This path leaves _nativeFutures and _native null, so All() combines the given
-            // futures and Native returns null.
+            // futures.
             _values = values;
         }
 

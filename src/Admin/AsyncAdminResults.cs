@@ -216,7 +216,7 @@ namespace Confluent.Kafka.Admin
         internal static AsyncExpireDelegationTokenResult OfClient(
             (IKafkaFutureImpl<long> ExpiryTimestamp, SafeAdminResultHandle Native) native)
         {
-            // The expiry future is stored as given. ExpiryTimestamp wraps it anew on each call.
+            // The expiry future is stored as given. ExpiryTimestamp returns that same future on every call.
             return new AsyncExpireDelegationTokenResult(native.ExpiryTimestamp, native.Native);
         }
     }
@@ -281,7 +281,7 @@ namespace Confluent.Kafka.Admin
         {
             // This is a fresh target future for this call, which FutureState.AllOf ties to every
             // per-id fencing future.
-            var all = new AsyncKafkaFutureImpl<object>(true, (IFutureValueSource<object>) null);
+            var all = new AsyncKafkaFutureImpl<object>(true, null);
             // The values are copied into a list because AllOf takes a list, not the dictionary's
             // value collection.
             return AsyncAdminFutures.Of<object>(FutureState.AllOf(all, new List<IKafkaFutureImpl>(_futures.Values)));

@@ -64,9 +64,9 @@ namespace Confluent.Kafka.Admin
             // array.
             var deletedGroups = new AsyncKafkaFuture[_deletedGroups.Count];
             var index = 0;
-            foreach (var deleteGroupsResult in _deletedGroups.Values)
+            foreach (var future in _deletedGroups.Values)
             {
-                deletedGroups[index++] = deleteGroupsResult;
+                deletedGroups[index++] = future;
             }
             return AsyncKafkaFuture.AllOf(deletedGroups);
         }

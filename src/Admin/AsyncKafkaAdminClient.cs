@@ -48,8 +48,8 @@ namespace Confluent.Kafka.Admin
         {
             // The collection is passed by ref, so the early-return step may substitute a different
             // one. The native call must use newTopics as it stands after this line, not a
-            // reference taken before it. Only the returned server options reach the native layer,
-            // never the caller's options object.
+            // reference taken before it. Only the options returned here reach the native layer:
+            // the caller's own object when one was given, otherwise a default or null.
             var serverOptions = AdminEarlyReturns.CreateTopics(ref newTopics, options);
             return AsyncCreateTopicsResult.OfClient(_native.CreateTopics(newTopics, serverOptions));
         }
@@ -235,11 +235,10 @@ namespace Confluent.Kafka.Admin
         }
 
         /// <summary>
-        /// The cast picks the native overload that takes a partition collection. Null here means no
-        /// explicit partition list is sent.
+        /// Null partitions: no explicit partition list is sent.
         /// </summary>
         public AsyncListPartitionReassignmentsResult ListPartitionReassignments(ListPartitionReassignmentsOptions options)
-            => AsyncListPartitionReassignmentsResult.OfClient(_native.ListPartitionReassignments((IReadOnlyCollection<TopicPartition>)null, options));
+            => AsyncListPartitionReassignmentsResult.OfClient(_native.ListPartitionReassignments(null, options));
 
         public AsyncListOffsetsResult ListOffsets(IReadOnlyDictionary<TopicPartition, OffsetSpec> topicPartitionOffsets)
             => ListOffsets(topicPartitionOffsets, new ListOffsetsOptions());

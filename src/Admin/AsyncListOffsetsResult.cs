@@ -109,16 +109,16 @@ namespace Confluent.Kafka.Admin
             return AsyncAdminFutures.Of(Confluent.Kafka.Internal.FutureState.GatherAll(new AsyncKafkaFutureImpl<object>(true), _nativeFutures, EqualityComparer<TopicPartition>.Default));
         }
 
-        internal static AsyncListOffsetsResult OfClient((IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<ListOffsetsResult.ListOffsetsResultInfo>> Item1, SafeAdminResultHandle Item2) native)
+        internal static AsyncListOffsetsResult OfClient((IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<ListOffsetsResult.ListOffsetsResultInfo>> Futures, SafeAdminResultHandle Native) native)
         {
-            var futures = new Dictionary<TopicPartition, AsyncKafkaFuture<ListOffsetsResult.ListOffsetsResultInfo>>(native.Item1.Count);
-            foreach(var kvp in native.Item1)
+            var futures = new Dictionary<TopicPartition, AsyncKafkaFuture<ListOffsetsResult.ListOffsetsResultInfo>>(native.Futures.Count);
+            foreach(var kvp in native.Futures)
             {
                 futures.Add(kvp.Key, AsyncAdminFutures.Of(kvp.Value));
             }
 
             // Both maps come from the same source, so they hold the same partitions.
-            return new AsyncListOffsetsResult(futures, native.Item1, native.Item2);
+            return new AsyncListOffsetsResult(futures, native.Futures, native.Native);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace Confluent.Kafka.Admin
         internal static AsyncRenewDelegationTokenResult OfClient(
             (IKafkaFutureImpl<long> ExpiryTimestamp, SafeAdminResultHandle Native) native)
         {
-            // The expiry future is stored as given. ExpiryTimestamp wraps it anew on each call.
+            // The expiry future is stored as given. ExpiryTimestamp returns that same future on every call.
             return new AsyncRenewDelegationTokenResult(native.ExpiryTimestamp, native.Native);
         }
     }

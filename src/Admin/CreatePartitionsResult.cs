@@ -21,7 +21,7 @@ namespace Confluent.Kafka.Admin
         // Retained native futures, one per topic, for All() (see below).
         private readonly IReadOnlyList<IKafkaFutureImpl> _nativeFutures;
 
-        // Retained native result, exposed via Native() for the Admin stage's refinements.
+        // Retained native result, exposed through Native.
         private readonly SafeAdminResultHandle _native;
 
         private CreatePartitionsResult(
@@ -35,8 +35,7 @@ namespace Confluent.Kafka.Admin
         }
 
         /// <summary>
-        ///   The retained native createPartitions result, or null. Internal seam for the Admin
-        ///   stage's future refinements.
+        ///   The retained native createPartitions result, or null.
         /// </summary>
         internal SafeAdminResultHandle Native
         {
@@ -56,8 +55,8 @@ namespace Confluent.Kafka.Admin
         /// </summary>
         public KafkaFuture All()
         {
-            // The first argument is built already resolved and stands in for the leader fan-out
-            // future, so only the per-topic futures decide how All() ends.
+            // The first argument is a new pending future that AllOf completes once every per-topic
+            // future has settled.
             return FutureState.AllOf(new KafkaFutureImpl<object>(true), _nativeFutures);
         }
 

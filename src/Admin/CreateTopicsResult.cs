@@ -21,8 +21,8 @@ namespace Confluent.Kafka.Admin
         /// </summary>
         private readonly IReadOnlyDictionary<string, KafkaFuture<TopicMetadataAndConfig>> _values;
 
-        // Retained native createTopics result, exposed via Native() for the Admin stage's
-        // refinements (topicId, numPartitions, replicationFactor, config).
+        // Retained native createTopics result and its per-topic refinements (topicId,
+        // numPartitions, replicationFactor, config).
         private readonly CreateTopicsRefinements _native;
 
         /// <summary>
@@ -49,8 +49,7 @@ namespace Confluent.Kafka.Admin
             return new CreateTopicsResult(native);
         }
 
-        // The retained native createTopics result, or null. Internal seam for the Admin stage's
-        // future refinements (ThenApplyFunc etc.).
+        // The retained native createTopics result, or null.
         internal SafeAdminResultHandle Native
         {
             // Null-conditional, so this returns null when the result was built from a futures map.
@@ -92,7 +91,7 @@ namespace Confluent.Kafka.Admin
         {
             if (_native != null)
             {
-                // A new cancellable future stands in for the fan-out future. The
+                // A new cancellable future receives the combined outcome. The
                 // per-topic native futures are copied into a list for the gather.
                 return FutureState.AllOf(new KafkaFutureImpl<object>(true), new List<IKafkaFutureImpl>(_native.Values.Values));
             }

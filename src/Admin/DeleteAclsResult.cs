@@ -22,7 +22,7 @@ namespace Confluent.Kafka.Admin
         // Retained native futures, one per filter, for All() (see below).
         private readonly IReadOnlyDictionary<AclBindingFilter, IKafkaFutureImpl<FilterResults>> _nativeFutures;
 
-        // Retained native result, exposed via Native() for the Admin stage's refinements.
+        // Retained native result, exposed through Native.
         private readonly SafeAdminResultHandle _native;
 
         private DeleteAclsResult(
@@ -36,8 +36,7 @@ namespace Confluent.Kafka.Admin
         }
 
         /// <summary>
-        ///   The retained native deleteAcls result, or null. Internal seam for the Admin stage's
-        ///   future refinements.
+        ///   The retained native deleteAcls result, or null.
         /// </summary>
         internal SafeAdminResultHandle Native
         {
@@ -64,9 +63,8 @@ namespace Confluent.Kafka.Admin
                 AllOf(new KafkaFutureImpl<object>(true), _nativeFutures));
         }
 
-        // Completes once the leader fan-out future plus every per-filter future have resolved; the
-        // gather carries the filter keys (which is why it is generic over the key) and gates on
-        // the single fan-out future.
+        // Completes once every per-filter future has settled; the gather carries the filter keys
+        // (which is why it is generic over the key) and completes the given future.
         internal static IKafkaFutureImpl<IReadOnlyCollection<AclBinding>> AllOf(
             IKafkaFutureImpl<object> all,
             IReadOnlyDictionary<AclBindingFilter, IKafkaFutureImpl<FilterResults>> futures)

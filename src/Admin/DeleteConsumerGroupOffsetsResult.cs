@@ -9,7 +9,7 @@ namespace Confluent.Kafka.Admin
     /// </summary>
     public sealed class DeleteConsumerGroupOffsetsResult
     {
-        // Retained native result, exposed via Native() for the Admin stage's refinements.
+        // Retained native result, exposed through Native.
         private readonly SafeAdminResultHandle _native;
 
         /// <summary>
@@ -22,8 +22,7 @@ namespace Confluent.Kafka.Admin
         }
 
         /// <summary>
-        ///   The retained native deleteConsumerGroupOffsets result, or null. Internal seam for the
-        ///   Admin stage's future refinements.
+        ///   The retained native deleteConsumerGroupOffsets result, or null.
         /// </summary>
         internal SafeAdminResultHandle Native
         {

@@ -13,7 +13,7 @@ namespace Confluent.Kafka.Admin
     {
         private readonly IReadOnlyDictionary<string, KafkaFuture> _deletedGroups;
 
-        // Retained native result, exposed via Native() for the Admin stage's refinements.
+        // Retained native result, exposed through Native.
         private readonly SafeAdminResultHandle _native;
 
         /// <summary>
@@ -38,8 +38,7 @@ namespace Confluent.Kafka.Admin
         }
 
         /// <summary>
-        ///   The retained native deleteConsumerGroups result, or null. Internal seam for the
-        ///   Admin stage's future refinements.
+        ///   The retained native deleteConsumerGroups result, or null.
         /// </summary>
         internal SafeAdminResultHandle Native
         {

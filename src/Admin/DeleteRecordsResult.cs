@@ -19,7 +19,7 @@ namespace Confluent.Kafka.Admin
         // Retained native futures, one per topic partition, for All() (see below).
         private readonly IReadOnlyList<IKafkaFutureImpl> _nativeFutures;
 
-        // Retained native result, exposed via Native() for the Admin stage's refinements.
+        // Retained native result, exposed through Native.
         private readonly SafeAdminResultHandle _native;
 
         /// <param name="futures">
@@ -61,8 +61,7 @@ namespace Confluent.Kafka.Admin
         }
 
         /// <summary>
-        ///   The retained native deleteRecords result, or null. Internal seam for the Admin
-        ///   stage's future refinements.
+        ///   The retained native deleteRecords result, or null.
         /// </summary>
         internal SafeAdminResultHandle Native
         {
@@ -83,8 +82,8 @@ namespace Confluent.Kafka.Admin
         /// </summary>
         public KafkaFuture All()
         {
-            // The leader fan-out future is not retained, so its gating is empty and one
-            // already-resolved future stands in for it.
+            // Without native futures the public futures are combined; otherwise a new pending
+            // future is completed once every per-partition native future has settled.
             if (_nativeFutures == null)
             {
                 // The public constructor path gathers the public per-partition futures instead.

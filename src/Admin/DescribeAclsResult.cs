@@ -12,8 +12,8 @@ namespace Confluent.Kafka.Admin;
 public sealed class DescribeAclsResult
 {
     /// <summary>
-    /// Stored unwrapped. Values() wraps it with SyncAdminFutures.Of on every call, so each call
-    /// returns a new wrapper.
+    /// Stored as the internal type. Values() casts it with SyncAdminFutures.Of, so every call
+    /// returns the same future.
     /// </summary>
     private readonly IKafkaFutureImpl<IReadOnlyCollection<AclBinding>> _values;
 

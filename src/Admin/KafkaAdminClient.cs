@@ -54,8 +54,8 @@ public sealed class KafkaAdminClient : IAdmin, IDisposable
         // the native call, which has to see the replaced collection and the returned options
         // rather than the caller's originals.
         var opts = AdminEarlyReturns.CreateTopics(ref newTopics, options);
-        // Passes opts, not options, so a null options argument never reaches the native call
-        // directly.
+        // Passes opts: the caller's options when given; for null options, a default when no topic
+        // has a name, otherwise null.
         return CreateTopicsResult.OfClient(_native.CreateTopics(newTopics, opts));
     }
 

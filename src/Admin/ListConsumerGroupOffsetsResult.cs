@@ -108,12 +108,12 @@ namespace Confluent.Kafka.Admin
                 });
         }
 
-        internal static ListConsumerGroupOffsetsResult OfClient((IReadOnlyDictionary<string, IKafkaFutureImpl<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>> broker, SafeAdminResultHandle native) native)
+        internal static ListConsumerGroupOffsetsResult OfClient((IReadOnlyDictionary<string, IKafkaFutureImpl<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>> Futures, SafeAdminResultHandle native) native)
         {
             // Each internal future is wrapped once here. Every later call then returns the same
             // public future for a group.
-            var futures = new Dictionary<string, KafkaFuture<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>>(native.broker.Count, StringComparer.Ordinal);
-            foreach(var kvp in native.broker)
+            var futures = new Dictionary<string, KafkaFuture<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>>(native.Futures.Count, StringComparer.Ordinal);
+            foreach(var kvp in native.Futures)
             {
                 futures.Add(kvp.Key, SyncAdminFutures.Of<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>(kvp.Value));
             }

@@ -108,16 +108,16 @@ namespace Confluent.Kafka.Admin
             return SyncAdminFutures.Of(FutureState.GatherAll(new KafkaFutureImpl<object>(true), _nativeFutures, EqualityComparer<TopicPartition>.Default));
         }
 
-        internal static ListOffsetsResult OfClient((IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<ListOffsetsResultInfo>> Item1, SafeAdminResultHandle Item2) native)
+        internal static ListOffsetsResult OfClient((IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<ListOffsetsResultInfo>> Futures, SafeAdminResultHandle Native) native)
         {
-            var futures = new Dictionary<TopicPartition, KafkaFuture<ListOffsetsResultInfo>>(native.Item1.Count);
-            foreach(var kvp in native.Item1)
+            var futures = new Dictionary<TopicPartition, KafkaFuture<ListOffsetsResultInfo>>(native.Futures.Count);
+            foreach(var kvp in native.Futures)
             {
                 futures.Add(kvp.Key, SyncAdminFutures.Of(kvp.Value));
             }
 
             // Both maps come from the same source, so they hold the same partitions.
-            return new ListOffsetsResult(futures, native.Item1, native.Item2);
+            return new ListOffsetsResult(futures, native.Futures, native.Native);
         }
 
         /// <summary>

@@ -3,9 +3,9 @@ using Confluent.Kafka.Internal;
 namespace Confluent.Kafka.Common
 {
     /// <summary>
-    ///     A KafkaFuture whose success carries a value. Every future the
+    ///     An async future whose success carries a value. Every future the
     ///     library hands out is of this type; <c>AsyncKafkaFuture</c> is its
-    ///     value-less error-only specialization.
+    ///     value-less error-only base.
     /// </summary>
     public abstract class AsyncKafkaFuture<T> : AsyncKafkaFuture
     {

@@ -54,8 +54,8 @@ namespace Confluent.Kafka.Common
     public static class ClassicGroupStateMethods
     {
         /// <summary>
-        ///     The value of text. Case-insensitive, and also matches
-        ///     toString() values.
+        ///     The value of text: case-insensitive on the ToString texts (such as
+        ///     "PreparingRebalance"); any other text gives UNKNOWN.
         /// </summary>
         public static ClassicGroupState Parse(string name)
         {
@@ -91,8 +91,8 @@ namespace Confluent.Kafka.Common
         }
 
 
-        // name() and toString(), case-insensitively; built from the enum, so a
-        // value is added in one place alone.
+        // The upper-cased ToString text of each value in s_values, so Parse is case-insensitive
+        // on those texts.
         private static Dictionary<string, ClassicGroupState> ByUpperCaseText()
         {
             // Keys are ordinal. Case-insensitivity comes from upper-casing both the keys and the

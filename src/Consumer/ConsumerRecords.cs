@@ -163,7 +163,7 @@ namespace Confluent.Kafka.Consumer
         /// </summary>
         public static readonly ConsumerRecords<TKey, TValue> EMPTY = new ConsumerRecords<TKey, TValue>(
             new List<KeyValuePair<TopicPartition, ReadOnlyCollection<ConsumerRecord<TKey, TValue>>>>(),
-            (IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>)EmptyReadOnlyDictionary<TopicPartition, OffsetAndMetadata>.Instance);
+            EmptyReadOnlyDictionary<TopicPartition, OffsetAndMetadata>.Instance);
 
         /// <summary>
         /// Shared for missing partitions and for every empty input list, so no empty array is

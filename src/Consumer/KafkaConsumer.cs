@@ -82,7 +82,7 @@ namespace Confluent.Kafka.Consumer
         /// </summary>
         internal NativeConsumer Native => _native;
 
-        #region Java Methods
+        #region IConsumer<TKey, TValue>
 
         public ConsumerRecords<TKey, TValue> Poll(TimeSpan timeout)
         {

@@ -26,7 +26,7 @@ namespace Confluent.Kafka.Consumer
         ///     contain null keys or values.
         /// </param>
         /// <param name="divergentOffsets">
-        ///     A dictionary of divergent offsets and timestamps; never <c>null</c> and doesn't contain null
+        ///     A dictionary of divergent offsets and leader epochs; never <c>null</c> and doesn't contain null
         ///     keys or values.
         /// </param>
         public LogTruncationException(IReadOnlyDictionary<TopicPartition, long> fetchOffsets,
@@ -47,7 +47,7 @@ namespace Confluent.Kafka.Consumer
         ///     contain null keys or values.
         /// </param>
         /// <param name="divergentOffsets">
-        ///     A dictionary of divergent offsets and timestamps; never <c>null</c> and doesn't contain null
+        ///     A dictionary of divergent offsets and leader epochs; never <c>null</c> and doesn't contain null
         ///     keys or values.
         /// </param>
         public LogTruncationException(string message, IReadOnlyDictionary<TopicPartition, long> fetchOffsets,

@@ -116,7 +116,7 @@ public sealed partial class ProducerRecord<TKey, TValue>
     public ProducerRecord(string topic, TValue value)
         : this(topic, null, null, default(TKey), value, null) { }
 
-    #region IAccessor
+    #region Accessors
 
     /// <summary>
     /// Gets the topic for this record.
@@ -218,10 +218,10 @@ public sealed partial class ProducerRecord<TKey, TValue>
     /// </summary>
     private static bool FieldEquals<T>(T a, T b)
     {
-        if (!IsByteBuffer<T>())
+        if (!IsReadOnlyMemory<T>())
             return Equals(a, b);
-        ReadOnlyMemory<byte>? x = AsByteBuffer(a);
-        ReadOnlyMemory<byte>? y = AsByteBuffer(b);
+        ReadOnlyMemory<byte>? x = AsReadOnlyMemory(a);
+        ReadOnlyMemory<byte>? y = AsReadOnlyMemory(b);
         if (x is null || y is null)
             return x is null && y is null;
         return x.Value.Span.SequenceEqual(y.Value.Span);
@@ -235,21 +235,21 @@ public sealed partial class ProducerRecord<TKey, TValue>
     {
         if (field is null)
             return 0;
-        if (!IsByteBuffer<T>())
+        if (!IsReadOnlyMemory<T>())
             return field.GetHashCode();
-        return ByteBufferHashCode(AsByteBuffer(field).GetValueOrDefault().Span);
+        return ContentHashCode(AsReadOnlyMemory(field).GetValueOrDefault().Span);
     }
 
-    private static ReadOnlyMemory<byte>? AsByteBuffer<T>(T field) => (object?)field as ReadOnlyMemory<byte>?;
+    private static ReadOnlyMemory<byte>? AsReadOnlyMemory<T>(T field) => (object?)field as ReadOnlyMemory<byte>?;
 
-    private static bool IsByteBuffer<T>() =>
+    private static bool IsReadOnlyMemory<T>() =>
         typeof(T) == typeof(ReadOnlyMemory<byte>) || typeof(T) == typeof(ReadOnlyMemory<byte>?);
 
     /// <summary>
     /// Walks the bytes from last to first and sign-extends each through sbyte, so 0xFF adds -1. For
     /// example, {1, 0xFF} gives 31*1 - 1 = 30, then 31*30 + 1 = 931. An empty span returns 1.
     /// </summary>
-    private static int ByteBufferHashCode(ReadOnlySpan<byte> bytes)
+    private static int ContentHashCode(ReadOnlySpan<byte> bytes)
     {
         int result = 1;
         for (int i = bytes.Length - 1; i >= 0; i--)

@@ -20,7 +20,7 @@ namespace Confluent.Kafka.Common.Serialization
 
             // Data is non-null here, so true writes 0x01 and false writes 0x00, the only two bytes
             // the deserializer accepts.
-            return new byte[]{(byte)(data != false ? True : False)};
+            return new byte[]{data != false ? True : False};
         }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using Confluent.Kafka.Common.Errors;
-using Confluent.Kafka.Internal;
 
 
 namespace Confluent.Kafka.Common.Serialization
@@ -31,7 +30,7 @@ namespace Confluent.Kafka.Common.Serialization
                 value |= (b & 0xFF);
             }
 
-            return JavaFloat.IntBitsToFloat(value);
+            return BitConverter.Int32BitsToSingle(value);
         }
     }
 }

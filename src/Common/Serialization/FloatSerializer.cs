@@ -1,6 +1,5 @@
 using System;
 using Confluent.Kafka.Common.Errors;
-using Confluent.Kafka.Internal;
 
 
 namespace Confluent.Kafka.Common.Serialization
@@ -18,7 +17,7 @@ namespace Confluent.Kafka.Common.Serialization
 
             float f = (float)data;
 
-            int bits = JavaFloat.FloatToRawIntBits(f);
+            int bits = BitConverter.SingleToInt32Bits(f);
 
             // Big-endian, matching FloatDeserializer, so 1.0f becomes 3F 80 00 00. Unlike
             // DoubleSerializer, NaN bits are not canonicalized here.

@@ -67,7 +67,7 @@ namespace Confluent.Kafka.Common.Serialization
                 return (ISerde<T>)ByteArray();
             }
 
-            // ByteBuffer
+            // ReadOnlyMemory<byte>
             if (type == typeof(ReadOnlyMemory<byte>?))
             {
                 // Only ReadOnlyMemory<byte>? matches. The error message below lists this type as
@@ -100,8 +100,7 @@ namespace Confluent.Kafka.Common.Serialization
             ISerializer<T> serializer,
             IDeserializer<T> deserializer)
         {
-            // Both halves are required here because the wrapper later calls Configure and Dispose
-            // on each one without further null checks.
+            // Both halves are required; a null one is refused here with IllegalArgumentException.
             if (serializer == null)
             {
                 throw new IllegalArgumentException("serializer must not be null");

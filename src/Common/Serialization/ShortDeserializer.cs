@@ -19,9 +19,7 @@ namespace Confluent.Kafka.Common.Serialization
 
             // The shift is done in int, so FF FE first gives 65534, which the cast to short turns
             // into -2.
-            short value = (short)((data[0] << 8) | data[1]);
-
-            return value;
+            return (short)((data[0] << 8) | data[1]);
         }
     }
 }

@@ -49,7 +49,7 @@ namespace Confluent.Kafka.Common.Header.Internals
 
         public IHeaders Add(IHeader header)
         {
-            CanWrite();
+            ThrowIfReadOnly();
             Entries.Add(header);
             return this;
         }
@@ -58,7 +58,7 @@ namespace Confluent.Kafka.Common.Header.Internals
 
         public IHeaders Remove(string key)
         {
-            CanWrite();
+            ThrowIfReadOnly();
             Entries.RemoveAll(header => string.Equals(header.Key(), key, StringComparison.Ordinal));
             return this;
         }
@@ -95,7 +95,7 @@ namespace Confluent.Kafka.Common.Header.Internals
         public override string ToString() =>
             "RecordHeaders(headers = [" + string.Join(", ", Entries) + "], isReadOnly = " + (_readOnly ? "true" : "false") + ")";
 
-        private void CanWrite()
+        private void ThrowIfReadOnly()
         {
             if (_readOnly)
             {

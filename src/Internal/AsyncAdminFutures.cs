@@ -33,8 +33,7 @@ namespace Confluent.Kafka.Internal
         {
             // The list is materialized before composing, so every entry is checked for null and
             // the sequence is enumerated once.
-            List<IKafkaFutureImpl> engines = futures.Select(EngineOf).ToList();
-            return FutureState.AllOf(new AsyncKafkaFutureImpl<object>(mayCancel: true), engines);
+            return FutureState.AllOf(new AsyncKafkaFutureImpl<object>(mayCancel: true), futures.Select(EngineOf).ToList());
         }
 
         internal static AsyncKafkaFuture<IReadOnlyDictionary<TKey, TValue>> GatherAll<TKey, TValue>(

@@ -58,7 +58,7 @@ namespace Confluent.Kafka.Internal
 
         public override Task<T> ToCompletionStage()
         {
-            return _state.GetAsync((IKafkaFutureImpl<T>)this);
+            return _state.GetAsync(this);
         }
 
         public override AsyncKafkaFuture<TR> ThenApply<TR>(Common.KafkaFuture.BaseFunction<T, TR> function)
@@ -112,17 +112,17 @@ namespace Confluent.Kafka.Internal
 
         public override Task<T> Get()
         {
-            return _state.GetWrappedAsync((IKafkaFutureImpl<T>)this);
+            return _state.GetWrappedAsync(this);
         }
 
         public override Task<T> Get(TimeSpan timeout)
         {
-            return _state.GetWrappedAsync((IKafkaFutureImpl<T>)this, timeout);
+            return _state.GetWrappedAsync(this, timeout);
         }
 
         public override Task<T> Get(CancellationToken cancellationToken)
         {
-            return _state.GetWrappedAsync((IKafkaFutureImpl<T>)this, cancellationToken);
+            return _state.GetWrappedAsync(this, cancellationToken);
         }
 
         public override T GetNow(T valueIfAbsent)
@@ -153,17 +153,17 @@ namespace Confluent.Kafka.Internal
 
         public T GetUnwrapped()
         {
-            return _state.GetUnwrapped((IKafkaFutureImpl<T>)this);
+            return _state.GetUnwrapped(this);
         }
 
         public T GetUnwrapped(TimeSpan timeout)
         {
-            return _state.GetUnwrapped((IKafkaFutureImpl<T>)this, timeout);
+            return _state.GetUnwrapped(this, timeout);
         }
 
         public T GetUnwrapped(CancellationToken cancellationToken)
         {
-            return _state.GetUnwrapped((IKafkaFutureImpl<T>)this, cancellationToken);
+            return _state.GetUnwrapped(this, cancellationToken);
         }
 
         public T GetNowUnwrapped(T valueIfAbsent)

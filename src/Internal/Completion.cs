@@ -62,7 +62,7 @@ internal sealed class Completion<T>
         {
             while (!_arrived)
             {
-                int monitorMilliseconds = -1;
+                int monitorMilliseconds = Timeout.Infinite;
                 if (waited is not null)
                 {
                     // A zero or negative timeout abandons on the first pass unless the payload has

@@ -102,13 +102,13 @@ namespace Confluent.Kafka.Internal
                     return;
                 }
 
-                var preferError = IntPtr.Zero;
-                try { NativeMethods.ConsumerSetCallbackResult(_view, callbackId, IntPtr.Zero, error, ref preferError); }
+                var callError = IntPtr.Zero;
+                try { NativeMethods.ConsumerSetCallbackResult(_view, callbackId, IntPtr.Zero, error, ref callError); }
                 catch (Exception)
                 {
                     FreeError(error);
                 }
-                FreeError(preferError);
+                FreeError(callError);
             }
         }
 

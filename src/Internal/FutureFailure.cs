@@ -58,7 +58,7 @@ namespace Confluent.Kafka.Internal
                 // be traced. The future completes only after that, and pending tracks the
                 // continuation so flush and close wait for the record's completion, not just the
                 // callback.
-                var ended = done.ContinueWith(_ => EndAsyncCallback(_, future, error, pending, calling),
+                var ended = done.ContinueWith(task => EndAsyncCallback(task, future, error, pending, calling),
                     CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
                 pending?.Add(ended);
             }
@@ -70,7 +70,7 @@ namespace Confluent.Kafka.Internal
         /// -1.
         /// </summary>
         static RecordMetadata Placeholder(string topic, int? partition) =>
-            new RecordMetadata(topic, partition.GetValueOrDefault(-1),
+            new RecordMetadata(topic, partition.GetValueOrDefault(RecordMetadata.UNKNOWN_PARTITION),
                 -1L, -1L, -1, -1);
 
         static TFuture Failed<TFuture>(TFuture future, ApiException error) where TFuture : IKafkaFutureImpl<RecordMetadata>
@@ -196,10 +196,10 @@ namespace Confluent.Kafka.Internal
                     _running.Add(ended);
                 // The same task instance is removed once it ends, so the set holds only unfinished
                 // work.
-                ended.ContinueWith(_ =>
+                ended.ContinueWith(task =>
                 {
                     lock (_running)
-                        _running.Remove(_);
+                        _running.Remove(task);
                 }, CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
             }
 

@@ -518,13 +518,13 @@ namespace Confluent.Kafka.Internal
                         return true;
                     if (cancellationToken.IsCancellationRequested)
                         return false;
-                    var wait = _source is null ? -1 : SourceSliceMilliseconds;
+                    var wait = _source is null ? Timeout.Infinite : SourceSliceMilliseconds;
                     if (clock is not null)
                     {
                         var remaining = RemainingMilliseconds(clock, timeout);
                         if (remaining <= 0)
                             return false;
-                        if (wait == -1 || remaining < wait)
+                        if (wait == Timeout.Infinite || remaining < wait)
                             wait = (int)Math.Min(remaining, int.MaxValue);
                     }
                     Monitor.Wait(owner, wait);

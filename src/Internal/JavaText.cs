@@ -460,9 +460,9 @@ internal static class JavaText
         var binaryExponent = exponent - 2;
         // Everything is counted in quarter units, so the halfway points to both neighbours are
         // integers: 2 quarters above, and 2 below, or 1 where the lower gap is halved.
-        var doubled = value << 2;
-        var lower = doubled - (lowerGapHalved ? 1 : 2);
-        var upper = doubled + 2;
+        var quarters = value << 2;
+        var lower = quarters - (lowerGapHalved ? 1 : 2);
+        var upper = quarters + 2;
         // An even significand wins ties when parsed back, so the interval's ends round to it and
         // may be used.
         var acceptable = significand % 2 == 0;
@@ -484,7 +484,7 @@ internal static class JavaText
             Fits(lower, upper, binaryExponent, unit, acceptable, out lowest, out highest);
         }
 
-        var whole = Divide(doubled, binaryExponent, unit, out var remainder, out var divisor);
+        var whole = Divide(quarters, binaryExponent, unit, out var remainder, out var divisor);
         var up = whole + 1;
         var nearness = (remainder * 2).CompareTo(divisor);
         // Rounds up only while the result stays inside the interval: when the quotient is below

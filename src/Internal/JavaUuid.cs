@@ -37,32 +37,32 @@ internal static class JavaUuid
         // Each group is masked to 32, 16, 16, 16 and 48 bits, so a sign or extra digits keep only
         // the low bits: "-1" in the first group gives FFFFFFFF. Each shift here moves by 16 bits,
         // one group's width.
-        var mostLow = ParseLong(name, 0, first, Radix) & 0xFFFFFFFFL;
-        mostLow = (mostLow << Radix) | (ParseLong(name, first + 1, second, Radix) & 0xFFFFL);
-        mostLow = (mostLow << Radix) | (ParseLong(name, second + 1, third, Radix) & 0xFFFFL);
+        var mostSigBits = ParseLong(name, 0, first, Radix) & 0xFFFFFFFFL;
+        mostSigBits = (mostSigBits << 16) | (ParseLong(name, first + 1, second, Radix) & 0xFFFFL);
+        mostSigBits = (mostSigBits << 16) | (ParseLong(name, second + 1, third, Radix) & 0xFFFFL);
 
-        var leastLow = ParseLong(name, third + 1, fourth, Radix) & 0xFFFFL;
-        leastLow <<= 48;
-        leastLow |= ParseLong(name, fourth + 1, name.Length, Radix) & 0xFFFFFFFFFFFFL;
+        var leastSigBits = ParseLong(name, third + 1, fourth, Radix) & 0xFFFFL;
+        leastSigBits <<= 48;
+        leastSigBits |= ParseLong(name, fourth + 1, name.Length, Radix) & 0xFFFFFFFFFFFFL;
 
-        var mostHigh = (int)(mostLow >> 32);
-        var milliHigh = (short)(mostLow >> Radix);
-        var milliLow = (short)mostLow;
-        var hiAndVersion = (uint)(leastLow >> 32);
+        var timeLow = (int)(mostSigBits >> 32);
+        var timeMid = (short)(mostSigBits >> 16);
+        var timeHiAndVersion = (short)mostSigBits;
+        var leastSigHigh = (uint)(leastSigBits >> 32);
         // The first three arguments are the first three groups. The eight bytes follow big-endian
         // from the last two groups, so Guid.ToString gives the groups back in order.
         return new Guid(
-            mostHigh,
-            milliHigh,
-            milliLow,
-            (byte)(hiAndVersion >> 24),
-            (byte)(hiAndVersion >> 16),
-            (byte)(hiAndVersion >> 8),
-            (byte)hiAndVersion,
-            (byte)(leastLow >> 24),
-            (byte)(leastLow >> 16),
-            (byte)(leastLow >> 8),
-            (byte)leastLow);
+            timeLow,
+            timeMid,
+            timeHiAndVersion,
+            (byte)(leastSigHigh >> 24),
+            (byte)(leastSigHigh >> 16),
+            (byte)(leastSigHigh >> 8),
+            (byte)leastSigHigh,
+            (byte)(leastSigBits >> 24),
+            (byte)(leastSigBits >> 16),
+            (byte)(leastSigBits >> 8),
+            (byte)leastSigBits);
     }
 
     /// <summary>
@@ -82,7 +82,7 @@ internal static class JavaUuid
         var i = beginIndex;
         // The value builds up negatively so long.MinValue can be parsed; a positive result is
         // limited to -long.MaxValue.
-        var limit = -9223372036854775807L;
+        var limit = -long.MaxValue;
         var sign = s[i];
         if (sign < '0')
         {

@@ -140,12 +140,12 @@ namespace Confluent.Kafka.Internal
 
         private void Invoke(IntPtr partitions, long callbackId, Method method)
         {
-            IReadOnlyCollection<TopicPartition> assigned;
+            IReadOnlyCollection<TopicPartition> topicPartitions;
             try
             {
                 // Partitions are copied to managed objects before any user code runs. If copying
                 // fails, the error is reported under callbackId and no listener method is called.
-                assigned = TopicPartitionListMarshal.CopyOut(partitions);
+                topicPartitions = TopicPartitionListMarshal.CopyOut(partitions);
             }
             catch (Exception e)
             {
@@ -161,7 +161,7 @@ namespace Confluent.Kafka.Internal
                 var scope = _reporter.Enter(asyncCallback: false);
                 try
                 {
-                    Call(_listener, assigned, method);
+                    Call(_listener, topicPartitions, method);
                 }
                 catch (Exception e)
                 {
@@ -182,7 +182,7 @@ namespace Confluent.Kafka.Internal
             var asyncScope = _reporter.Enter(asyncCallback: true);
             try
             {
-                task = Call(_asyncListener, assigned, method);
+                task = Call(_asyncListener, topicPartitions, method);
             }
             catch (Exception e)
             {

@@ -33,17 +33,17 @@ namespace Confluent.Kafka.Internal
         internal static MockAdminClientBuilderCore Create()
         {
             IntPtr error = IntPtr.Zero;
-            var code = NativeMethods.MockAdminClientCreate(ref error);
+            var builder = NativeMethods.MockAdminClientCreate(ref error);
             KafkaException.ThrowIfFfiFailed(ref error);
-            return new MockAdminClientBuilderCore(new SafeMockAdminClientBuilderHandle(code));
+            return new MockAdminClientBuilderCore(new SafeMockAdminClientBuilderHandle(builder));
         }
 
         internal static MockAdminClientBuilderCore New()
         {
             IntPtr error = IntPtr.Zero;
-            var code = NativeMethods.MockAdminClientBuilderNew(ref error);
+            var builder = NativeMethods.MockAdminClientBuilderNew(ref error);
             KafkaException.ThrowIfFfiFailed(ref error);
-            return new MockAdminClientBuilderCore(new SafeMockAdminClientBuilderHandle(code));
+            return new MockAdminClientBuilderCore(new SafeMockAdminClientBuilderHandle(builder));
         }
 
         /// <summary>
@@ -53,9 +53,9 @@ namespace Confluent.Kafka.Internal
         {
             // No lock is taken because this touches no builder handle.
             IntPtr error = IntPtr.Zero;
-            var code = NativeMethods.MockAdminClientNew(ref error);
+            var mock = NativeMethods.MockAdminClientNew(ref error);
             KafkaException.ThrowIfFfiFailed(ref error);
-            return code;
+            return mock;
         }
 
         /// <summary>
@@ -79,10 +79,10 @@ namespace Confluent.Kafka.Internal
             // of the method, which is after the native call returns.
             using var arguments = new NativeCallArguments();
             IntPtr error = IntPtr.Zero;
-            var code = NativeMethods.MockAdminClientWithBrokersController(
+            var mock = NativeMethods.MockAdminClientWithBrokersController(
                     arguments.NodeList(nodes), arguments.Node(controller), ref error);
             KafkaException.ThrowIfFfiFailed(ref error);
-            return code;
+            return mock;
         }
 
         internal void ClusterId(string clusterId)

@@ -241,7 +241,7 @@ namespace Confluent.Kafka.Internal
             }
             catch
             {
-                Interlocked.Exchange(ref consumer._closed, 1);
+                Interlocked.Exchange(ref consumer._closed, Closing);
                 consumer.TearDown();
                 throw;
             }

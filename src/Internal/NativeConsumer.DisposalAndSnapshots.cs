@@ -468,7 +468,7 @@ internal sealed partial class NativeConsumer : IDisposable, IAsyncDisposable
     internal bool MockClosed()
     {
         // One atomic flag both sides' close set under their own locks.
-        if (Volatile.Read(in _closed) != 0)
+        if (Volatile.Read(in _closed) != Open)
         {
             return true;
         }
@@ -486,7 +486,7 @@ internal sealed partial class NativeConsumer : IDisposable, IAsyncDisposable
                 KafkaException.ThrowIfFfiFailed(ref error);
             });
         }
-        catch (IllegalStateException) when (Volatile.Read(in _closed) != 0)
+        catch (IllegalStateException) when (Volatile.Read(in _closed) != Open)
         {
             // The call refused on the closed handle already.
             return true;
@@ -980,7 +980,7 @@ internal sealed partial class NativeConsumer : IDisposable, IAsyncDisposable
     private void ThrowUnlessClosing()
     {
         // Java's wording for the concurrent access it ran unsynchronised.
-        if (Volatile.Read(in _closed) != 1)
+        if (Volatile.Read(in _closed) != Closing)
         {
             throw new ConcurrentModificationException(
                 ConcurrentAccessMessage);
@@ -1505,7 +1505,7 @@ internal sealed partial class NativeConsumer : IDisposable, IAsyncDisposable
     /// </returns>
     private bool TryBeginClose()
     {
-        if (Interlocked.CompareExchange(ref _closed, 1, 0) != 0)
+        if (Interlocked.CompareExchange(ref _closed, Closing, Open) != Open)
         {
             return false;
         }

@@ -229,7 +229,7 @@ namespace Confluent.Kafka.Internal
         {
             // Outside a callback, "closed" means a close has begun. Inside one, it means the close
             // has ended, because the callback may be running as part of that close.
-            if (!_reporter.InCallback) return Volatile.Read(ref _closed) != 0;
+            if (!_reporter.InCallback) return Volatile.Read(ref _closed) != Open;
 
             return Volatile.Read(ref _closeEnded);
         }
@@ -524,14 +524,14 @@ namespace Confluent.Kafka.Internal
             {
                 lock (_owner)
                 {
-                    Volatile.Write(ref _closed, 0);
+                    Volatile.Write(ref _closed, Open);
                     _closingThread = 0;
                 }
 
                 KafkaException.ThrowIfFfiFailed(ref error);
             }
 
-            Volatile.Write(ref _closed, 1);
+            Volatile.Write(ref _closed, Closing);
         }
 
         private void TearDownThenThrow(ref nint error, Exception? kept = null)

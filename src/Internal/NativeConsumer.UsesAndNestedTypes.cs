@@ -59,7 +59,7 @@ namespace Confluent.Kafka.Internal
                 while (true)
                 {
                     // Any nonzero value, 1 or 2, means another close already won.
-                    if (Volatile.Read(ref _closed) != 0)
+                    if (Volatile.Read(ref _closed) != Open)
                     {
                         // Either closed or already closing on another thread.
                         return false;
@@ -82,7 +82,7 @@ namespace Confluent.Kafka.Internal
 
                 // 2 marks closing while calls are still running. 1 is set at once only if none are
                 // running. Otherwise the last ExitUse wakes _uses, since _closed is then nonzero.
-                if (Interlocked.CompareExchange(ref _closed, 2, 0) != 0)
+                if (Interlocked.CompareExchange(ref _closed, ClosePending, Open) != Open)
                 {
                     return false;
                 }
@@ -91,7 +91,7 @@ namespace Confluent.Kafka.Internal
 
                 if (Volatile.Read(ref _calls) == 0)
                 {
-                    Volatile.Write(ref _closed, 1);
+                    Volatile.Write(ref _closed, Closing);
                 }
 
                 return true;
@@ -159,7 +159,7 @@ namespace Confluent.Kafka.Internal
             {
                 // Once shut, an idle owner no longer counts, but a close running on another thread
                 // still does. This never waits; without refusing it simply returns.
-                bool shut = Volatile.Read(ref _closed) != 0;
+                bool shut = Volatile.Read(ref _closed) != Open;
 
                 bool closing = ChecksOwner(UseKind.Owned)
                                && _closingThread != 0
@@ -225,7 +225,7 @@ namespace Confluent.Kafka.Internal
 
                     Interlocked.Decrement(ref _calls);
 
-                    if (_uses.Exit() && Volatile.Read(ref _closed) != 0)
+                    if (_uses.Exit() && Volatile.Read(ref _closed) != Open)
                     {
                         _uses.Wake();
                     }
@@ -281,7 +281,7 @@ namespace Confluent.Kafka.Internal
 
             Interlocked.Decrement(ref _calls);
 
-            if (_uses.Exit() && Volatile.Read(ref _closed) != 0)
+            if (_uses.Exit() && Volatile.Read(ref _closed) != Open)
             {
                 _uses.Wake();
             }

@@ -347,7 +347,7 @@ namespace Confluent.Kafka.Internal
             {
                 // A record without a partition is passed as -1.
                 AsyncDeliveryState state = new AsyncDeliveryState(
-                    _reporter, callback, asyncCallback, record.Topic, record.Partition.GetValueOrDefault(-1), cancellationToken);
+                    _reporter, callback, asyncCallback, record.Topic, record.Partition.GetValueOrDefault(RecordMetadata.UNKNOWN_PARTITION), cancellationToken);
                 KeepIfMock(state);
                 nint error = IntPtr.Zero;
                 if (!state.Send(_handle, in record, ref error))
@@ -369,7 +369,7 @@ namespace Confluent.Kafka.Internal
             try
             {
                 KafkaFutureImpl<RecordMetadata> future = KafkaFutureImpl<RecordMetadata>.ForSend();
-                DeliveryState state = new DeliveryState(_reporter, future, callback, record.Topic, record.Partition.GetValueOrDefault(-1));
+                DeliveryState state = new DeliveryState(_reporter, future, callback, record.Topic, record.Partition.GetValueOrDefault(RecordMetadata.UNKNOWN_PARTITION));
                 KeepIfMock(state);
                 nint error = IntPtr.Zero;
                 nint nativeFuture;
@@ -1632,9 +1632,9 @@ namespace Confluent.Kafka.Internal
             });
         }
 
-        private static async Task ThrowAfter(Task checks, Exception deferred)
+        private static async Task ThrowAfter(Task sending, Exception deferred)
         {
-            await checks.ConfigureAwait(false);
+            await sending.ConfigureAwait(false);
             throw deferred;
         }
 

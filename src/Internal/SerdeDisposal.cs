@@ -134,16 +134,16 @@ namespace Confluent.Kafka.Internal
 
             try
             {
-                ValueTask value = Start(disposable);
+                ValueTask disposing = Start(disposable);
                 // A ValueTask may be read through its awaiter only once it has completed. An
                 // incomplete one is converted with AsTask before the thread blocks on it.
-                if (value.IsCompleted)
+                if (disposing.IsCompleted)
                 {
-                    value.GetAwaiter().GetResult();
+                    disposing.GetAwaiter().GetResult();
                 }
                 else
                 {
-                    value.AsTask().GetAwaiter().GetResult();
+                    disposing.AsTask().GetAwaiter().GetResult();
                 }
             }
             catch (Exception exception)

@@ -13,7 +13,7 @@ namespace Confluent.Kafka.Internal
         /// KafkaFuture&lt;T&gt;.
         /// </summary>
         internal static Confluent.Kafka.Common.KafkaFuture<T> Of<T>(IKafkaFutureImpl<T> future)
-            => (Confluent.Kafka.Common.KafkaFuture<T>)(object)future;
+            => (Confluent.Kafka.Common.KafkaFuture<T>)future;
 
         /// <summary>
         /// ToList checks every element for null before FutureState.AllOf runs, so a null element

@@ -40,13 +40,13 @@ namespace Confluent.Kafka.Internal.Interop
             // Stays zero until headers are created, so the finally block frees them only if they
             // exist.
             IntPtr headers = IntPtr.Zero;
-            IntPtr test;
+            IntPtr options;
             try
             {
                 SetFields(builder, record, keySlot, valueSlot, ref headers, ref outError);
                 KafkaException.ThrowIfFfiFailed(ref outError);
 
-                test = NativeMethods.ConsumerRecordOptionsBuilderBuild(builder, ref outError);
+                options = NativeMethods.ConsumerRecordOptionsBuilderBuild(builder, ref outError);
                 KafkaException.ThrowIfFfiFailed(ref outError);
             }
             finally
@@ -62,14 +62,14 @@ namespace Confluent.Kafka.Internal.Interop
             try
             {
                 // Reached only if the build succeeded, so the options handle is valid here.
-                IntPtr handle = NativeMethods.ConsumerRecordWithOptions(test, ref outError);
+                IntPtr handle = NativeMethods.ConsumerRecordWithOptions(options, ref outError);
                 KafkaException.ThrowIfFfiFailed(ref outError);
                 return handle;
             }
             finally
             {
                 // The options are freed here whether or not the record was built.
-                Destroy(NativeMethods.ConsumerRecordOptionsDestroy, test);
+                Destroy(NativeMethods.ConsumerRecordOptionsDestroy, options);
             }
         }
 
@@ -159,7 +159,7 @@ namespace Confluent.Kafka.Internal.Interop
             RecordHeaders recordHeaders = record.Headers() as RecordHeaders;
             // Headers of another type are copied into a RecordHeaders to read their entries. With
             // no entries, an empty header set is still attached.
-            IReadOnlyList<IHeader> entries = recordHeaders != null ? recordHeaders.Entries : new RecordHeaders((IEnumerable<IHeader>)record.Headers()).Entries;
+            IReadOnlyList<IHeader> entries = recordHeaders != null ? recordHeaders.Entries : new RecordHeaders(record.Headers()).Entries;
             if (entries != null && entries.Count > 0)
             {
                 IntPtr wrapped = NativeMethods.RecordHeadersAsHeaders(headers, ref outError);

@@ -44,10 +44,10 @@ namespace Confluent.Kafka.Internal.Interop
             using Utf8Marshal.PinnedUtf8String type = Utf8Marshal.Pin(principal.GetPrincipalType());
             using Utf8Marshal.PinnedUtf8String name = Utf8Marshal.Pin(principal.GetName());
 
-            IntPtr native = IntPtr.Zero;
-            // created is returned only when ThrowIfFfiFailed finds no native error in native.
-            IntPtr created = NativeMethods.KafkaPrincipalNew(type.Pointer, name.Pointer, ref native);
-            KafkaException.ThrowIfFfiFailed(ref native);
+            IntPtr error = IntPtr.Zero;
+            // created is returned only when ThrowIfFfiFailed finds no native error in error.
+            IntPtr created = NativeMethods.KafkaPrincipalNew(type.Pointer, name.Pointer, ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
             return created;
         }
 
@@ -102,19 +102,19 @@ namespace Confluent.Kafka.Internal.Interop
                 return Array.Empty<DelegationToken>();
             }
 
-            IntPtr size = IntPtr.Zero;
+            IntPtr error = IntPtr.Zero;
             // The same out-slot carries the native error for every call and is checked after each
             // one.
-            int count = NativeMethods.ListSize(tokens, ref size);
-            KafkaException.ThrowIfFfiFailed(ref size);
+            int count = NativeMethods.ListSize(tokens, ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
 
             // A negative count gives zero capacity and the loop never runs.
             var result = new List<DelegationToken>(Math.Max(count, 0));
 
             for (int index = 0; index < count; index++)
             {
-                IntPtr token = NativeMethods.ListGet(tokens, index, ref size);
-                KafkaException.ThrowIfFfiFailed(ref size);
+                IntPtr token = NativeMethods.ListGet(tokens, index, ref error);
+                KafkaException.ThrowIfFfiFailed(ref error);
                 // A null entry in the native list becomes a null element here, because
                 // CopyOutToken returns null.
                 result.Add(CopyOutToken(token));
@@ -131,13 +131,13 @@ namespace Confluent.Kafka.Internal.Interop
                 return null;
             }
 
-            IntPtr size = IntPtr.Zero;
+            IntPtr error = IntPtr.Zero;
 
-            IntPtr info = NativeMethods.DelegationTokenTokenInfo(token, ref size);
-            KafkaException.ThrowIfFfiFailed(ref size);
+            IntPtr info = NativeMethods.DelegationTokenTokenInfo(token, ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
 
-            KafkaBytes hmac = NativeMethods.DelegationTokenHmac(token, ref size);
-            KafkaException.ThrowIfFfiFailed(ref size);
+            KafkaBytes hmac = NativeMethods.DelegationTokenHmac(token, ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
 
             // The hmac is copied into a managed array, so the token holds no native memory.
             return new DelegationToken(CopyOutTokenInformation(info), CopyBytes(hmac));
@@ -166,30 +166,30 @@ namespace Confluent.Kafka.Internal.Interop
                     "The admin result produced a delegation token with no metadata.");
             }
 
-            IntPtr size = IntPtr.Zero;
+            IntPtr error = IntPtr.Zero;
 
-            IntPtr tokenIdPtr = NativeMethods.TokenInformationTokenId(info, ref size);
-            KafkaException.ThrowIfFfiFailed(ref size);
+            IntPtr tokenIdPtr = NativeMethods.TokenInformationTokenId(info, ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
             // A null token id becomes an empty string.
             string tokenId = Utf8Marshal.PtrToString(tokenIdPtr) ?? string.Empty;
 
-            IntPtr owner = NativeMethods.TokenInformationOwner(info, ref size);
-            KafkaException.ThrowIfFfiFailed(ref size);
+            IntPtr owner = NativeMethods.TokenInformationOwner(info, ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
 
-            IntPtr requester = NativeMethods.TokenInformationTokenRequester(info, ref size);
-            KafkaException.ThrowIfFfiFailed(ref size);
+            IntPtr requester = NativeMethods.TokenInformationTokenRequester(info, ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
 
             // The renewers list is copied and destroyed before the timestamps are read.
             IReadOnlyList<KafkaPrincipal> renewers = CopyOutRenewers(info);
 
-            long issueTimestamp = NativeMethods.TokenInformationIssueTimestamp(info, ref size);
-            KafkaException.ThrowIfFfiFailed(ref size);
+            long issueTimestamp = NativeMethods.TokenInformationIssueTimestamp(info, ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
 
-            long maxTimestamp = NativeMethods.TokenInformationMaxTimestamp(info, ref size);
-            KafkaException.ThrowIfFfiFailed(ref size);
+            long maxTimestamp = NativeMethods.TokenInformationMaxTimestamp(info, ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
 
-            long expiryTimestamp = NativeMethods.TokenInformationExpiryTimestamp(info, ref size);
-            KafkaException.ThrowIfFfiFailed(ref size);
+            long expiryTimestamp = NativeMethods.TokenInformationExpiryTimestamp(info, ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
 
             // A null requester picks the constructor without one; owner is always required, and
             // CopyOutPrincipal throws on null.
@@ -218,10 +218,10 @@ namespace Confluent.Kafka.Internal.Interop
                 throw new InvalidOperationException("The admin result produced no principal.");
             }
 
-            IntPtr size = IntPtr.Zero;
+            IntPtr error = IntPtr.Zero;
 
-            IntPtr typePtr = NativeMethods.KafkaPrincipalPrincipalType(principal, ref size);
-            KafkaException.ThrowIfFfiFailed(ref size);
+            IntPtr typePtr = NativeMethods.KafkaPrincipalPrincipalType(principal, ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
             // Type and name are both required; a null string throws rather than giving a partial
             // principal.
             string type = Utf8Marshal.PtrToString(typePtr);
@@ -231,14 +231,14 @@ namespace Confluent.Kafka.Internal.Interop
                     "The admin result produced a principal with no type.");
             }
 
-            IntPtr namePtr = NativeMethods.KafkaPrincipalName(principal, ref size);
-            KafkaException.ThrowIfFfiFailed(ref size);
+            IntPtr namePtr = NativeMethods.KafkaPrincipalName(principal, ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
             string name = Utf8Marshal.PtrToString(namePtr) ??
                 throw new InvalidOperationException(
                     "The admin result produced a principal with no name.");
 
-            sbyte tokenAuthenticated = NativeMethods.KafkaPrincipalTokenAuthenticated(principal, ref size);
-            KafkaException.ThrowIfFfiFailed(ref size);
+            sbyte tokenAuthenticated = NativeMethods.KafkaPrincipalTokenAuthenticated(principal, ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
 
             // Any non-zero value counts as token-authenticated.
             return new KafkaPrincipal(type, name, tokenAuthenticated != 0);
@@ -246,9 +246,9 @@ namespace Confluent.Kafka.Internal.Interop
 
         private static IReadOnlyList<KafkaPrincipal> CopyOutRenewers(IntPtr info)
         {
-            IntPtr size = IntPtr.Zero;
-            IntPtr renewers = NativeMethods.TokenInformationRenewers(info, ref size);
-            KafkaException.ThrowIfFfiFailed(ref size);
+            IntPtr error = IntPtr.Zero;
+            IntPtr renewers = NativeMethods.TokenInformationRenewers(info, ref error);
+            KafkaException.ThrowIfFfiFailed(ref error);
 
             try
             {
@@ -258,15 +258,15 @@ namespace Confluent.Kafka.Internal.Interop
                     return Array.Empty<KafkaPrincipal>();
                 }
 
-                int count = NativeMethods.ListSize(renewers, ref size);
-                KafkaException.ThrowIfFfiFailed(ref size);
+                int count = NativeMethods.ListSize(renewers, ref error);
+                KafkaException.ThrowIfFfiFailed(ref error);
 
                 var result = new List<KafkaPrincipal>(Math.Max(count, 0));
 
                 for (int index = 0; index < count; index++)
                 {
-                    IntPtr principal = NativeMethods.ListGet(renewers, index, ref size);
-                    KafkaException.ThrowIfFfiFailed(ref size);
+                    IntPtr principal = NativeMethods.ListGet(renewers, index, ref error);
+                    KafkaException.ThrowIfFfiFailed(ref error);
                     // A null or incomplete renewer throws; the finally below still frees the list.
                     result.Add(CopyOutPrincipal(principal));
                 }

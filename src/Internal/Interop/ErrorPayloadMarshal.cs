@@ -301,11 +301,11 @@ namespace Confluent.Kafka.Internal.Interop
             }
             finally
             {
-                IntPtr error2 = IntPtr.Zero;
+                IntPtr destroyError = IntPtr.Zero;
                 // Runs even if CopyOut throws; a destroy failure is thrown here and then replaces
                 // any exception from CopyOut.
-                NativeMethods.MapDestroy(divergentMap, ref error2);
-                KafkaException.ThrowIfFfiFailed(ref error2);
+                NativeMethods.MapDestroy(divergentMap, ref destroyError);
+                KafkaException.ThrowIfFfiFailed(ref destroyError);
             }
 
             return new LogTruncationException(default(CoreError), message, innerException, offsets, divergent);

@@ -142,9 +142,9 @@ namespace Confluent.Kafka.Internal.Interop
                         KafkaException.ThrowIfFfiFailed(ref err);
                         return int32;
                     default:
-                        object doubled = NativeMethods.MetricValueAsDouble(value, ref err);
+                        object float64 = NativeMethods.MetricValueAsDouble(value, ref err);
                         KafkaException.ThrowIfFfiFailed(ref err);
-                        return doubled;
+                        return float64;
                 }
             }
             finally

@@ -189,13 +189,12 @@ namespace Confluent.Kafka.Internal.Interop
             nint outErr = IntPtr.Zero;
             // The ELR variant is used only when both lists are present. With just one of them,
             // neither goes native.
-            nint handle = info.Elr() != null && info.LastKnownElr() != null
+            return info.Elr() != null && info.LastKnownElr() != null
                 ? Track(NativeMethods.TopicPartitionInfoWithElrLastKnownElr(info.Partition(), leader, replicas, isr,
                       NodeList(info.Elr()), NodeList(info.LastKnownElr()), ref outErr),
                       Kind.TopicPartitionInfo, ref outErr)
                 : Track(NativeMethods.TopicPartitionInfoNew(info.Partition(), leader, replicas, isr, ref outErr),
                       Kind.TopicPartitionInfo, ref outErr);
-            return handle;
         }
 
         /// <summary>

@@ -655,7 +655,7 @@ namespace Confluent.Kafka.Internal
                     foreach (var replica in assignment.Value)
                     {
                         buffer[offset] = replica;
-                        // An buffer is the base plus 4 bytes per int slot, so slot 4 lies 16
+                        // An address is the base plus 4 bytes per int slot, so slot 4 lies 16
                         // bytes past the base.
                         NativeMethods.ListAdd(replicas, @base + offset * 4, ref err);
                         KafkaException.ThrowIfFfiFailed(ref err);

@@ -45,7 +45,7 @@ namespace Confluent.Kafka.Internal.Interop
             using Utf8Marshal.PinnedUtf8String name = Utf8Marshal.Pin(principal.GetName());
 
             IntPtr error = IntPtr.Zero;
-            // created is returned only when ThrowIfFfiFailed finds no native error in error.
+            // created is returned only when ThrowIfFfiFailed finds no native error.
             IntPtr created = NativeMethods.KafkaPrincipalNew(type.Pointer, name.Pointer, ref error);
             KafkaException.ThrowIfFfiFailed(ref error);
             return created;

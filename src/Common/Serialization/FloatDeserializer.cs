@@ -1,5 +1,6 @@
 using System;
 using Confluent.Kafka.Common.Errors;
+using Confluent.Kafka.Internal;
 
 
 namespace Confluent.Kafka.Common.Serialization
@@ -30,7 +31,7 @@ namespace Confluent.Kafka.Common.Serialization
                 value |= (b & 0xFF);
             }
 
-            return BitConverter.Int32BitsToSingle(value);
+            return JavaFloat.IntBitsToFloat(value);
         }
     }
 }

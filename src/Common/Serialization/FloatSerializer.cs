@@ -1,5 +1,6 @@
 using System;
 using Confluent.Kafka.Common.Errors;
+using Confluent.Kafka.Internal;
 
 
 namespace Confluent.Kafka.Common.Serialization
@@ -17,7 +18,7 @@ namespace Confluent.Kafka.Common.Serialization
 
             float f = (float)data;
 
-            int bits = BitConverter.SingleToInt32Bits(f);
+            int bits = JavaFloat.FloatToRawIntBits(f);
 
             // Big-endian, matching FloatDeserializer, so 1.0f becomes 3F 80 00 00. Unlike
             // DoubleSerializer, NaN bits are not canonicalized here.

@@ -159,20 +159,20 @@ namespace Confluent.Kafka.Internal.Interop
                 if (Interlocked.Exchange(ref _disposed, 1) != 0)
                     return;
                 IntPtr outErr = IntPtr.Zero;
-                // The client config is destroyed first, then the pins, then the map the config was
-                // built from.
+                // The client config is destroyed first, then the map the config was built from,
+                // then the pins that back the map's strings.
                 if (_clientConfig != IntPtr.Zero)
                 {
                     ConfigMarshal.DestroyConfig(_client, _clientConfig, ref outErr);
                     FreeError(ref outErr);
                 }
-                foreach (Utf8Marshal.PinnedUtf8String pin in _pins)
-                    pin.Dispose();
                 if (_map != IntPtr.Zero)
                 {
                     NativeMethods.MapDestroy(_map, ref outErr);
                     FreeError(ref outErr);
                 }
+                foreach (Utf8Marshal.PinnedUtf8String pin in _pins)
+                    pin.Dispose();
             }
         }
     }

@@ -30,6 +30,10 @@ namespace Confluent.Kafka.Tests
             Assert.Equal(new byte[] { 1 }, new BooleanSerializer().Serialize("t", true)!.Value.ToArray());
             Assert.Equal(id.ToString(), Encoding.UTF8.GetString(new UUIDSerializer().Serialize("t", id)!.Value.Span));
 
+            // Malformed UTF-8 reads as U+FFFD, as Java decodes it.
+            Assert.Equal("\uFFFDA", new StringDeserializer().Deserialize("t", new byte[] { 0xC3, 0x41 }));
+            Assert.Equal("\uFFFD\uFFFD\uFFFD", new StringDeserializer().Deserialize("t", new byte[] { 0xE0, 0x80, 0x80 }));
+
             // Wrong lengths and bytes that encode nothing are refused.
             Assert.Throws<SerializationException>(() => new ShortDeserializer().Deserialize("t", new byte[3]));
             Assert.Throws<SerializationException>(() => new IntegerDeserializer().Deserialize("t", new byte[2]));

@@ -15,7 +15,7 @@ namespace Confluent.Kafka.Internal.Interop
         ///     U+FFFD for malformed input.
         /// </summary>
         internal static readonly Encoding QuestionMarkUtf8 =
-            Encoding.GetEncoding(Encoding.UTF8.CodePage, new EncoderReplacementFallback("?"), DecoderFallback.ReplacementFallback);
+            Encoding.GetEncoding(Encoding.UTF8.CodePage, new EncoderReplacementFallback("?"), new DecoderReplacementFallback("\uFFFD"));
 
         /// <summary>
         ///     Copies the NUL-terminated UTF-8 text at <paramref name="pointer"/>; a zero pointer reads null.

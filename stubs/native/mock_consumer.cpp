@@ -322,13 +322,16 @@ public:
                       const OffsetCommitCallback* cb, void** err) override
     {
         std::vector<std::pair<TopicPartition, OffsetAndMetadata>> committed;
+        Error* scripted;
         {
             std::lock_guard<std::mutex> lock(mutex_);
             if (closed_) return fail(err, code::ILLEGAL_STATE, k_closed);
             committed = offsets ? *offsets : consumed_locked();
-            commit_locked(committed);
+            scripted = take_offsets_error_locked();
+            if (!scripted) commit_locked(committed);
         }
-        if (cb) post_commit_completion(*cb, std::move(committed), nullptr);
+        if (cb) post_commit_completion(*cb, std::move(committed), scripted);
+        else delete scripted;
     }
 
     std::vector<std::pair<TopicPartition, OffsetAndMetadata>> committed(const std::vector<TopicPartition>& partitions,

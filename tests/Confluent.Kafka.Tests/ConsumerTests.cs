@@ -279,7 +279,7 @@ namespace Confluent.Kafka.Tests
             }
         }
 
-        private sealed class CommitCallback : IOffsetCommitCallback
+        internal sealed class CommitCallback : IOffsetCommitCallback
         {
             private readonly TaskCompletionSource<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>> _completed;
 

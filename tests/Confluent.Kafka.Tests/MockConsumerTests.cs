@@ -201,6 +201,19 @@ namespace Confluent.Kafka.Tests
             Assert.Same(commitFailure, Assert.Throws<CommitFailedException>(() => consumer.Commit()));
             consumer.Commit();
 
+            // CommitAsync takes the scripted exception too: it commits nothing and hands it to the callback.
+            consumer.AddRecord(Record(Tp0, 0, "v"));
+            consumer.Poll(TimeSpan.Zero);
+            var asyncFailure = new KafkaException("boom");
+            consumer.SetOffsetsException(asyncFailure);
+            var completed = new System.Threading.Tasks.TaskCompletionSource<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>();
+            consumer.CommitAsync(new ConsumerTests.CommitCallback(completed));
+            consumer.Poll(TimeSpan.Zero);
+            Assert.Same(asyncFailure, completed.Task.Exception!.InnerException);
+            Assert.Equal(0, consumer.Committed(new[] { Tp0 })[Tp0].Offset());
+            consumer.Commit();
+            Assert.Equal(1, consumer.Committed(new[] { Tp0 })[Tp0].Offset());
+
             var lookupFailure = new KafkaException("lookup failed");
             consumer.SetOffsetsException(lookupFailure);
             Assert.Same(lookupFailure, Assert.Throws<KafkaException>(() => consumer.BeginningOffsets(new[] { Tp0 })));

@@ -928,6 +928,7 @@ public:
             std::lock_guard<std::mutex> lock(cluster_->mutex);
             if (closed_) return;
         }
+        drop_wakeup();   // a wake-up pending from before the close is not the revoked listener's
         Error* first = nullptr;
         if (!has_notify()) drain_failed(reinterpret_cast<void**>(&first));
         std::optional<RebalanceListener> listener;

@@ -186,6 +186,8 @@ public:
     void wakeup();
     /// True, with a WAKEUP error in err, when a wakeup was pending (it is consumed).
     bool take_wakeup(void** err);
+    /// Drops a pending wakeup without failing any call.
+    void drop_wakeup() { wakeup_ = false; }
     /// Called after wakeup() set the flag (any thread, no lock held): wake a waiting call.
     virtual void on_wakeup() {}
 

@@ -164,6 +164,23 @@ namespace Confluent.Kafka.Tests
         }
 
         [Fact]
+        public void DisposeRunsARevokedListenerThatCommits()
+        {
+            var tp = new TopicPartition("dispose-commit", 0);
+            Produce(tp.Topic(), 2);
+            var listener = new CommitOnRevoke();
+            using (var consumer = NewConsumer("dispose-commit-group"))
+            {
+                listener.Consumer = consumer;
+                consumer.Subscribe(new[] { tp.Topic() }, listener);
+                Assert.Equal(2, PollAtLeast(consumer, 2).Count);
+            }
+
+            using var next = NewConsumer("dispose-commit-group");
+            Assert.Equal(2, next.Committed(new[] { tp })[tp].Offset());
+        }
+
+        [Fact]
         public async Task WakeupInterruptsABlockingPoll()
         {
             using var consumer = NewConsumer("wakeup-group");
@@ -276,6 +293,17 @@ namespace Confluent.Kafka.Tests
             {
                 Last = string.Join(",", partitions.Select(p => p.Partition()).OrderBy(p => p));
                 _events.Add(kind + " " + Last);
+            }
+        }
+
+        private sealed class CommitOnRevoke : IConsumerRebalanceListener
+        {
+            internal KafkaConsumer<string, string> Consumer { get; set; } = null!;
+
+            public void OnPartitionsRevoked(IReadOnlyCollection<TopicPartition> partitions) => Consumer.Commit();
+
+            public void OnPartitionsAssigned(IReadOnlyCollection<TopicPartition> partitions)
+            {
             }
         }
 

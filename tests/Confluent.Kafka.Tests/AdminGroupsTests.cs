@@ -10,6 +10,7 @@ using Confluent.Kafka.Common.Serialization;
 using Confluent.Kafka.Consumer;
 using Confluent.Kafka.Producer;
 using Xunit;
+using static Confluent.Kafka.Tests.FutureAssert;
 
 namespace Confluent.Kafka.Tests
 {
@@ -41,12 +42,6 @@ namespace Confluent.Kafka.Tests
             configs["enable.auto.commit"] = "false";
             return KafkaConsumer<string, string>.Create(configs, new StringDeserializer(), new StringDeserializer());
         }
-
-        private static T FailsWith<T>(KafkaFuture future) where T : Exception
-            => Assert.IsType<T>(Assert.Throws<ExecutionException>(() => future.Get()).InnerException);
-
-        private static async Task<T> FailsWithAsync<T>(AsyncKafkaFuture future) where T : Exception
-            => Assert.IsType<T>((await Assert.ThrowsAsync<ExecutionException>(() => future.Get())).InnerException);
 
         [Fact]
         public void AnOpenTransactionIsDescribedListedAndAborted()

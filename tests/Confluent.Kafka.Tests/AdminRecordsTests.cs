@@ -10,6 +10,7 @@ using Confluent.Kafka.Common.Serialization;
 using Confluent.Kafka.Consumer;
 using Confluent.Kafka.Producer;
 using Xunit;
+using static Confluent.Kafka.Tests.FutureAssert;
 
 namespace Confluent.Kafka.Tests
 {
@@ -19,12 +20,6 @@ namespace Confluent.Kafka.Tests
         private const string Servers = "admin-records-tests-0:9092,admin-records-tests-1:9092,admin-records-tests-2:9092";
 
         private static Dictionary<string, object> Configs() => new() { ["bootstrap.servers"] = Servers };
-
-        private static T FailsWith<T>(KafkaFuture future) where T : Exception
-            => Assert.IsType<T>(Assert.Throws<ExecutionException>(() => future.Get()).InnerException);
-
-        private static async Task<T> FailsWithAsync<T>(AsyncKafkaFuture future) where T : Exception
-            => Assert.IsType<T>((await Assert.ThrowsAsync<ExecutionException>(() => future.Get())).InnerException);
 
         private static void CreateTopic(KafkaAdminClient admin, NewTopic topic) => admin.CreateTopics(new[] { topic }).All().Get();
 

@@ -10,6 +10,7 @@ using Confluent.Kafka.Common.Quota;
 using Confluent.Kafka.Common.Resource;
 using Confluent.Kafka.Common.Security.Auth;
 using Xunit;
+using static Confluent.Kafka.Tests.FutureAssert;
 
 namespace Confluent.Kafka.Tests
 {
@@ -19,12 +20,6 @@ namespace Confluent.Kafka.Tests
         private const string Servers = "admin-security-tests-0:9092,admin-security-tests-1:9092,admin-security-tests-2:9092";
 
         private static Dictionary<string, object> Configs() => new() { ["bootstrap.servers"] = Servers };
-
-        private static T FailsWith<T>(KafkaFuture future) where T : Exception
-            => Assert.IsType<T>(Assert.Throws<ExecutionException>(() => future.Get()).InnerException);
-
-        private static async Task<T> FailsWithAsync<T>(AsyncKafkaFuture future) where T : Exception
-            => Assert.IsType<T>((await Assert.ThrowsAsync<ExecutionException>(() => future.Get())).InnerException);
 
         private static AclBinding Acl(ResourceType type, string name, PatternType pattern, string principal,
             AclOperation operation, AclPermissionType permission)

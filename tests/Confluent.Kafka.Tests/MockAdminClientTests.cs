@@ -8,6 +8,7 @@ using Confluent.Kafka.Common.Config;
 using Confluent.Kafka.Common.Errors;
 using Confluent.Kafka.Consumer;
 using Xunit;
+using static Confluent.Kafka.Tests.FutureAssert;
 
 namespace Confluent.Kafka.Tests
 {
@@ -19,12 +20,6 @@ namespace Confluent.Kafka.Tests
         private static readonly Node Broker1 = new Node(1, "mock-admin-1", 9093, "rack-b", false);
         private static readonly Node Broker2 = new Node(2, "mock-admin-2", 9094, null, false);
         private static readonly IReadOnlyList<Node> Brokers = new[] { Broker0, Broker1, Broker2 };
-
-        private static T FailsWith<T>(Action wait) where T : Exception
-            => Assert.IsType<T>(Assert.Throws<ExecutionException>(wait).InnerException);
-
-        private static async Task<T> FailsWithAsync<T>(Func<Task> wait) where T : Exception
-            => Assert.IsType<T>((await Assert.ThrowsAsync<ExecutionException>(wait)).InnerException);
 
         // Partition 0 led by broker 0 on brokers 0 and 1 (only 0 in sync); partition 1 led by broker 2 on 2 and 0.
         private static IReadOnlyList<TopicPartitionInfo> TwoPartitions() => new[]

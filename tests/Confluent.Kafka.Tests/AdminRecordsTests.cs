@@ -52,12 +52,7 @@ namespace Confluent.Kafka.Tests
                        new StringDeserializer(), new StringDeserializer()))
             {
                 consumer.Assign(new[] { tp });
-                var records = new List<ConsumerRecord<string, string>>();
-                DateTime deadline = DateTime.UtcNow + TimeSpan.FromSeconds(5);
-                while (records.Count < 2 && DateTime.UtcNow < deadline)
-                {
-                    records.AddRange(consumer.Poll(TimeSpan.FromMilliseconds(200)));
-                }
+                var records = ConsumerTests.PollAtLeast(consumer, 2);
                 Assert.Equal(new long[] { 3, 4 }, records.Select(r => r.Offset()));
                 Assert.Equal("value-3", records[0].Value());
             }

@@ -245,7 +245,7 @@ namespace Confluent.Kafka.Tests
             }
         }
 
-        private static List<ConsumerRecord<string, string>> PollAtLeast(KafkaConsumer<string, string> consumer, int count)
+        internal static List<ConsumerRecord<string, string>> PollAtLeast(KafkaConsumer<string, string> consumer, int count)
         {
             var records = new List<ConsumerRecord<string, string>>();
             DateTime deadline = DateTime.UtcNow + Wait;

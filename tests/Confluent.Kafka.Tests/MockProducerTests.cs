@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Confluent.Kafka.Common;
@@ -21,7 +20,7 @@ namespace Confluent.Kafka.Tests
             new MockProducer<string, string>(autoComplete, new StringSerializer(), new StringSerializer());
 
         private static AsyncMockProducer<string, string> NewAsyncMock(bool autoComplete = true) =>
-            new AsyncMockProducer<string, string>(autoComplete, new AsyncUtf8(), new AsyncUtf8());
+            new AsyncMockProducer<string, string>(autoComplete, new ProducerTests.AsyncUtf8(), new ProducerTests.AsyncUtf8());
 
         private static ProducerRecord<string, string> Record(string value) => new ProducerRecord<string, string>("out", "k", value);
 
@@ -230,12 +229,6 @@ namespace Confluent.Kafka.Tests
             public int GenerationId() => 1;
             public string MemberId() => "member";
             public string? GroupInstanceId() => null;
-        }
-
-        private sealed class AsyncUtf8 : IAsyncSerializer<string>
-        {
-            public ValueTask<ReadOnlyMemory<byte>?> Serialize(string topic, string data, CancellationToken cancellationToken = default) =>
-                new ValueTask<ReadOnlyMemory<byte>?>(data == null ? (ReadOnlyMemory<byte>?)null : Encoding.UTF8.GetBytes(data));
         }
     }
 }

@@ -281,7 +281,7 @@ namespace Confluent.Kafka.Tests
             public ReadOnlyMemory<byte>? Serialize(string topic, string data) => throw new ApiException("cannot serialize");
         }
 
-        private sealed class AsyncUtf8 : IAsyncSerializer<string>
+        internal sealed class AsyncUtf8 : IAsyncSerializer<string>
         {
             public ValueTask<ReadOnlyMemory<byte>?> Serialize(string topic, string data, CancellationToken cancellationToken = default) =>
                 new ValueTask<ReadOnlyMemory<byte>?>(data == null ? (ReadOnlyMemory<byte>?)null : Encoding.UTF8.GetBytes(data));

@@ -151,48 +151,14 @@ namespace Confluent.Kafka.Internal
         ///     thread pool, off the caller; a cancel is honoured until the client exists, after
         ///     which the consumer is started, with its pump, and returned.
         /// </summary>
-        private static async Task<NativeConsumer> CreateAwaited(
+        private static Task<NativeConsumer> CreateAwaited(
             ConfigMarshal.ValidatedConfig validated,
             IReadOnlyList<KeyValuePair<string, string>> prepared,
-            ConfiguredSerdes serdes, CancellationToken cancellationToken)
-        {
-            SerdeDisposal disposal;
-            nint classPointer;
-            using (validated)
-            {
-                // As in Create: a construction failure disposes the built codecs once, and any
-                // other failure, a cancel included, hands disposal back to the serdes.
-                disposal = serdes != null
-                    ? await serdes.BuildAwaited(cancellationToken).ConfigureAwait(false)
-                    : null;
-                try
-                {
-                    cancellationToken.ThrowIfCancellationRequested();
-                    classPointer = await Task.Run(() => validated.CreateClient(), cancellationToken)
-                        .ConfigureAwait(false);
-                }
-                catch (KafkaException ex) when (ex.Message == ConstructionFailedMessage)
-                {
-                    if (disposal != null) await disposal.DisposeOnceAsync().ConfigureAwait(false);
-                    throw;
-                }
-                catch
-                {
-                    if (serdes != null) await serdes.DisposeBuiltAwaited().ConfigureAwait(false);
-                    throw;
-                }
-            }
-
-            try
-            {
-                return Started(classPointer, true, prepared, disposal);
-            }
-            catch
-            {
-                if (disposal != null) await disposal.DisposeOnceAsync().ConfigureAwait(false);
-                throw;
-            }
-        }
+            ConfiguredSerdes serdes, CancellationToken cancellationToken) =>
+            ConfigMarshal.CreateClientAwaited(
+                validated, serdes, ConstructionFailedMessage,
+                (classPointer, disposal) => Started(classPointer, true, prepared, disposal),
+                cancellationToken);
 
         private static NativeConsumer Started(
             nint classPointer, bool withPump,

@@ -173,55 +173,17 @@ namespace Confluent.Kafka.Internal
         /// producer is started. The client is created on the thread pool, off the caller. A cancel
         /// is honoured until the client exists; after that the producer is started and returned.
         /// </summary>
-        private static async Task<NativeProducer> CreateAwaited(
+        private static Task<NativeProducer> CreateAwaited(
             ConfigMarshal.ValidatedConfig validated,
             IReadOnlyList<KeyValuePair<string, string>> prepared,
             string completionThreadName,
             ConfiguredSerdes serdes,
             CancellationToken cancellationToken)
         {
-            nint client;
-            SerdeDisposal disposal;
-            using (validated)
-            {
-                // As in Create: a construction failure disposes the built serdes once, and any
-                // other failure, a cancel included, hands disposal back to the configured serdes.
-                disposal = serdes != null ? await serdes.BuildAwaited(cancellationToken).ConfigureAwait(false) : null;
-                try
-                {
-                    cancellationToken.ThrowIfCancellationRequested();
-                    client = await Task.Run(() => validated.CreateClient(), cancellationToken).ConfigureAwait(false);
-                }
-                catch (KafkaException e) when (e.Message == ConstructionFailedMessage)
-                {
-                    if (disposal != null)
-                    {
-                        await disposal.DisposeOnceAsync().ConfigureAwait(false);
-                    }
-                    throw;
-                }
-                catch
-                {
-                    if (serdes != null)
-                    {
-                        await serdes.DisposeBuiltAwaited().ConfigureAwait(false);
-                    }
-                    throw;
-                }
-            }
-
-            try
-            {
-                return Started(client, completionThreadName, prepared, disposal);
-            }
-            catch
-            {
-                if (disposal != null)
-                {
-                    await disposal.DisposeOnceAsync().ConfigureAwait(false);
-                }
-                throw;
-            }
+            return ConfigMarshal.CreateClientAwaited(
+                validated, serdes, ConstructionFailedMessage,
+                (classPointer, disposal) => Started(classPointer, completionThreadName, prepared, disposal),
+                cancellationToken);
         }
 
         private static NativeProducer Started(

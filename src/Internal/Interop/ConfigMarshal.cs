@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.Threading.Tasks;
 using Confluent.Kafka.Common;
 namespace Confluent.Kafka.Internal.Interop
 {
@@ -14,6 +15,58 @@ namespace Confluent.Kafka.Internal.Interop
         {
             using var config = Validate(configs, client);
             return config.CreateClient();
+        }
+
+        /// <summary>
+        /// The awaited form of client creation shared by the consumer and the producer. It owns
+        /// validated and disposes it on every path, before the client is started. The client is
+        /// created on the thread pool, off the caller. A cancel is honoured until the client
+        /// exists; after that started is called on it and its result returned.
+        /// </summary>
+        internal static async Task<T> CreateClientAwaited<T>(
+            ValidatedConfig validated,
+            ConfiguredSerdes serdes,
+            string constructionFailedMessage,
+            Func<IntPtr, SerdeDisposal, T> started,
+            CancellationToken cancellationToken)
+        {
+            IntPtr classPointer;
+            SerdeDisposal disposal;
+            using (validated)
+            {
+                // As in the clients' Create: a construction failure disposes the built serdes once,
+                // and any other failure, a cancel included, hands disposal back to the configured
+                // serdes.
+                disposal = serdes != null
+                    ? await serdes.BuildAwaited(cancellationToken).ConfigureAwait(false)
+                    : null;
+                try
+                {
+                    cancellationToken.ThrowIfCancellationRequested();
+                    classPointer = await Task.Run(() => validated.CreateClient(), cancellationToken)
+                        .ConfigureAwait(false);
+                }
+                catch (KafkaException ex) when (ex.Message == constructionFailedMessage)
+                {
+                    if (disposal != null) await disposal.DisposeOnceAsync().ConfigureAwait(false);
+                    throw;
+                }
+                catch
+                {
+                    if (serdes != null) await serdes.DisposeBuiltAwaited().ConfigureAwait(false);
+                    throw;
+                }
+            }
+
+            try
+            {
+                return started(classPointer, disposal);
+            }
+            catch
+            {
+                if (disposal != null) await disposal.DisposeOnceAsync().ConfigureAwait(false);
+                throw;
+            }
         }
 
         /// <summary>

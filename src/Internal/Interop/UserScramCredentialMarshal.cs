@@ -131,20 +131,8 @@ namespace Confluent.Kafka.Internal.Interop
         /// <summary>
         ///     Copies a borrowed list of user names out in order; a null entry becomes empty.
         /// </summary>
-        internal static IReadOnlyList<string> CopyOutUsers(IntPtr list)
-        {
-            IntPtr error = IntPtr.Zero;
-            int size = NativeMethods.ListSize(list, ref error);
-            KafkaException.ThrowIfFfiFailed(ref error);
-            var users = new List<string>(Math.Max(size, 0));
-            for (int i = 0; i < size; i++)
-            {
-                IntPtr user = NativeMethods.ListGet(list, i, ref error);
-                KafkaException.ThrowIfFfiFailed(ref error);
-                users.Add(Utf8Marshal.PtrToString(user) ?? string.Empty);
-            }
-            return users;
-        }
+        internal static IReadOnlyList<string> CopyOutUsers(IntPtr list) =>
+            (IReadOnlyList<string>)StringListMarshal.CopyOut(list);
 
         /// <summary>
         ///     Copies one borrowed description out. Its credential-info list is owned by the caller

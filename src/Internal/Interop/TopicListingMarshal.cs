@@ -16,23 +16,8 @@ namespace Confluent.Kafka.Internal.Interop
         ///     ordinally, and a repeated name keeps the listing from the later index. The map and its
         ///     entries stay with their owner.
         /// </summary>
-        internal static IReadOnlyDictionary<string, TopicListing> CopyOutMap(IntPtr map)
-        {
-            IntPtr outErr = IntPtr.Zero;
-            int size = NativeMethods.MapSize(map, ref outErr);
-            KafkaException.ThrowIfFfiFailed(ref outErr);
-            var listings = new Dictionary<string, TopicListing>(Math.Max(size, 0), StringComparer.Ordinal);
-            for (int i = 0; i < size; i++)
-            {
-                IntPtr keyPtr = NativeMethods.MapKey(map, i, ref outErr);
-                KafkaException.ThrowIfFfiFailed(ref outErr);
-                IntPtr valuePtr = NativeMethods.MapValue(map, i, ref outErr);
-                KafkaException.ThrowIfFfiFailed(ref outErr);
-                listings[Utf8Marshal.PtrToString(keyPtr) ?? string.Empty] = CopyOut(valuePtr);
-            }
-
-            return listings;
-        }
+        internal static IReadOnlyDictionary<string, TopicListing> CopyOutMap(IntPtr map) =>
+            StringMapMarshal.CopyOutStringKeyed(map, CopyOut);
 
         /// <summary>
         ///     Copies one borrowed listing out: its name, its topic id (null when the native side has

@@ -111,22 +111,8 @@ namespace Confluent.Kafka.Internal.Interop
         ///     Copies a borrowed map of user name to description out in map order; keys compare
         ///     ordinally and a repeated user keeps the later description.
         /// </summary>
-        internal static IReadOnlyDictionary<string, UserScramCredentialsDescription> CopyOutDescriptions(IntPtr map)
-        {
-            IntPtr error = IntPtr.Zero;
-            int size = NativeMethods.MapSize(map, ref error);
-            KafkaException.ThrowIfFfiFailed(ref error);
-            var descriptions = new Dictionary<string, UserScramCredentialsDescription>(Math.Max(size, 0), StringComparer.Ordinal);
-            for (int i = 0; i < size; i++)
-            {
-                IntPtr keyPtr = NativeMethods.MapKey(map, i, ref error);
-                KafkaException.ThrowIfFfiFailed(ref error);
-                IntPtr valuePtr = NativeMethods.MapValue(map, i, ref error);
-                KafkaException.ThrowIfFfiFailed(ref error);
-                descriptions[Utf8Marshal.PtrToString(keyPtr) ?? string.Empty] = CopyOutDescription(valuePtr);
-            }
-            return descriptions;
-        }
+        internal static IReadOnlyDictionary<string, UserScramCredentialsDescription> CopyOutDescriptions(IntPtr map) =>
+            StringMapMarshal.CopyOutStringKeyed(map, CopyOutDescription);
 
         /// <summary>
         ///     Copies a borrowed list of user names out in order; a null entry becomes empty.

@@ -124,7 +124,7 @@ namespace Confluent.Kafka.Internal.Interop
             }
         }
 
-        private static void DestroyList(IntPtr list)
+        internal static void DestroyList(IntPtr list)
         {
             IntPtr destroyError = IntPtr.Zero;
             NativeMethods.ListDestroy(list, ref destroyError);

@@ -147,12 +147,7 @@ namespace Confluent.Kafka.Internal.Interop
                 }
                 finally
                 {
-                    IntPtr destroyError = IntPtr.Zero;
-                    NativeMethods.ListDestroy(infosHandle, ref destroyError);
-                    if (destroyError != IntPtr.Zero)
-                    {
-                        NativeMethods.ErrorDestroy(destroyError);
-                    }
+                    TopicDescriptionMarshal.DestroyList(infosHandle);
                 }
             }
             return new UserScramCredentialsDescription(Utf8Marshal.PtrToString(namePtr) ?? string.Empty, infos);

@@ -124,7 +124,6 @@ namespace Confluent.Kafka.Common
         ///     The exception a close throws for a callback failure kept for it: a KafkaException
         ///     as it is, anything else wrapped in one.
         /// </summary>
-        internal static Exception WrapAtClose(Exception error) =>
-            error as KafkaException ?? new KafkaException(error);
+        internal static Exception WrapAtClose(Exception error) => WrapAtPoll(error);
     }
 }

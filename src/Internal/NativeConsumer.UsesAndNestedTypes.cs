@@ -308,13 +308,7 @@ namespace Confluent.Kafka.Internal
         /// Frees an error handed over by value, such as a close's completion payload; zero is a
         /// no-op.
         /// </summary>
-        private static void FreeError(nint error)
-        {
-            if (error != nint.Zero)
-            {
-                Internal.Interop.NativeMethods.ErrorDestroy(error);
-            }
-        }
+        private static void FreeError(nint error) => FreeError(ref error);
 
         private static void FreeError(ref nint error)
         {

@@ -13,7 +13,6 @@ namespace Confluent.Kafka.Admin
     public sealed class AlterClientQuotasResult
     {
         private readonly IReadOnlyDictionary<ClientQuotaEntity, KafkaFuture> _values;
-        private readonly System.Collections.Generic.IReadOnlyList<IKafkaFutureImpl> _nativeFutures;
         private readonly SafeAdminResultHandle _native;
 
         /// <summary>
@@ -42,18 +41,15 @@ namespace Confluent.Kafka.Admin
                 values.Add(kvp.Key, kvp.Value);
             }
 
-            // This path leaves _nativeFutures and _native null, so All() combines the given
-            // futures.
+            // This path leaves _native null.
             _values = values;
         }
 
         private AlterClientQuotasResult(
             IReadOnlyDictionary<ClientQuotaEntity, KafkaFuture> values,
-            System.Collections.Generic.IReadOnlyList<IKafkaFutureImpl> nativeFutures,
             SafeAdminResultHandle native)
         {
             _values = values;
-            _nativeFutures = nativeFutures;
             _native = native;
         }
 
@@ -72,16 +68,8 @@ namespace Confluent.Kafka.Admin
         /// </summary>
         public KafkaFuture All()
         {
-            // This is null only for instances built by the public constructor, because OfClient
-            // always passes a list.
-            if (_nativeFutures == null)
-            {
-                return SyncAdminFutures.AllOf(_values.Values);
-            }
-
-            // The combined native future is itself a KafkaFuture, and a new one is built on every
-            // call.
-            return FutureState.AllOf(new KafkaFutureImpl<object>(true), _nativeFutures);
+            // A new combined future is built on every call.
+            return SyncAdminFutures.AllOf(_values.Values);
         }
 
         internal static AlterClientQuotasResult OfClient(
@@ -89,15 +77,11 @@ namespace Confluent.Kafka.Admin
              SafeAdminResultHandle Native) native)
         {
             var values = new Dictionary<ClientQuotaEntity, KafkaFuture>(native.Futures.Count);
-            var nativeFutures = new System.Collections.Generic.List<IKafkaFutureImpl>(native.Futures.Count);
-            // The wrapper map and the raw list are filled in one pass, so they hold the same
-            // futures in the same order.
             foreach (var kvp in native.Futures)
             {
                 values.Add(kvp.Key, SyncAdminFutures.Of<object>(kvp.Value));
-                nativeFutures.Add(kvp.Value);
             }
-            return new AlterClientQuotasResult(values, nativeFutures, native.Native);
+            return new AlterClientQuotasResult(values, native.Native);
         }
     }
 }

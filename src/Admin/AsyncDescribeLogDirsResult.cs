@@ -12,19 +12,14 @@ public sealed class AsyncDescribeLogDirsResult
 {
     private readonly IReadOnlyDictionary<int, AsyncKafkaFuture<IReadOnlyDictionary<string, LogDirDescription>>> _descriptions;
 
-    // The native futures behind _descriptions, keyed the same way, for All().
-    private readonly IReadOnlyDictionary<int, IKafkaFutureImpl<IReadOnlyDictionary<string, LogDirDescription>>> _nativeFutures;
-
     // Keeps the native result alive while this instance is reachable.
     private readonly SafeAdminResultHandle _native;
 
     private AsyncDescribeLogDirsResult(
         IReadOnlyDictionary<int, AsyncKafkaFuture<IReadOnlyDictionary<string, LogDirDescription>>> descriptions,
-        IReadOnlyDictionary<int, IKafkaFutureImpl<IReadOnlyDictionary<string, LogDirDescription>>> nativeFutures,
         SafeAdminResultHandle native)
     {
         _descriptions = descriptions;
-        _nativeFutures = nativeFutures;
         _native = native;
     }
 
@@ -39,7 +34,7 @@ public sealed class AsyncDescribeLogDirsResult
     /// if the description of any broker failed.
     /// </summary>
     public AsyncKafkaFuture<IReadOnlyDictionary<int, IReadOnlyDictionary<string, LogDirDescription>>> All()
-        => AsyncAdminFutures.Of(FutureState.GatherAll(new AsyncKafkaFutureImpl<object>(), _nativeFutures, EqualityComparer<int>.Default));
+        => AsyncAdminFutures.GatherAll(_descriptions, EqualityComparer<int>.Default);
 
     internal static AsyncDescribeLogDirsResult OfClient((
         IReadOnlyDictionary<int, IKafkaFutureImpl<IReadOnlyDictionary<string, LogDirDescription>>> futures,
@@ -51,6 +46,6 @@ public sealed class AsyncDescribeLogDirsResult
         {
             descriptions.Add(kv.Key, AsyncAdminFutures.Of(kv.Value));
         }
-        return new AsyncDescribeLogDirsResult(descriptions, native.futures, native.native);
+        return new AsyncDescribeLogDirsResult(descriptions, native.native);
     }
 }

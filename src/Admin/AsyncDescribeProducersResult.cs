@@ -14,19 +14,14 @@ public sealed class AsyncDescribeProducersResult
 {
     private readonly IReadOnlyDictionary<TopicPartition, AsyncKafkaFuture<DescribeProducersResult.PartitionProducerState>> _futures;
 
-    // The native futures behind _futures, keyed the same way, for All().
-    private readonly IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<DescribeProducersResult.PartitionProducerState>> _nativeFutures;
-
     // Keeps the native result alive while this instance is reachable.
     private readonly SafeAdminResultHandle _native;
 
     private AsyncDescribeProducersResult(
         IReadOnlyDictionary<TopicPartition, AsyncKafkaFuture<DescribeProducersResult.PartitionProducerState>> futures,
-        IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<DescribeProducersResult.PartitionProducerState>> nativeFutures,
         SafeAdminResultHandle native)
     {
         _futures = futures;
-        _nativeFutures = nativeFutures;
         _native = native;
     }
 
@@ -49,7 +44,7 @@ public sealed class AsyncDescribeProducersResult
     /// description of any partition failed.
     /// </summary>
     public AsyncKafkaFuture<IReadOnlyDictionary<TopicPartition, DescribeProducersResult.PartitionProducerState>> All()
-        => AsyncAdminFutures.Of(FutureState.GatherAll(new AsyncKafkaFutureImpl<object>(), _nativeFutures, EqualityComparer<TopicPartition>.Default));
+        => AsyncAdminFutures.GatherAll(_futures, EqualityComparer<TopicPartition>.Default);
 
     internal static AsyncDescribeProducersResult OfClient((
         IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<DescribeProducersResult.PartitionProducerState>> futures,
@@ -61,6 +56,6 @@ public sealed class AsyncDescribeProducersResult
         {
             futures.Add(kv.Key, AsyncAdminFutures.Of(kv.Value));
         }
-        return new AsyncDescribeProducersResult(futures, native.futures, native.native);
+        return new AsyncDescribeProducersResult(futures, native.native);
     }
 }

@@ -12,19 +12,14 @@ public sealed class AsyncDescribeReplicaLogDirsResult
 {
     private readonly IReadOnlyDictionary<TopicPartitionReplica, AsyncKafkaFuture<DescribeReplicaLogDirsResult.ReplicaLogDirInfo>> _values;
 
-    // The native futures behind _values, keyed the same way, for All().
-    private readonly IReadOnlyDictionary<TopicPartitionReplica, IKafkaFutureImpl<DescribeReplicaLogDirsResult.ReplicaLogDirInfo>> _nativeFutures;
-
     // Keeps the native result alive while this instance is reachable.
     private readonly SafeAdminResultHandle _native;
 
     private AsyncDescribeReplicaLogDirsResult(
         IReadOnlyDictionary<TopicPartitionReplica, AsyncKafkaFuture<DescribeReplicaLogDirsResult.ReplicaLogDirInfo>> values,
-        IReadOnlyDictionary<TopicPartitionReplica, IKafkaFutureImpl<DescribeReplicaLogDirsResult.ReplicaLogDirInfo>> nativeFutures,
         SafeAdminResultHandle native)
     {
         _values = values;
-        _nativeFutures = nativeFutures;
         _native = native;
     }
 
@@ -38,7 +33,7 @@ public sealed class AsyncDescribeReplicaLogDirsResult
     /// description of any replica failed.
     /// </summary>
     public AsyncKafkaFuture<IReadOnlyDictionary<TopicPartitionReplica, DescribeReplicaLogDirsResult.ReplicaLogDirInfo>> All()
-        => AsyncAdminFutures.Of(FutureState.GatherAll(new AsyncKafkaFutureImpl<object>(), _nativeFutures, EqualityComparer<TopicPartitionReplica>.Default));
+        => AsyncAdminFutures.GatherAll(_values, EqualityComparer<TopicPartitionReplica>.Default);
 
     internal static AsyncDescribeReplicaLogDirsResult OfClient((
         IReadOnlyDictionary<TopicPartitionReplica, IKafkaFutureImpl<DescribeReplicaLogDirsResult.ReplicaLogDirInfo>> futures,
@@ -50,6 +45,6 @@ public sealed class AsyncDescribeReplicaLogDirsResult
         {
             values.Add(kv.Key, AsyncAdminFutures.Of(kv.Value));
         }
-        return new AsyncDescribeReplicaLogDirsResult(values, native.futures, native.native);
+        return new AsyncDescribeReplicaLogDirsResult(values, native.native);
     }
 }

@@ -16,10 +16,6 @@ public sealed class AsyncDescribeTopicsResult
     private readonly IReadOnlyDictionary<Uuid, AsyncKafkaFuture<TopicDescription>> _topicIdValues;
     private readonly IReadOnlyDictionary<string, AsyncKafkaFuture<TopicDescription>> _topicNameValues;
 
-    // The native futures behind whichever map is populated, keyed the same way.
-    private readonly IReadOnlyDictionary<Uuid, IKafkaFutureImpl<TopicDescription>> _nativeIdFutures;
-    private readonly IReadOnlyDictionary<string, IKafkaFutureImpl<TopicDescription>> _nativeNameFutures;
-
     // Keeps the native result alive while this instance is reachable.
     private readonly SafeAdminResultHandle _native;
 
@@ -28,8 +24,6 @@ public sealed class AsyncDescribeTopicsResult
         IReadOnlyDictionary<Uuid, IKafkaFutureImpl<TopicDescription>> idFutures,
         SafeAdminResultHandle native)
     {
-        _nativeNameFutures = nameFutures;
-        _nativeIdFutures = idFutures;
         _topicNameValues = nameFutures == null ? null : Views(nameFutures, StringComparer.Ordinal);
         _topicIdValues = idFutures == null ? null : Views(idFutures, EqualityComparer<Uuid>.Default);
         _native = native;
@@ -52,16 +46,16 @@ public sealed class AsyncDescribeTopicsResult
     /// names. Otherwise return null. It fails if any of the descriptions failed.
     /// </summary>
     public AsyncKafkaFuture<IReadOnlyDictionary<string, TopicDescription>> AllTopicNames()
-        => _nativeNameFutures == null ? null
-            : AsyncAdminFutures.Of(FutureState.GatherAll(new AsyncKafkaFutureImpl<object>(), _nativeNameFutures, StringComparer.Ordinal));
+        => _topicNameValues == null ? null
+            : AsyncAdminFutures.GatherAll(_topicNameValues, StringComparer.Ordinal);
 
     /// <summary>
     /// Return a future which yields a map of topic IDs to descriptions, if the request used topic
     /// IDs. Otherwise return null. It fails if any of the descriptions failed.
     /// </summary>
     public AsyncKafkaFuture<IReadOnlyDictionary<Uuid, TopicDescription>> AllTopicIds()
-        => _nativeIdFutures == null ? null
-            : AsyncAdminFutures.Of(FutureState.GatherAll(new AsyncKafkaFutureImpl<object>(), _nativeIdFutures, EqualityComparer<Uuid>.Default));
+        => _topicIdValues == null ? null
+            : AsyncAdminFutures.GatherAll(_topicIdValues, EqualityComparer<Uuid>.Default);
 
     /// <summary>
     /// The native client fills exactly one of the two maps, and the other is null.

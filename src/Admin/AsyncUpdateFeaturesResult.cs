@@ -13,16 +13,13 @@ namespace Confluent.Kafka.Admin
     public sealed class AsyncUpdateFeaturesResult
     {
         private readonly IReadOnlyDictionary<string, AsyncKafkaFuture> _values;
-        private readonly IReadOnlyList<IKafkaFutureImpl> _nativeFutures;
         private readonly SafeAdminResultHandle _native;
 
         private AsyncUpdateFeaturesResult(
             IReadOnlyDictionary<string, AsyncKafkaFuture> values,
-            IReadOnlyList<IKafkaFutureImpl> nativeFutures,
             SafeAdminResultHandle native)
         {
             _values = values;
-            _nativeFutures = nativeFutures;
             _native = native;
         }
 
@@ -33,23 +30,19 @@ namespace Confluent.Kafka.Admin
         public IReadOnlyDictionary<string, AsyncKafkaFuture> Values() => _values;
 
         /// <summary>
-        /// Each call builds a new combined future over the raw native futures, not over the wrapped
-        /// ones.
+        /// Each call builds a new combined future.
         /// </summary>
-        public AsyncKafkaFuture All() => AsyncAdminFutures.Of(FutureState.AllOf(new AsyncKafkaFutureImpl<object>(), _nativeFutures));
+        public AsyncKafkaFuture All() => AsyncAdminFutures.AllOf(_values.Values);
 
         internal static AsyncUpdateFeaturesResult OfClient((IReadOnlyDictionary<string, IKafkaFutureImpl<object>> futures, SafeAdminResultHandle native) native)
         {
-            // Feature names are compared ordinally. nativeFutures is filled in the same pass, so it
-            // holds the same futures.
+            // Feature names are compared ordinally.
             var values = new Dictionary<string, AsyncKafkaFuture>(native.futures.Count, StringComparer.Ordinal);
-            var nativeFutures = new List<IKafkaFutureImpl>(native.futures.Count);
             foreach (var kvp in native.futures)
             {
                 values.Add(kvp.Key, AsyncAdminFutures.Of(kvp.Value));
-                nativeFutures.Add(kvp.Value);
             }
-            return new AsyncUpdateFeaturesResult(values, nativeFutures, native.native);
+            return new AsyncUpdateFeaturesResult(values, native.native);
         }
     }
 }

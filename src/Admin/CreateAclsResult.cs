@@ -13,16 +13,13 @@ namespace Confluent.Kafka.Admin
     public sealed class CreateAclsResult
     {
         private readonly IReadOnlyDictionary<AclBinding, KafkaFuture> _values;
-        private readonly IReadOnlyList<IKafkaFutureImpl> _nativeFutures;
         private readonly SafeAdminResultHandle _native;
 
         private CreateAclsResult(
             IReadOnlyDictionary<AclBinding, KafkaFuture> values,
-            IReadOnlyList<IKafkaFutureImpl> nativeFutures,
             SafeAdminResultHandle native)
         {
             _values = values;
-            _nativeFutures = nativeFutures;
             _native = native;
         }
 
@@ -33,23 +30,19 @@ namespace Confluent.Kafka.Admin
         public IReadOnlyDictionary<AclBinding, KafkaFuture> Values() => _values;
 
         /// <summary>
-        /// Each call builds a new combined future over the raw native futures, not over the wrapped
-        /// ones.
+        /// Each call builds a new combined future.
         /// </summary>
-        public KafkaFuture All() => FutureState.AllOf(new KafkaFutureImpl<object>(true), _nativeFutures);
+        public KafkaFuture All() => SyncAdminFutures.AllOf(_values.Values);
 
         internal static CreateAclsResult OfClient((IReadOnlyDictionary<AclBinding, IKafkaFutureImpl<object>> result, SafeAdminResultHandle native) native)
         {
-            // AclBinding keys use the type's default equality. nativeFutures is filled in the same
-            // pass, so it holds the same futures.
+            // AclBinding keys use the type's default equality.
             var values = new Dictionary<AclBinding, KafkaFuture>(native.result.Count);
-            var nativeFutures = new List<IKafkaFutureImpl>(native.result.Count);
             foreach (var kvp in native.result)
             {
                 values.Add(kvp.Key, SyncAdminFutures.Of(kvp.Value));
-                nativeFutures.Add(kvp.Value);
             }
-            return new CreateAclsResult(values, nativeFutures, native.native);
+            return new CreateAclsResult(values, native.native);
         }
     }
 }

@@ -12,19 +12,14 @@ public sealed class DescribeLogDirsResult
 {
     private readonly IReadOnlyDictionary<int, KafkaFuture<IReadOnlyDictionary<string, LogDirDescription>>> _descriptions;
 
-    // The native futures behind _descriptions, keyed the same way, for All().
-    private readonly IReadOnlyDictionary<int, IKafkaFutureImpl<IReadOnlyDictionary<string, LogDirDescription>>> _nativeFutures;
-
     // Keeps the native result alive while this instance is reachable.
     private readonly SafeAdminResultHandle _native;
 
     private DescribeLogDirsResult(
         IReadOnlyDictionary<int, KafkaFuture<IReadOnlyDictionary<string, LogDirDescription>>> descriptions,
-        IReadOnlyDictionary<int, IKafkaFutureImpl<IReadOnlyDictionary<string, LogDirDescription>>> nativeFutures,
         SafeAdminResultHandle native)
     {
         _descriptions = descriptions;
-        _nativeFutures = nativeFutures;
         _native = native;
     }
 
@@ -39,7 +34,7 @@ public sealed class DescribeLogDirsResult
     /// if the description of any broker failed.
     /// </summary>
     public KafkaFuture<IReadOnlyDictionary<int, IReadOnlyDictionary<string, LogDirDescription>>> All()
-        => SyncAdminFutures.Of(FutureState.GatherAll(new KafkaFutureImpl<object>(true), _nativeFutures, EqualityComparer<int>.Default));
+        => SyncAdminFutures.GatherAll(_descriptions, EqualityComparer<int>.Default);
 
     internal static DescribeLogDirsResult OfClient((
         IReadOnlyDictionary<int, IKafkaFutureImpl<IReadOnlyDictionary<string, LogDirDescription>>> futures,
@@ -51,6 +46,6 @@ public sealed class DescribeLogDirsResult
         {
             descriptions.Add(kv.Key, SyncAdminFutures.Of(kv.Value));
         }
-        return new DescribeLogDirsResult(descriptions, native.futures, native.native);
+        return new DescribeLogDirsResult(descriptions, native.native);
     }
 }

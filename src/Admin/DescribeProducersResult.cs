@@ -14,19 +14,14 @@ public sealed class DescribeProducersResult
 {
     private readonly IReadOnlyDictionary<TopicPartition, KafkaFuture<PartitionProducerState>> _futures;
 
-    // The native futures behind _futures, keyed the same way, for All().
-    private readonly IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<PartitionProducerState>> _nativeFutures;
-
     // Keeps the native result alive while this instance is reachable.
     private readonly SafeAdminResultHandle _native;
 
     private DescribeProducersResult(
         IReadOnlyDictionary<TopicPartition, KafkaFuture<PartitionProducerState>> futures,
-        IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<PartitionProducerState>> nativeFutures,
         SafeAdminResultHandle native)
     {
         _futures = futures;
-        _nativeFutures = nativeFutures;
         _native = native;
     }
 
@@ -49,7 +44,7 @@ public sealed class DescribeProducersResult
     /// description of any partition failed.
     /// </summary>
     public KafkaFuture<IReadOnlyDictionary<TopicPartition, PartitionProducerState>> All()
-        => SyncAdminFutures.Of(FutureState.GatherAll(new KafkaFutureImpl<object>(true), _nativeFutures, EqualityComparer<TopicPartition>.Default));
+        => SyncAdminFutures.GatherAll(_futures, EqualityComparer<TopicPartition>.Default);
 
     internal static DescribeProducersResult OfClient((
         IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<PartitionProducerState>> futures,
@@ -61,7 +56,7 @@ public sealed class DescribeProducersResult
         {
             futures.Add(kv.Key, SyncAdminFutures.Of(kv.Value));
         }
-        return new DescribeProducersResult(futures, native.futures, native.native);
+        return new DescribeProducersResult(futures, native.native);
     }
 
     /// <summary>

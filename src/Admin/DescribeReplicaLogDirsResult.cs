@@ -12,19 +12,14 @@ public sealed class DescribeReplicaLogDirsResult
 {
     private readonly IReadOnlyDictionary<TopicPartitionReplica, KafkaFuture<ReplicaLogDirInfo>> _values;
 
-    // The native futures behind _values, keyed the same way, for All().
-    private readonly IReadOnlyDictionary<TopicPartitionReplica, IKafkaFutureImpl<ReplicaLogDirInfo>> _nativeFutures;
-
     // Keeps the native result alive while this instance is reachable.
     private readonly SafeAdminResultHandle _native;
 
     private DescribeReplicaLogDirsResult(
         IReadOnlyDictionary<TopicPartitionReplica, KafkaFuture<ReplicaLogDirInfo>> values,
-        IReadOnlyDictionary<TopicPartitionReplica, IKafkaFutureImpl<ReplicaLogDirInfo>> nativeFutures,
         SafeAdminResultHandle native)
     {
         _values = values;
-        _nativeFutures = nativeFutures;
         _native = native;
     }
 
@@ -38,7 +33,7 @@ public sealed class DescribeReplicaLogDirsResult
     /// description of any replica failed.
     /// </summary>
     public KafkaFuture<IReadOnlyDictionary<TopicPartitionReplica, ReplicaLogDirInfo>> All()
-        => SyncAdminFutures.Of(FutureState.GatherAll(new KafkaFutureImpl<object>(true), _nativeFutures, EqualityComparer<TopicPartitionReplica>.Default));
+        => SyncAdminFutures.GatherAll(_values, EqualityComparer<TopicPartitionReplica>.Default);
 
     internal static DescribeReplicaLogDirsResult OfClient((
         IReadOnlyDictionary<TopicPartitionReplica, IKafkaFutureImpl<ReplicaLogDirInfo>> futures,
@@ -50,7 +45,7 @@ public sealed class DescribeReplicaLogDirsResult
         {
             values.Add(kv.Key, SyncAdminFutures.Of(kv.Value));
         }
-        return new DescribeReplicaLogDirsResult(values, native.futures, native.native);
+        return new DescribeReplicaLogDirsResult(values, native.native);
     }
 
     /// <summary>

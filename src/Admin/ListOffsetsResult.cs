@@ -14,11 +14,9 @@ namespace Confluent.Kafka.Admin
     public sealed class ListOffsetsResult
     {
         /// <summary>
-        /// Filled by both constructors, but _nativeFutures is set only by OfClient. All checks it
-        /// for null to choose how to gather.
+        /// Filled by both constructors.
         /// </summary>
         private readonly IReadOnlyDictionary<TopicPartition, KafkaFuture<ListOffsetsResultInfo>> _futures;
-        private readonly IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<ListOffsetsResultInfo>> _nativeFutures;
         private readonly SafeAdminResultHandle _native;
 
         /// <summary>
@@ -54,11 +52,9 @@ namespace Confluent.Kafka.Admin
 
         private ListOffsetsResult(
             IReadOnlyDictionary<TopicPartition, KafkaFuture<ListOffsetsResultInfo>> futures,
-            IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<ListOffsetsResultInfo>> nativeFutures,
             SafeAdminResultHandle native)
         {
             _futures = futures;
-            _nativeFutures = nativeFutures;
             _native = native;
         }
 
@@ -96,16 +92,7 @@ namespace Confluent.Kafka.Admin
         /// </summary>
         public KafkaFuture<IReadOnlyDictionary<TopicPartition, ListOffsetsResultInfo>> All()
         {
-            // Only a result from the public constructor has no internal futures, so it gathers the
-            // public ones.
-            if (_nativeFutures == null)
-            {
-                return SyncAdminFutures.GatherAll(_futures, EqualityComparer<TopicPartition>.Default);
-            }
-
-            // A client-built result gathers the internal futures directly instead of the public
-            // wrappers.
-            return SyncAdminFutures.Of(FutureState.GatherAll(new KafkaFutureImpl<object>(true), _nativeFutures, EqualityComparer<TopicPartition>.Default));
+            return SyncAdminFutures.GatherAll(_futures, EqualityComparer<TopicPartition>.Default);
         }
 
         internal static ListOffsetsResult OfClient((IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<ListOffsetsResultInfo>> Futures, SafeAdminResultHandle Native) native)
@@ -116,8 +103,7 @@ namespace Confluent.Kafka.Admin
                 futures.Add(kvp.Key, SyncAdminFutures.Of(kvp.Value));
             }
 
-            // Both maps come from the same source, so they hold the same partitions.
-            return new ListOffsetsResult(futures, native.Futures, native.Native);
+            return new ListOffsetsResult(futures, native.Native);
         }
 
         /// <summary>

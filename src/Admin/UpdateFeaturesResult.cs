@@ -12,16 +12,13 @@ namespace Confluent.Kafka.Admin
     public sealed class UpdateFeaturesResult
     {
         private readonly IReadOnlyDictionary<string, KafkaFuture> _values;
-        private readonly IReadOnlyList<IKafkaFutureImpl> _nativeFutures;
         private readonly SafeAdminResultHandle _native;
 
         private UpdateFeaturesResult(
             IReadOnlyDictionary<string, KafkaFuture> values,
-            IReadOnlyList<IKafkaFutureImpl> nativeFutures,
             SafeAdminResultHandle native)
         {
             _values = values;
-            _nativeFutures = nativeFutures;
             _native = native;
         }
 
@@ -32,23 +29,19 @@ namespace Confluent.Kafka.Admin
         public IReadOnlyDictionary<string, KafkaFuture> Values() => _values;
 
         /// <summary>
-        /// Each call builds a new combined future over the raw native futures, not over the wrapped
-        /// ones.
+        /// Each call builds a new combined future.
         /// </summary>
-        public KafkaFuture All() => FutureState.AllOf(new KafkaFutureImpl<object>(true), _nativeFutures);
+        public KafkaFuture All() => SyncAdminFutures.AllOf(_values.Values);
 
         internal static UpdateFeaturesResult OfClient((IReadOnlyDictionary<string, IKafkaFutureImpl<object>> futures, SafeAdminResultHandle native) native)
         {
-            // Feature names are compared ordinally. nativeFutures is filled in the same pass, so it
-            // holds the same futures.
+            // Feature names are compared ordinally.
             var values = new Dictionary<string, KafkaFuture>(native.futures.Count, StringComparer.Ordinal);
-            var nativeFutures = new List<IKafkaFutureImpl>(native.futures.Count);
             foreach (var kvp in native.futures)
             {
                 values.Add(kvp.Key, SyncAdminFutures.Of(kvp.Value));
-                nativeFutures.Add(kvp.Value);
             }
-            return new UpdateFeaturesResult(values, nativeFutures, native.native);
+            return new UpdateFeaturesResult(values, native.native);
         }
     }
 }

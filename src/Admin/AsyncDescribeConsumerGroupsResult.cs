@@ -56,28 +56,7 @@ public sealed class AsyncDescribeConsumerGroupsResult
     /// Will throw if any of the individual <see cref="AsyncKafkaFuture"/>s failed.
     /// </summary>
     public AsyncKafkaFuture<IReadOnlyDictionary<string, ConsumerGroupDescription>> All()
-    {
-        // Reads the field once, so the array and the continuation use the same map.
-        var fs = _futures;
-        // Filled in the map's enumeration order; an empty map gives an empty array.
-        var all = new AsyncKafkaFuture<ConsumerGroupDescription>[fs.Count];
-        int i = 0;
-        foreach (var future in fs.Values)
-        {
-            all[i++] = future;
-        }
-        return AsyncKafkaFuture.AllOf(all).ThenApply<IReadOnlyDictionary<string, ConsumerGroupDescription>>(() =>
-        {
-            var result = new Dictionary<string, ConsumerGroupDescription>(fs.Count, StringComparer.Ordinal);
-            foreach (var kv in fs)
-            {
-                // Each stored future must also implement
-                // IKafkaFutureImpl<ConsumerGroupDescription>, otherwise the cast throws.
-                result.Add(kv.Key, AsyncAdminFutures.Engine(kv.Value).GetNowUnwrapped(null));
-            }
-            return result;
-        });
-    }
+        => AsyncAdminFutures.GatherAll(_futures, StringComparer.Ordinal);
 
     internal static AsyncDescribeConsumerGroupsResult OfClient((
         IReadOnlyDictionary<string, IKafkaFutureImpl<ConsumerGroupDescription>> futures,

@@ -42,29 +42,7 @@ namespace Confluent.Kafka.Admin
         /// <returns> A future to the map from transactional id to the result, or from transactional id to the exception that occurred. </returns>
         public KafkaFuture<IReadOnlyDictionary<string, TransactionDescription>> All()
         {
-            // The continuation below captures this local rather than the instance.
-            IReadOnlyDictionary<string, KafkaFuture<TransactionDescription>> source = _futures;
-            // AllOf takes an array, so the values are copied once. Their order does not matter
-            // because the result map is keyed by id.
-            var futuresArray = new KafkaFuture<TransactionDescription>[source.Count];
-            int i = 0;
-            foreach (KafkaFuture<TransactionDescription> future in source.Values)
-            {
-                futuresArray[i++] = future;
-            }
-            // The map is built inside the continuation, so the per-id futures are read only after
-            // AllOf has combined them. Each future contributes its value under its own id.
-            return KafkaFuture.AllOf(futuresArray).ThenApply<IReadOnlyDictionary<string, TransactionDescription>>(() =>
-            {
-                var results = new Dictionary<string, TransactionDescription>(source.Count, StringComparer.Ordinal);
-                foreach (KeyValuePair<string, KafkaFuture<TransactionDescription>> entry in source)
-                {
-                    // Each stored future also implements IKafkaFutureImpl<TransactionDescription>,
-                    // as OfClient built it.
-                    results.Add(entry.Key, ((IKafkaFutureImpl<TransactionDescription>)entry.Value).GetNowUnwrapped(null));
-                }
-                return results;
-            });
+            return SyncAdminFutures.GatherAll(_futures, StringComparer.Ordinal);
         }
 
         /// <summary>

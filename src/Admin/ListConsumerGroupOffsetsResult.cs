@@ -81,31 +81,9 @@ namespace Confluent.Kafka.Admin
         /// </summary>
         public KafkaFuture<IReadOnlyDictionary<string, IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>> All()
         {
-            var futures = _futures;
-            // AllOf takes an array, so the values are copied into one sized to the group count.
-            var array = new KafkaFuture<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>[futures.Count];
-            int i = 0;
-            foreach (var v in futures.Values)
-            {
-                array[i++] = v;
-            }
-            // The mapping step runs only after every group's future is done. Per the summary, one
-            // failed group fails the combined future.
-            return KafkaFuture.AllOf(array)
-                .ThenApply<IReadOnlyDictionary<string, IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>>(() =>
-                {
-                    // Ordinal comparison matches the dictionary built in OfClient, so group ids
-                    // that differ only in case stay distinct.
-                    var offsets = new Dictionary<string, IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>(futures.Count, StringComparer.Ordinal);
-                    foreach (var e in futures)
-                    {
-                        // Each future has already completed here, so reading it now does not
-                        // block. Each stored future must also implement IKafkaFutureImpl of its
-                        // value type, otherwise the cast throws.
-                        offsets.Add(e.Key, ((IKafkaFutureImpl<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>)e.Value).GetNowUnwrapped(null));
-                    }
-                    return offsets;
-                });
+            // Ordinal comparison matches the dictionary built in OfClient, so group ids that
+            // differ only in case stay distinct.
+            return SyncAdminFutures.GatherAll(_futures, StringComparer.Ordinal);
         }
 
         internal static ListConsumerGroupOffsetsResult OfClient((IReadOnlyDictionary<string, IKafkaFutureImpl<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>> Futures, SafeAdminResultHandle native) native)

@@ -63,12 +63,6 @@ public sealed class AsyncDescribeConsumerGroupsResult
         SafeAdminResultHandle native) native)
     {
         // Wraps every native future once, keyed ordinally to match the public constructor.
-        var futures = new Dictionary<string, AsyncKafkaFuture<ConsumerGroupDescription>>(
-            native.futures.Count, StringComparer.Ordinal);
-        foreach (var kv in native.futures)
-        {
-            futures.Add(kv.Key, AsyncAdminFutures.Of(kv.Value));
-        }
-        return new AsyncDescribeConsumerGroupsResult(futures, native.native);
+        return new AsyncDescribeConsumerGroupsResult(AsyncAdminFutures.OfEach(native.futures, StringComparer.Ordinal), native.native);
     }
 }

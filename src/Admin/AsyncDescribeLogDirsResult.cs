@@ -39,13 +39,5 @@ public sealed class AsyncDescribeLogDirsResult
     internal static AsyncDescribeLogDirsResult OfClient((
         IReadOnlyDictionary<int, IKafkaFutureImpl<IReadOnlyDictionary<string, LogDirDescription>>> futures,
         SafeAdminResultHandle native) native)
-    {
-        // Each native future is wrapped once, so repeated calls return the same public futures.
-        var descriptions = new Dictionary<int, AsyncKafkaFuture<IReadOnlyDictionary<string, LogDirDescription>>>(native.futures.Count);
-        foreach (var kv in native.futures)
-        {
-            descriptions.Add(kv.Key, AsyncAdminFutures.Of(kv.Value));
-        }
-        return new AsyncDescribeLogDirsResult(descriptions, native.native);
-    }
+        => new(AsyncAdminFutures.OfEach(native.futures), native.native);
 }

@@ -49,13 +49,5 @@ public sealed class AsyncDescribeProducersResult
     internal static AsyncDescribeProducersResult OfClient((
         IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<DescribeProducersResult.PartitionProducerState>> futures,
         SafeAdminResultHandle native) native)
-    {
-        // Each native future is wrapped once, so repeated calls return the same public futures.
-        var futures = new Dictionary<TopicPartition, AsyncKafkaFuture<DescribeProducersResult.PartitionProducerState>>(native.futures.Count);
-        foreach (var kv in native.futures)
-        {
-            futures.Add(kv.Key, AsyncAdminFutures.Of(kv.Value));
-        }
-        return new AsyncDescribeProducersResult(futures, native.native);
-    }
+        => new(AsyncAdminFutures.OfEach(native.futures), native.native);
 }

@@ -38,13 +38,5 @@ public sealed class AsyncDescribeReplicaLogDirsResult
     internal static AsyncDescribeReplicaLogDirsResult OfClient((
         IReadOnlyDictionary<TopicPartitionReplica, IKafkaFutureImpl<DescribeReplicaLogDirsResult.ReplicaLogDirInfo>> futures,
         SafeAdminResultHandle native) native)
-    {
-        // Each native future is wrapped once, so repeated calls return the same public futures.
-        var values = new Dictionary<TopicPartitionReplica, AsyncKafkaFuture<DescribeReplicaLogDirsResult.ReplicaLogDirInfo>>(native.futures.Count);
-        foreach (var kv in native.futures)
-        {
-            values.Add(kv.Key, AsyncAdminFutures.Of(kv.Value));
-        }
-        return new AsyncDescribeReplicaLogDirsResult(values, native.native);
-    }
+        => new(AsyncAdminFutures.OfEach(native.futures), native.native);
 }

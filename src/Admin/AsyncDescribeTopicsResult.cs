@@ -24,8 +24,8 @@ public sealed class AsyncDescribeTopicsResult
         IReadOnlyDictionary<Uuid, IKafkaFutureImpl<TopicDescription>> idFutures,
         SafeAdminResultHandle native)
     {
-        _topicNameValues = nameFutures == null ? null : Views(nameFutures, StringComparer.Ordinal);
-        _topicIdValues = idFutures == null ? null : Views(idFutures, EqualityComparer<Uuid>.Default);
+        _topicNameValues = nameFutures == null ? null : AsyncAdminFutures.OfEach(nameFutures, StringComparer.Ordinal);
+        _topicIdValues = idFutures == null ? null : AsyncAdminFutures.OfEach(idFutures, EqualityComparer<Uuid>.Default);
         _native = native;
     }
 
@@ -65,16 +65,4 @@ public sealed class AsyncDescribeTopicsResult
         IReadOnlyDictionary<Uuid, IKafkaFutureImpl<TopicDescription>> idFutures,
         SafeAdminResultHandle native) native)
         => new(native.nameFutures, native.idFutures, native.native);
-
-    private static Dictionary<TKey, AsyncKafkaFuture<TopicDescription>> Views<TKey>(
-        IReadOnlyDictionary<TKey, IKafkaFutureImpl<TopicDescription>> futures, IEqualityComparer<TKey> comparer)
-    {
-        // Each native future is wrapped once, so repeated calls return the same public futures.
-        var values = new Dictionary<TKey, AsyncKafkaFuture<TopicDescription>>(futures.Count, comparer);
-        foreach (var kv in futures)
-        {
-            values.Add(kv.Key, AsyncAdminFutures.Of(kv.Value));
-        }
-        return values;
-    }
 }

@@ -39,13 +39,5 @@ public sealed class DescribeLogDirsResult
     internal static DescribeLogDirsResult OfClient((
         IReadOnlyDictionary<int, IKafkaFutureImpl<IReadOnlyDictionary<string, LogDirDescription>>> futures,
         SafeAdminResultHandle native) native)
-    {
-        // Each native future is wrapped once, so repeated calls return the same public futures.
-        var descriptions = new Dictionary<int, KafkaFuture<IReadOnlyDictionary<string, LogDirDescription>>>(native.futures.Count);
-        foreach (var kv in native.futures)
-        {
-            descriptions.Add(kv.Key, SyncAdminFutures.Of(kv.Value));
-        }
-        return new DescribeLogDirsResult(descriptions, native.native);
-    }
+        => new(SyncAdminFutures.OfEach(native.futures), native.native);
 }

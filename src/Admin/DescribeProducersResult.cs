@@ -49,15 +49,7 @@ public sealed class DescribeProducersResult
     internal static DescribeProducersResult OfClient((
         IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<PartitionProducerState>> futures,
         SafeAdminResultHandle native) native)
-    {
-        // Each native future is wrapped once, so repeated calls return the same public futures.
-        var futures = new Dictionary<TopicPartition, KafkaFuture<PartitionProducerState>>(native.futures.Count);
-        foreach (var kv in native.futures)
-        {
-            futures.Add(kv.Key, SyncAdminFutures.Of(kv.Value));
-        }
-        return new DescribeProducersResult(futures, native.native);
-    }
+        => new(SyncAdminFutures.OfEach(native.futures), native.native);
 
     /// <summary>
     /// The producers active on one partition.

@@ -38,15 +38,7 @@ public sealed class DescribeReplicaLogDirsResult
     internal static DescribeReplicaLogDirsResult OfClient((
         IReadOnlyDictionary<TopicPartitionReplica, IKafkaFutureImpl<ReplicaLogDirInfo>> futures,
         SafeAdminResultHandle native) native)
-    {
-        // Each native future is wrapped once, so repeated calls return the same public futures.
-        var values = new Dictionary<TopicPartitionReplica, KafkaFuture<ReplicaLogDirInfo>>(native.futures.Count);
-        foreach (var kv in native.futures)
-        {
-            values.Add(kv.Key, SyncAdminFutures.Of(kv.Value));
-        }
-        return new DescribeReplicaLogDirsResult(values, native.native);
-    }
+        => new(SyncAdminFutures.OfEach(native.futures), native.native);
 
     /// <summary>
     /// Where a replica's log is, and where it is being moved to, if anywhere.

@@ -53,12 +53,7 @@ namespace Confluent.Kafka.Admin
             (IReadOnlyDictionary<string, IKafkaFutureImpl<TransactionDescription>> Futures, SafeAdminResultHandle Native) native)
         {
             // Ordinal comparison means transactional ids must match exactly, including case.
-            var futures = new Dictionary<string, KafkaFuture<TransactionDescription>>(native.Futures.Count, StringComparer.Ordinal);
-            foreach (KeyValuePair<string, IKafkaFutureImpl<TransactionDescription>> entry in native.Futures)
-            {
-                futures.Add(entry.Key, SyncAdminFutures.Of(entry.Value));
-            }
-            return new DescribeTransactionsResult(futures, native.Native);
+            return new DescribeTransactionsResult(SyncAdminFutures.OfEach(native.Futures, StringComparer.Ordinal), native.Native);
         }
     }
 }

@@ -90,13 +90,7 @@ namespace Confluent.Kafka.Admin
         {
             // Each internal future is wrapped once here. Every later call then returns the same
             // public future for a group.
-            var futures = new Dictionary<string, KafkaFuture<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>>(native.Futures.Count, StringComparer.Ordinal);
-            foreach(var kvp in native.Futures)
-            {
-                futures.Add(kvp.Key, SyncAdminFutures.Of<IReadOnlyDictionary<TopicPartition, OffsetAndMetadata>>(kvp.Value));
-            }
-
-            return new ListConsumerGroupOffsetsResult(futures, native.native);
+            return new ListConsumerGroupOffsetsResult(SyncAdminFutures.OfEach(native.Futures, StringComparer.Ordinal), native.native);
         }
     }
 }

@@ -97,13 +97,7 @@ namespace Confluent.Kafka.Admin
 
         internal static ListOffsetsResult OfClient((IReadOnlyDictionary<TopicPartition, IKafkaFutureImpl<ListOffsetsResultInfo>> Futures, SafeAdminResultHandle Native) native)
         {
-            var futures = new Dictionary<TopicPartition, KafkaFuture<ListOffsetsResultInfo>>(native.Futures.Count);
-            foreach(var kvp in native.Futures)
-            {
-                futures.Add(kvp.Key, SyncAdminFutures.Of(kvp.Value));
-            }
-
-            return new ListOffsetsResult(futures, native.Native);
+            return new ListOffsetsResult(SyncAdminFutures.OfEach(native.Futures), native.Native);
         }
 
         /// <summary>

@@ -22,6 +22,21 @@ namespace Confluent.Kafka.Internal
         }
 
         /// <summary>
+        /// Wraps each engine future once, so repeated lookups return the same caller futures. A
+        /// null comparer gives the key type's default equality.
+        /// </summary>
+        internal static Dictionary<TKey, AsyncKafkaFuture<T>> OfEach<TKey, T>(
+            IReadOnlyDictionary<TKey, IKafkaFutureImpl<T>> futures, IEqualityComparer<TKey> comparer = null)
+        {
+            var views = new Dictionary<TKey, AsyncKafkaFuture<T>>(futures.Count, comparer);
+            foreach (var entry in futures)
+            {
+                views.Add(entry.Key, Of(entry.Value));
+            }
+            return views;
+        }
+
+        /// <summary>
         /// The engine behind a caller's future.
         /// </summary>
         internal static IKafkaFutureImpl<T> Engine<T>(AsyncKafkaFuture<T> future)

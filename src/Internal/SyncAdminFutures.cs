@@ -16,6 +16,21 @@ namespace Confluent.Kafka.Internal
             => (Confluent.Kafka.Common.KafkaFuture<T>)future;
 
         /// <summary>
+        /// Wraps each future once, so repeated lookups return the same public futures. A null
+        /// comparer gives the key type's default equality.
+        /// </summary>
+        internal static Dictionary<TKey, Confluent.Kafka.Common.KafkaFuture<T>> OfEach<TKey, T>(
+            IReadOnlyDictionary<TKey, IKafkaFutureImpl<T>> futures, IEqualityComparer<TKey> comparer = null)
+        {
+            var views = new Dictionary<TKey, Confluent.Kafka.Common.KafkaFuture<T>>(futures.Count, comparer);
+            foreach (var entry in futures)
+            {
+                views.Add(entry.Key, Of(entry.Value));
+            }
+            return views;
+        }
+
+        /// <summary>
         /// ToList checks every element for null before FutureState.AllOf runs, so a null element
         /// throws before any combining.
         /// </summary>

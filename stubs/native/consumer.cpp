@@ -837,16 +837,10 @@ public:
                 return {};
             }
             std::optional<OffsetAndTimestamp> found;
-            int64_t end = visible_end(*p);
-            for (int64_t o = p->log_start_offset; o < end; ++o)
+            if (auto o = offset_for_time(*p, entry.second))
             {
-                const LogRecord* r = p->at(o);
-                if (!r || r->control != ControlKind::None) continue;
-                if (r->timestamp >= entry.second)
-                {
-                    found = OffsetAndTimestamp{r->offset, r->timestamp, r->leader_epoch};
-                    break;
-                }
+                const LogRecord* r = p->at(*o);
+                found = OffsetAndTimestamp{r->offset, r->timestamp, r->leader_epoch};
             }
             out.emplace_back(entry.first, found);
         }
@@ -1049,8 +1043,8 @@ private:
         return settings_.read_committed ? p.last_stable_offset() : p.high_watermark;
     }
 
-    /// The first offset at or after a timestamp, else the end.
-    int64_t offset_for_time(const Partition& p, int64_t timestamp) const
+    /// The first offset of a data record at or after a timestamp, if any.
+    std::optional<int64_t> offset_for_time(const Partition& p, int64_t timestamp) const
     {
         int64_t end = visible_end(p);
         for (int64_t o = p.log_start_offset; o < end; ++o)
@@ -1058,7 +1052,7 @@ private:
             const LogRecord* r = p.at(o);
             if (r && r->control == ControlKind::None && r->timestamp >= timestamp) return o;
         }
-        return end;
+        return std::nullopt;
     }
 
     /// Where the reset policy starts reading (not for ResetPolicy::None).
@@ -1067,7 +1061,8 @@ private:
         switch (settings_.reset)
         {
         case ResetPolicy::Earliest: return p.log_start_offset;
-        case ResetPolicy::ByDuration: return offset_for_time(p, now_ms() - settings_.reset_duration_ms);
+        case ResetPolicy::ByDuration:
+            return offset_for_time(p, now_ms() - settings_.reset_duration_ms).value_or(visible_end(p));
         default: return visible_end(p);
         }
     }

@@ -153,20 +153,8 @@ std::vector<std::unique_ptr<ConsumerRecord>>& ConsumerRecords::of(const TopicPar
 
 namespace {
 
-/// Owns an error until a posted call takes it (freed if the call is dropped at shutdown).
-struct ErrorHolder {
-    Error* error;
-    explicit ErrorHolder(Error* e) : error(e) {}
-    ~ErrorHolder() { delete error; }
-    Error* take()
-    {
-        Error* e = error;
-        error = nullptr;
-        return e;
-    }
-};
-
-/// Owns a value until a posted call takes it.
+/// Owns a value (or an error: delete_as<Error>) until a posted call takes it (freed if the call is dropped at
+/// shutdown).
 struct ValueHolder {
     void* value;
     Deleter del;
@@ -240,11 +228,11 @@ void Consumer::keep_failure(Error* e)
 void Consumer::post_commit_completion(const OffsetCommitCallback& cb,
                                       std::vector<std::pair<TopicPartition, OffsetAndMetadata>> offsets, Error* e)
 {
-    auto error = std::make_shared<ErrorHolder>(e);
+    auto error = std::make_shared<ValueHolder>(e, delete_as<Error>);
     queue->post([this, cb, offsets = std::move(offsets), error]() {
         int64_t id = begin_callback();
-        Map* map = error->error ? nullptr : new_offset_map(offsets);
-        cb.on_complete(cb.self, map, error->error, id);
+        Map* map = error->value ? nullptr : new_offset_map(offsets);
+        cb.on_complete(cb.self, map, error->value, id);
         delete map;
         if (Error* failure = await_callback(id)) keep_failure(failure);
     });
@@ -252,20 +240,20 @@ void Consumer::post_commit_completion(const OffsetCommitCallback& cb,
 
 void Consumer::post_void(consumer_void_cb cb, Error* e, void* opaque)
 {
-    auto error = std::make_shared<ErrorHolder>(e);
+    auto error = std::make_shared<ValueHolder>(e, delete_as<Error>);
     queue->post([cb, error, opaque]() { cb(error->take(), opaque); });
 }
 
 void Consumer::post_ptr(consumer_ptr_cb cb, void* value, Deleter value_del, Error* e, void* opaque)
 {
-    auto error = std::make_shared<ErrorHolder>(e);
+    auto error = std::make_shared<ValueHolder>(e, delete_as<Error>);
     auto held = std::make_shared<ValueHolder>(value, value_del);
     queue->post([cb, error, held, opaque]() { cb(held->take(), error->take(), opaque); });
 }
 
 void Consumer::post_optscalar(consumer_optscalar_cb cb, bool present, int64_t value, Error* e, void* opaque)
 {
-    auto error = std::make_shared<ErrorHolder>(e);
+    auto error = std::make_shared<ValueHolder>(e, delete_as<Error>);
     queue->post([cb, present, value, error, opaque]() { cb(present ? 1 : 0, value, error->take(), opaque); });
 }
 

@@ -270,6 +270,27 @@ int32_t Consumer::run_queued(void** err)
     return ran;
 }
 
+void Consumer::keep_first(Error*& first, Error* e)
+{
+    if (!first) first = e;
+    else delete e;
+}
+
+bool Consumer::drain_failed(void** err)
+{
+    void* failure = nullptr;
+    run_queued(&failure);
+    if (!failure) return false;
+    set_error(err, static_cast<Error*>(failure));
+    return true;
+}
+
+void finish_void(Consumer* k, void* e, consumer_void_cb cb, void* opaque)
+{
+    if (k) k->post_void(cb, static_cast<Error*>(e), opaque);
+    else cb(e, opaque);
+}
+
 void Consumer::set_notify(consumer_notify_fn fn, void* opaque)
 {
     queue->set_notify(fn, opaque);
@@ -989,22 +1010,6 @@ private:
     bool has_group() const { return settings_.group_id && !settings_.group_id->empty(); }
     bool subscribed() const { return mode_ == Mode::Topics || mode_ == Mode::Pattern; }
 
-    static void keep_first(Error*& first, Error* e)
-    {
-        if (!first) first = e;
-        else delete e;
-    }
-
-    /// Runs the queued callbacks; true (err set) when one failed.
-    bool drain_failed(void** err)
-    {
-        void* failure = nullptr;
-        run_queued(&failure);
-        if (!failure) return false;
-        set_error(err, static_cast<Error*>(failure));
-        return true;
-    }
-
     // ---- everything below: cluster_->mutex held
 
     Group* find_group_locked()
@@ -1605,13 +1610,6 @@ void* tp_list_result(Consumer* k, std::vector<TopicPartition> (Consumer::*fn)(vo
     void* e = nullptr;
     auto value = (k->*fn)(&e);
     return container_result(value, e, err, new_topic_partition_list);
-}
-
-/// Hands a `...Cb` result over through the consumer's queue (or inline when there is no consumer).
-void finish_void(Consumer* k, void* e, consumer_void_cb cb, void* opaque)
-{
-    if (k) k->post_void(cb, static_cast<Error*>(e), opaque);
-    else cb(e, opaque);
 }
 
 void finish_ptr(Consumer* k, void* value, Deleter del, void* e, consumer_ptr_cb cb, void* opaque)

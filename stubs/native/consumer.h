@@ -238,6 +238,12 @@ public:
     virtual void enforce_rebalance(const std::string* reason, void** err) = 0;
     virtual void close(const CloseOptions& options, void** err) = 0;
 
+protected:
+    /// Keeps e as first when first is NULL, else frees it.
+    static void keep_first(Error*& first, Error* e);
+    /// Runs the queued callbacks; true (err set) when one failed.
+    bool drain_failed(void** err);
+
 private:
     std::mutex results_mutex_;
     std::condition_variable results_changed_;
@@ -256,6 +262,9 @@ private:
     Error* await_callback(int64_t id);
     void keep_failure(Error* e);
 };
+
+/// Hands a `...Cb` result over through the consumer's queue (or inline when there is no consumer).
+void finish_void(Consumer* k, void* e, consumer_void_cb cb, void* opaque);
 
 /// The reentrancy handle (ConsumerGetHandle): forwards to the consumer; destroying it never touches the
 /// consumer (it may outlive it).

@@ -235,16 +235,7 @@ public:
             last_poll_timeout_ms_ = timeout_ms;
         }
         // Commit completions run on the polling thread (with no lock held).
-        if (!has_notify())
-        {
-            void* failure = nullptr;
-            run_queued(&failure);
-            if (failure)
-            {
-                set_error(err, static_cast<Error*>(failure));
-                return nullptr;
-            }
-        }
+        if (!has_notify() && drain_failed(err)) return nullptr;
         if (take_wakeup(err)) return nullptr;
 
         std::lock_guard<std::mutex> lock(mutex_);
@@ -484,12 +475,7 @@ public:
             for (const auto& tp : partitions) assigned_[tp] = Assigned();
             assigned = assignment_locked();
         }
-        if (listener)
-        {
-            Error* e = run_listener(listener->assigned, listener->self, assigned);
-            if (!first) first = e;
-            else delete e;
-        }
+        if (listener) keep_first(first, run_listener(listener->assigned, listener->self, assigned));
         if (first) set_error(err, first);
     }
 
@@ -833,8 +819,7 @@ KAFKA_EXPORT void kafka_consumer_MockConsumer_rebalanceCb_cb(void* m, void* part
 {
     void* e = nullptr;
     kafka_consumer_MockConsumer_rebalance_err(m, partitions, &e);
-    if (m) static_cast<MockConsumer*>(m)->post_void(cb, static_cast<Error*>(e), opaque);
-    else cb(e, opaque);
+    finish_void(static_cast<MockConsumer*>(m), e, cb, opaque);
 }
 
 KAFKA_EXPORT void kafka_consumer_MockConsumer_losePartitionsCb_cb(void* m, void* partitions, consumer_void_cb cb,
@@ -842,8 +827,7 @@ KAFKA_EXPORT void kafka_consumer_MockConsumer_losePartitionsCb_cb(void* m, void*
 {
     void* e = nullptr;
     kafka_consumer_MockConsumer_losePartitions_err(m, partitions, &e);
-    if (m) static_cast<MockConsumer*>(m)->post_void(cb, static_cast<Error*>(e), opaque);
-    else cb(e, opaque);
+    finish_void(static_cast<MockConsumer*>(m), e, cb, opaque);
 }
 
 KAFKA_EXPORT void kafka_consumer_MockConsumer_updatePartitions_err(void* m, const char* topic, void* partitions,

@@ -578,7 +578,6 @@ public:
         if (closed_) return fail(err, code::ILLEGAL_STATE, k_closed);
         if (mode_ == Mode::Manual || mode_ == Mode::Topics) return fail(err, code::ILLEGAL_STATE, k_mutually_exclusive);
         mode_ = Mode::Pattern;
-        pattern_ = pattern;
         regex_ = std::move(regex);
         listener_ = listener ? std::optional<RebalanceListener>(*listener) : std::nullopt;
     }
@@ -601,7 +600,6 @@ public:
             leave_locked();
             mode_ = Mode::None;
             topics_.clear();
-            pattern_.clear();
             assigned_.clear();
             listener_.reset();
         }
@@ -994,7 +992,6 @@ private:
     // ---- guarded by cluster_->mutex
     Mode mode_ = Mode::None;
     std::vector<std::string> topics_;
-    std::string pattern_;
     std::regex regex_;
     std::optional<RebalanceListener> listener_;
     std::map<TopicPartition, Assigned> assigned_;

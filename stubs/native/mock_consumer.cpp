@@ -239,7 +239,6 @@ public:
         if (take_wakeup(err)) return nullptr;
 
         std::lock_guard<std::mutex> lock(mutex_);
-        if (nop_poll_tasks_ > 0) --nop_poll_tasks_;   // a scheduled task that does nothing
         if (poll_error_)
         {
             // The scripted failure, once: a copy carries the same managed exception.
@@ -545,12 +544,6 @@ public:
         delete e;   // the previous one, outside the lock: a managed exception's release may run
     }
 
-    void schedule_nop_poll_task()
-    {
-        std::lock_guard<std::mutex> lock(mutex_);
-        ++nop_poll_tasks_;
-    }
-
     void set_max_poll_records(int64_t max)
     {
         std::lock_guard<std::mutex> lock(mutex_);
@@ -594,7 +587,6 @@ private:
     std::map<std::string, std::vector<PartitionInfo>> metadata_;
     Error* poll_error_ = nullptr;
     Error* offsets_error_ = nullptr;
-    int64_t nop_poll_tasks_ = 0;
     int64_t max_poll_records_ = std::numeric_limits<int64_t>::max();
     int64_t last_poll_timeout_ms_ = -1;
     bool closed_ = false;
@@ -870,7 +862,7 @@ KAFKA_EXPORT void kafka_consumer_MockConsumer_setOffsetsError_err(void* m, void*
 
 KAFKA_EXPORT void kafka_consumer_MockConsumer_scheduleNopPollTask_err(void* m, void** err)
 {
-    if (MockConsumer* mock = mock_of(m, err)) mock->schedule_nop_poll_task();
+    mock_of(m, err);   // the scheduled task would do nothing: only the mock is checked
 }
 
 KAFKA_EXPORT void kafka_consumer_MockConsumer_setMaxPollRecords_err(void* m, int64_t max, void** err)

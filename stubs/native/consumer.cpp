@@ -1454,17 +1454,8 @@ Consumer* handle_of(void* h, void** err)
     return handle ? handle->consumer : nullptr;
 }
 
-std::optional<int64_t> timeout_of(int64_t timeout_ms) { return timeout_ms; }
-
 /// The optional<int64_t> "no timeout" form for the calls without one.
 constexpr std::nullopt_t k_default_timeout = std::nullopt;
-
-List* string_list(const std::vector<std::string>& values) { return new_string_list(values); }
-
-Map* offset_and_metadata_map(const std::vector<std::pair<TopicPartition, OffsetAndMetadata>>& offsets)
-{
-    return new_offset_map(offsets);
-}
 
 Map* offsets_for_times_map(const std::vector<std::pair<TopicPartition, std::optional<OffsetAndTimestamp>>>& found)
 {
@@ -1529,18 +1520,6 @@ void op_commit_offsets(Consumer* k, void* offsets, std::optional<int64_t> timeou
     k->commit_sync(&copy, timeout, err);
 }
 
-Map* op_offsets_for_times(Consumer* k, void* timestamps, std::optional<int64_t> timeout, void** err)
-{
-    void* e = nullptr;
-    auto found = k->offsets_for_times(copy_long_map(timestamps), timeout, &e);
-    if (e)
-    {
-        set_error(err, static_cast<Error*>(e));
-        return nullptr;
-    }
-    return offsets_for_times_map(found);
-}
-
 /// Runs a container-returning operation and converts its value only on success.
 template <class Value, class Convert>
 void* container_result(Value value, void* e, void** err, Convert convert)
@@ -1553,27 +1532,32 @@ void* container_result(Value value, void* e, void** err, Convert convert)
     return convert(value);
 }
 
-Map* long_map(const std::vector<std::pair<TopicPartition, int64_t>>& values) { return new_long_map(values); }
-
 void* op_committed(Consumer* k, void* partitions, std::optional<int64_t> timeout, void** err)
 {
     void* e = nullptr;
     auto value = k->committed(copy_topic_partitions(partitions), timeout, &e);
-    return container_result(value, e, err, offset_and_metadata_map);
+    return container_result(value, e, err, new_offset_map);
 }
 
 void* op_beginning(Consumer* k, void* partitions, std::optional<int64_t> timeout, void** err)
 {
     void* e = nullptr;
     auto value = k->beginning_offsets(copy_topic_partitions(partitions), timeout, &e);
-    return container_result(value, e, err, long_map);
+    return container_result(value, e, err, new_long_map);
 }
 
 void* op_end(Consumer* k, void* partitions, std::optional<int64_t> timeout, void** err)
 {
     void* e = nullptr;
     auto value = k->end_offsets(copy_topic_partitions(partitions), timeout, &e);
-    return container_result(value, e, err, long_map);
+    return container_result(value, e, err, new_long_map);
+}
+
+void* op_offsets_for_times(Consumer* k, void* timestamps, std::optional<int64_t> timeout, void** err)
+{
+    void* e = nullptr;
+    auto value = k->offsets_for_times(copy_long_map(timestamps), timeout, &e);
+    return container_result(value, e, err, offsets_for_times_map);
 }
 
 void* op_partitions_for(Consumer* k, const char* topic, std::optional<int64_t> timeout, void** err)
@@ -1594,12 +1578,7 @@ void* op_group_metadata(Consumer* k, void** err)
 {
     void* e = nullptr;
     ConsumerGroupMetadata value = k->group_metadata(&e);
-    if (e)
-    {
-        set_error(err, static_cast<Error*>(e));
-        return nullptr;
-    }
-    return new ConsumerGroupMetadata(std::move(value));
+    return container_result(value, e, err, [](const ConsumerGroupMetadata& m) { return new ConsumerGroupMetadata(m); });
 }
 
 void* tp_list_result(Consumer* k, std::vector<TopicPartition> (Consumer::*fn)(void**), void** err)
@@ -1770,7 +1749,7 @@ KAFKA_EXPORT void* kafka_consumer_Consumer_subscription_err(void* c, void** err)
     if (!k) return nullptr;
     void* e = nullptr;
     auto value = k->subscription(&e);
-    return container_result(value, e, err, string_list);
+    return container_result(value, e, err, new_string_list);
 }
 
 KAFKA_EXPORT void kafka_consumer_Consumer_assign_err(void* c, void* partitions, void** err)
@@ -1835,7 +1814,7 @@ KAFKA_EXPORT int64_t kafka_consumer_Consumer_positionWithTimeout_err(void* c, vo
 {
     Consumer* k = view_of(c, err);
     const TopicPartition* p = k ? tp_of(tp, err) : nullptr;
-    return p ? k->position(*p, timeout_of(timeoutMs), err) : -1;
+    return p ? k->position(*p, timeoutMs, err) : -1;
 }
 
 KAFKA_EXPORT int8_t kafka_consumer_Consumer_currentLag_err(void* c, void* tp, int64_t* outLag, void** err)
@@ -1864,7 +1843,7 @@ KAFKA_EXPORT void kafka_consumer_Consumer_commitSync_err(void* c, void** err)
 
 KAFKA_EXPORT void kafka_consumer_Consumer_commitSyncWithTimeout_err(void* c, int64_t timeoutMs, void** err)
 {
-    if (Consumer* k = view_of(c, err)) k->commit_sync(nullptr, timeout_of(timeoutMs), err);
+    if (Consumer* k = view_of(c, err)) k->commit_sync(nullptr, timeoutMs, err);
 }
 
 KAFKA_EXPORT void kafka_consumer_Consumer_commitSyncWithOffsets_err(void* c, void* offsets, void** err)
@@ -1875,7 +1854,7 @@ KAFKA_EXPORT void kafka_consumer_Consumer_commitSyncWithOffsets_err(void* c, voi
 KAFKA_EXPORT void kafka_consumer_Consumer_commitSyncWithOffsetsTimeout_err(void* c, void* offsets, int64_t timeoutMs,
                                                                            void** err)
 {
-    if (Consumer* k = view_of(c, err)) op_commit_offsets(k, offsets, timeout_of(timeoutMs), err);
+    if (Consumer* k = view_of(c, err)) op_commit_offsets(k, offsets, timeoutMs, err);
 }
 
 KAFKA_EXPORT void kafka_consumer_Consumer_commitAsync_err(void* c, void** err)
@@ -1907,7 +1886,7 @@ KAFKA_EXPORT void* kafka_consumer_Consumer_committedWithTimeout_err(void* c, voi
                                                                     void** err)
 {
     Consumer* k = view_of(c, err);
-    return k ? op_committed(k, partitions, timeout_of(timeoutMs), err) : nullptr;
+    return k ? op_committed(k, partitions, timeoutMs, err) : nullptr;
 }
 
 // ---------------------------------------------------------------------------------------------- offsets, metadata
@@ -1922,7 +1901,7 @@ KAFKA_EXPORT void* kafka_consumer_Consumer_beginningOffsetsWithTimeout_err(void*
                                                                            void** err)
 {
     Consumer* k = view_of(c, err);
-    return k ? op_beginning(k, partitions, timeout_of(timeoutMs), err) : nullptr;
+    return k ? op_beginning(k, partitions, timeoutMs, err) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_consumer_Consumer_endOffsets_err(void* c, void* partitions, void** err)
@@ -1935,7 +1914,7 @@ KAFKA_EXPORT void* kafka_consumer_Consumer_endOffsetsWithTimeout_err(void* c, vo
                                                                      void** err)
 {
     Consumer* k = view_of(c, err);
-    return k ? op_end(k, partitions, timeout_of(timeoutMs), err) : nullptr;
+    return k ? op_end(k, partitions, timeoutMs, err) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_consumer_Consumer_offsetsForTimes_err(void* c, void* timestamps, void** err)
@@ -1948,7 +1927,7 @@ KAFKA_EXPORT void* kafka_consumer_Consumer_offsetsForTimesWithTimeout_err(void* 
                                                                           void** err)
 {
     Consumer* k = view_of(c, err);
-    return k ? op_offsets_for_times(k, timestamps, timeout_of(timeoutMs), err) : nullptr;
+    return k ? op_offsets_for_times(k, timestamps, timeoutMs, err) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_consumer_Consumer_partitionsFor_err(void* c, const char* topic, void** err)
@@ -1961,7 +1940,7 @@ KAFKA_EXPORT void* kafka_consumer_Consumer_partitionsForWithTimeout_err(void* c,
                                                                         void** err)
 {
     Consumer* k = view_of(c, err);
-    return k ? op_partitions_for(k, topic, timeout_of(timeoutMs), err) : nullptr;
+    return k ? op_partitions_for(k, topic, timeoutMs, err) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_consumer_Consumer_listTopics_err(void* c, void** err)
@@ -1973,7 +1952,7 @@ KAFKA_EXPORT void* kafka_consumer_Consumer_listTopics_err(void* c, void** err)
 KAFKA_EXPORT void* kafka_consumer_Consumer_listTopicsWithTimeout_err(void* c, int64_t timeoutMs, void** err)
 {
     Consumer* k = view_of(c, err);
-    return k ? op_list_topics(k, timeout_of(timeoutMs), err) : nullptr;
+    return k ? op_list_topics(k, timeoutMs, err) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_consumer_Consumer_groupMetadata_err(void* c, void** err)
@@ -2290,7 +2269,7 @@ KAFKA_EXPORT int64_t kafka_consumer_ConsumerHandle_positionWithTimeout_err(void*
 {
     Consumer* k = handle_of(h, err);
     const TopicPartition* p = k ? tp_of(tp, err) : nullptr;
-    return p ? k->position(*p, timeout_of(timeoutMs), err) : -1;
+    return p ? k->position(*p, timeoutMs, err) : -1;
 }
 
 KAFKA_EXPORT int8_t kafka_consumer_ConsumerHandle_currentLag_err(void* h, void* tp, int64_t* outLag, void** err)
@@ -2314,7 +2293,7 @@ KAFKA_EXPORT void* kafka_consumer_ConsumerHandle_committedWithTimeout_err(void* 
                                                                           void** err)
 {
     Consumer* k = handle_of(h, err);
-    return k ? op_committed(k, partitions, timeout_of(timeoutMs), err) : nullptr;
+    return k ? op_committed(k, partitions, timeoutMs, err) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_consumer_ConsumerHandle_beginningOffsets_err(void* h, void* partitions, void** err)
@@ -2327,7 +2306,7 @@ KAFKA_EXPORT void* kafka_consumer_ConsumerHandle_beginningOffsetsWithTimeout_err
                                                                                  int64_t timeoutMs, void** err)
 {
     Consumer* k = handle_of(h, err);
-    return k ? op_beginning(k, partitions, timeout_of(timeoutMs), err) : nullptr;
+    return k ? op_beginning(k, partitions, timeoutMs, err) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_consumer_ConsumerHandle_endOffsets_err(void* h, void* partitions, void** err)
@@ -2340,7 +2319,7 @@ KAFKA_EXPORT void* kafka_consumer_ConsumerHandle_endOffsetsWithTimeout_err(void*
                                                                            void** err)
 {
     Consumer* k = handle_of(h, err);
-    return k ? op_end(k, partitions, timeout_of(timeoutMs), err) : nullptr;
+    return k ? op_end(k, partitions, timeoutMs, err) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_consumer_ConsumerHandle_offsetsForTimes_err(void* h, void* timestamps, void** err)
@@ -2353,7 +2332,7 @@ KAFKA_EXPORT void* kafka_consumer_ConsumerHandle_offsetsForTimesWithTimeout_err(
                                                                                 int64_t timeoutMs, void** err)
 {
     Consumer* k = handle_of(h, err);
-    return k ? op_offsets_for_times(k, timestamps, timeout_of(timeoutMs), err) : nullptr;
+    return k ? op_offsets_for_times(k, timestamps, timeoutMs, err) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_consumer_ConsumerHandle_partitionsFor_err(void* h, const char* topic, void** err)
@@ -2366,7 +2345,7 @@ KAFKA_EXPORT void* kafka_consumer_ConsumerHandle_partitionsForWithTimeout_err(vo
                                                                               int64_t timeoutMs, void** err)
 {
     Consumer* k = handle_of(h, err);
-    return k ? op_partitions_for(k, topic, timeout_of(timeoutMs), err) : nullptr;
+    return k ? op_partitions_for(k, topic, timeoutMs, err) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_consumer_ConsumerHandle_listTopics_err(void* h, void** err)
@@ -2378,7 +2357,7 @@ KAFKA_EXPORT void* kafka_consumer_ConsumerHandle_listTopics_err(void* h, void** 
 KAFKA_EXPORT void* kafka_consumer_ConsumerHandle_listTopicsWithTimeout_err(void* h, int64_t timeoutMs, void** err)
 {
     Consumer* k = handle_of(h, err);
-    return k ? op_list_topics(k, timeout_of(timeoutMs), err) : nullptr;
+    return k ? op_list_topics(k, timeoutMs, err) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_consumer_ConsumerHandle_groupMetadata_err(void* h, void** err)
@@ -2394,7 +2373,7 @@ KAFKA_EXPORT void kafka_consumer_ConsumerHandle_commitSync_err(void* h, void** e
 
 KAFKA_EXPORT void kafka_consumer_ConsumerHandle_commitSyncWithTimeout_err(void* h, int64_t timeoutMs, void** err)
 {
-    if (Consumer* k = handle_of(h, err)) k->commit_sync(nullptr, timeout_of(timeoutMs), err);
+    if (Consumer* k = handle_of(h, err)) k->commit_sync(nullptr, timeoutMs, err);
 }
 
 KAFKA_EXPORT void kafka_consumer_ConsumerHandle_commitSyncWithOffsets_err(void* h, void* offsets, void** err)
@@ -2405,7 +2384,7 @@ KAFKA_EXPORT void kafka_consumer_ConsumerHandle_commitSyncWithOffsets_err(void* 
 KAFKA_EXPORT void kafka_consumer_ConsumerHandle_commitSyncWithOffsetsTimeout_err(void* h, void* offsets,
                                                                                  int64_t timeoutMs, void** err)
 {
-    if (Consumer* k = handle_of(h, err)) op_commit_offsets(k, offsets, timeout_of(timeoutMs), err);
+    if (Consumer* k = handle_of(h, err)) op_commit_offsets(k, offsets, timeoutMs, err);
 }
 
 KAFKA_EXPORT void kafka_consumer_ConsumerHandle_commitAsync_err(void* h, void** err)

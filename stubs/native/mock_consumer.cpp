@@ -241,10 +241,8 @@ public:
         std::lock_guard<std::mutex> lock(mutex_);
         if (poll_error_)
         {
-            // The scripted failure, once: a copy carries the same managed exception.
-            set_error(err, copy_error(poll_error_));
-            delete poll_error_;
-            poll_error_ = nullptr;
+            // The scripted failure, once.
+            set_error(err, std::exchange(poll_error_, nullptr));
             return nullptr;
         }
 
@@ -523,23 +521,16 @@ public:
         for (const auto& entry : values) target[entry.first] = entry.second;
     }
 
-    /// Stores the error (owned; NULL clears) for the next poll.
-    void set_poll_error(Error* e)
-    {
-        {
-            std::lock_guard<std::mutex> lock(mutex_);
-            std::swap(poll_error_, e);
-        }
-        delete e;   // the previous one, outside the lock: a managed exception's release may run
-    }
-
-    /// Stores the error (owned; NULL clears) for the next commit (CommitSync) or offsets request
+    /// The scripted failures: of the next poll, or of the next commit (CommitSync) or offsets request
     /// (BeginningOffsets, EndOffsets).
-    void set_offsets_error(Error* e)
+    enum class Scripted { Poll, Offsets };
+
+    /// Stores the error (owned; NULL clears) for the next call of that kind.
+    void set_scripted_error(Scripted kind, Error* e)
     {
         {
             std::lock_guard<std::mutex> lock(mutex_);
-            std::swap(offsets_error_, e);
+            std::swap(kind == Scripted::Poll ? poll_error_ : offsets_error_, e);
         }
         delete e;   // the previous one, outside the lock: a managed exception's release may run
     }
@@ -607,14 +598,8 @@ private:
         return out;
     }
 
-    /// A copy of the scripted offsets error (cleared), or NULL.
-    Error* take_offsets_error_locked()
-    {
-        Error* e = offsets_error_ ? copy_error(offsets_error_) : nullptr;
-        delete offsets_error_;
-        offsets_error_ = nullptr;
-        return e;
-    }
+    /// The scripted offsets error (handed over, cleared), or NULL.
+    Error* take_offsets_error_locked() { return std::exchange(offsets_error_, nullptr); }
 
     /// True when the position has to come from the reset strategy "none" (no seek, no committed offset).
     bool needs_reset_locked(const TopicPartition& tp, const Assigned& st) const
@@ -850,13 +835,15 @@ KAFKA_EXPORT void kafka_consumer_MockConsumer_updateDurationOffsets_err(void* m,
 
 KAFKA_EXPORT void kafka_consumer_MockConsumer_setPollError_err(void* m, void* error, void** err)
 {
-    if (MockConsumer* mock = mock_of(m, err)) mock->set_poll_error(static_cast<Error*>(error));
+    MockConsumer* mock = mock_of(m, err);
+    if (mock) mock->set_scripted_error(MockConsumer::Scripted::Poll, static_cast<Error*>(error));
     else delete static_cast<Error*>(error);
 }
 
 KAFKA_EXPORT void kafka_consumer_MockConsumer_setOffsetsError_err(void* m, void* error, void** err)
 {
-    if (MockConsumer* mock = mock_of(m, err)) mock->set_offsets_error(static_cast<Error*>(error));
+    MockConsumer* mock = mock_of(m, err);
+    if (mock) mock->set_scripted_error(MockConsumer::Scripted::Offsets, static_cast<Error*>(error));
     else delete static_cast<Error*>(error);
 }
 

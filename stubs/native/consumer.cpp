@@ -124,6 +124,27 @@ Error* no_offset_error(const std::vector<TopicPartition>& partitions)
                            "Undefined offset with no reset policy for partitions: " + partition_names(partitions), view);
 }
 
+bool compile_pattern(const std::string& pattern, std::regex& regex, void** err)
+{
+    try
+    {
+        regex = std::regex(pattern, std::regex::ECMAScript);
+    }
+    catch (const std::regex_error&)
+    {
+        fail(err, code::ILLEGAL_ARGUMENT, "Invalid regular expression: " + pattern);
+        return false;
+    }
+    return true;
+}
+
+std::vector<std::string> sorted_unique(std::vector<std::string> topics)
+{
+    std::sort(topics.begin(), topics.end());
+    topics.erase(std::unique(topics.begin(), topics.end()), topics.end());
+    return topics;
+}
+
 // ---------------------------------------------------------------------------------------------- records
 
 void ConsumerRecord::bind_bytes()
@@ -514,8 +535,6 @@ Error* parse_settings(const ConsumerConfig& c, Settings& s)
 constexpr const char* k_group_id_required =
     "To use the group management or offset commit APIs, you must provide a valid group.id in the consumer "
     "configuration.";
-constexpr const char* k_mutually_exclusive = "Subscription to topics, partitions and pattern are mutually exclusive";
-constexpr const char* k_closed = "This consumer has already been closed.";
 
 // ---------------------------------------------------------------------------------------------- KafkaConsumer
 
@@ -556,9 +575,7 @@ public:
         if (closed_) return fail(err, code::ILLEGAL_STATE, k_closed);
         if (mode_ == Mode::Manual || mode_ == Mode::Pattern) return fail(err, code::ILLEGAL_STATE, k_mutually_exclusive);
         mode_ = Mode::Topics;
-        topics_ = topics;
-        std::sort(topics_.begin(), topics_.end());
-        topics_.erase(std::unique(topics_.begin(), topics_.end()), topics_.end());
+        topics_ = sorted_unique(topics);
         listener_ = listener ? std::optional<RebalanceListener>(*listener) : std::nullopt;
     }
 
@@ -566,14 +583,7 @@ public:
     {
         if (!has_group()) return set_error(err, make_error(consumer_code::INVALID_GROUP_ID, k_group_id_required));
         std::regex regex;
-        try
-        {
-            regex = std::regex(pattern, std::regex::ECMAScript);
-        }
-        catch (const std::regex_error&)
-        {
-            return fail(err, code::ILLEGAL_ARGUMENT, "Invalid regular expression: " + pattern);
-        }
+        if (!compile_pattern(pattern, regex, err)) return;
         std::lock_guard<std::mutex> lock(cluster_->mutex);
         if (closed_) return fail(err, code::ILLEGAL_STATE, k_closed);
         if (mode_ == Mode::Manual || mode_ == Mode::Topics) return fail(err, code::ILLEGAL_STATE, k_mutually_exclusive);

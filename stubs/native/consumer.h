@@ -8,6 +8,7 @@
 #include "cluster.h"
 
 #include <atomic>
+#include <regex>
 
 namespace kc {
 
@@ -38,6 +39,14 @@ std::string partition_names(const std::vector<TopicPartition>& tps);
 Error* no_current_assignment(const TopicPartition& tp);
 /// NO_OFFSET_FOR_PARTITION, with a ConsumerNoOffsetForPartition view of the partitions.
 Error* no_offset_error(const std::vector<TopicPartition>& partitions);
+/// ILLEGAL_STATE messages.
+constexpr const char* k_closed = "This consumer has already been closed.";
+constexpr const char* k_mutually_exclusive = "Subscription to topics, partitions and pattern are mutually exclusive";
+/// Compiles a subscription pattern (ECMAScript) into regex; false, with ILLEGAL_ARGUMENT "Invalid regular
+/// expression: <pattern>" in err, when it does not compile.
+bool compile_pattern(const std::string& pattern, std::regex& regex, void** err);
+/// The topics sorted, each once.
+std::vector<std::string> sorted_unique(std::vector<std::string> topics);
 
 // ---------------------------------------------------------------------------------------------- callback shapes
 

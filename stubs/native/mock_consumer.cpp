@@ -19,9 +19,6 @@ namespace {
 
 // ---------------------------------------------------------------------------------------------- helpers
 
-constexpr const char* k_closed = "This consumer has already been closed.";
-constexpr const char* k_mutually_exclusive = "Subscription to topics, partitions and pattern are mutually exclusive";
-
 /// The auto offset reset strategies of MockConsumer_new.
 enum class Reset { Earliest, Latest, None, ByDuration };
 
@@ -49,9 +46,7 @@ public:
         if (mode_ == Mode::Manual) return fail(err, code::ILLEGAL_STATE, k_mutually_exclusive);
         // An empty list subscribes to the empty set.
         mode_ = Mode::Topics;
-        topics_ = topics;
-        std::sort(topics_.begin(), topics_.end());
-        topics_.erase(std::unique(topics_.begin(), topics_.end()), topics_.end());
+        topics_ = sorted_unique(topics);
         pattern_.reset();
         listener_ = listener ? std::optional<RebalanceListener>(*listener) : std::nullopt;
     }
@@ -59,14 +54,7 @@ public:
     void subscribe_pattern(const std::string& pattern, const RebalanceListener* listener, void** err) override
     {
         std::regex regex;
-        try
-        {
-            regex = std::regex(pattern, std::regex::ECMAScript);
-        }
-        catch (const std::regex_error&)
-        {
-            return fail(err, code::ILLEGAL_ARGUMENT, "Invalid regular expression: " + pattern);
-        }
+        if (!compile_pattern(pattern, regex, err)) return;
         std::lock_guard<std::mutex> lock(mutex_);
         if (closed_) return fail(err, code::ILLEGAL_STATE, k_closed);
         if (mode_ == Mode::Manual) return fail(err, code::ILLEGAL_STATE, k_mutually_exclusive);

@@ -217,8 +217,7 @@ Topic& Cluster::create_topic(const std::string& name, int32_t partitions, int16_
     t.id = new_uuid();
     t.internal = !name.empty() && name[0] == '_' && (name == "__consumer_offsets" || name == "__transaction_state");
     t.configs = std::move(configs);
-    add_partitions(t, partitions, replication_factor);
-    changed.notify_all();
+    add_partitions(t, partitions, replication_factor);   // notifies `changed`
     return t;
 }
 
@@ -283,24 +282,26 @@ Group& Cluster::group(const std::string& id)
     return g;
 }
 
-void Cluster::add_to_transaction(TransactionState& txn, const TopicPartition& tp)
+/// The transaction becomes Ongoing (started now), unless it already is.
+static void mark_ongoing(TransactionState& txn)
 {
     if (txn.state != TxnState::Ongoing)
     {
         txn.state = TxnState::Ongoing;
         txn.start_ms = now_ms();
     }
+}
+
+void Cluster::add_to_transaction(TransactionState& txn, const TopicPartition& tp)
+{
+    mark_ongoing(txn);
     txn.partitions.insert(tp);
 }
 
 void Cluster::add_offsets_to_transaction(TransactionState& txn, const std::string& group_id,
                                          const std::vector<std::pair<TopicPartition, OffsetAndMetadata>>& offsets)
 {
-    if (txn.state != TxnState::Ongoing)
-    {
-        txn.state = TxnState::Ongoing;
-        txn.start_ms = now_ms();
-    }
+    mark_ongoing(txn);
     auto& pending = txn.offsets[group_id];
     for (const auto& entry : offsets) pending[entry.first] = entry.second;
 }

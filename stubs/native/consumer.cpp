@@ -12,6 +12,7 @@
 #include <cstdlib>
 #include <cstring>
 #include <regex>
+#include <tuple>
 
 namespace kc {
 
@@ -1119,20 +1120,21 @@ private:
     /// batch stays NULL when nothing moved.
     Error* fetch_locked(ConsumerRecords*& batch)
     {
-        std::vector<TopicPartition> order;
-        for (const auto& entry : assigned_)
-            if (!entry.second.paused && entry.second.valid) order.push_back(entry.first);
+        // The fetchable partitions with their state and log (NULL when unknown); the pointers stay valid: nothing
+        // below adds or removes either.
+        std::vector<std::tuple<TopicPartition, Assigned*, Partition*>> order;
+        for (auto& entry : assigned_)
+            if (!entry.second.paused && entry.second.valid)
+                order.emplace_back(entry.first, &entry.second, cluster_->find_partition(entry.first));
         if (order.empty()) return nullptr;
 
         // Positions outside the log: reset, or with no reset policy an error.
         std::vector<std::pair<TopicPartition, int64_t>> out_of_range;
-        for (const auto& tp : order)
+        for (const auto& [tp, st, p] : order)
         {
-            Assigned& st = assigned_[tp];
-            Partition* p = cluster_->find_partition(tp);
-            if (!p || (st.position >= p->log_start_offset && st.position <= p->high_watermark)) continue;
-            if (settings_.reset == ResetPolicy::None) out_of_range.emplace_back(tp, st.position);
-            else st.position = reset_offset(*p);
+            if (!p || (st->position >= p->log_start_offset && st->position <= p->high_watermark)) continue;
+            if (settings_.reset == ResetPolicy::None) out_of_range.emplace_back(tp, st->position);
+            else st->position = reset_offset(*p);
         }
         if (!out_of_range.empty())
         {
@@ -1149,10 +1151,9 @@ private:
         size_t start = next_start_++ % order.size();
         for (size_t i = 0; i < order.size() && remaining > 0; ++i)
         {
-            const TopicPartition& tp = order[(start + i) % order.size()];
-            Assigned& st = assigned_[tp];
-            Partition* p = cluster_->find_partition(tp);
+            const auto& [tp, state, p] = order[(start + i) % order.size()];
             if (!p) continue;
+            Assigned& st = *state;
             int64_t end = visible_end(*p);
             int64_t pos = st.position;
             int32_t epoch = st.epoch;

@@ -359,15 +359,6 @@ namespace {
 
 const char* c_str_or_null(const std::optional<std::string>& s) { return s ? s->c_str() : nullptr; }
 
-/// Copies a borrowed list of int32_t* (NULL elements skipped).
-std::vector<int32_t> copy_ints(void* list)
-{
-    std::vector<int32_t> out;
-    for (void* item : items_of(list))
-        if (item) out.push_back(*static_cast<int32_t*>(item));
-    return out;
-}
-
 }  // namespace
 
 // ---------------------------------------------------------------------------------------------- client
@@ -644,7 +635,7 @@ KAFKA_EXPORT void* kafka_admin_NewTopic_withReplicasAssignments_err(const char* 
     t->name = to_string(name);
     t->assignments.emplace();
     for (const auto& entry : entries_of(replicasAssignments))
-        if (entry.first) t->assignments->emplace_back(*static_cast<int32_t*>(entry.first), copy_ints(entry.second));
+        if (entry.first) t->assignments->emplace_back(*static_cast<int32_t*>(entry.first), copy_items<int32_t>(entry.second));
     return t;
 }
 
@@ -664,7 +655,7 @@ KAFKA_EXPORT void* kafka_admin_NewPartitions_increaseToWithNewAssignments_err(in
                                                                                void**)
 {
     auto* p = new NewPartitions{totalCount, std::vector<std::vector<int32_t>>()};
-    for (void* replicas : items_of(newAssignments)) p->assignments->push_back(copy_ints(replicas));
+    for (void* replicas : items_of(newAssignments)) p->assignments->push_back(copy_items<int32_t>(replicas));
     return p;
 }
 
@@ -685,8 +676,7 @@ KAFKA_EXPORT void* kafka_admin_TopicCollection_ofTopicNames_err(void* topicNames
 KAFKA_EXPORT void* kafka_admin_TopicCollection_ofTopicIds_err(void* topicIds, void**)
 {
     auto* c = new TopicCollection();
-    for (void* id : items_of(topicIds))
-        if (id) c->ids.push_back(*static_cast<Uuid*>(id));
+    c->ids = copy_items<Uuid>(topicIds);
     return c;
 }
 

@@ -212,6 +212,15 @@ const GroupTypeToken* group_type_token(int32_t code)
     return &tokens[code >= 0 && code <= 4 ? code : 0];
 }
 
+/// The codes of a borrowed list of state/type singletons (NULL elements skipped).
+template <class Token> std::vector<int32_t> codes_of(void* list)
+{
+    std::vector<int32_t> codes;
+    for (void* item : items_of(list))
+        if (item) codes.push_back(static_cast<Token*>(item)->code);
+    return codes;
+}
+
 /// The operations a describe reports when asked (READ, DELETE, DESCRIBE, DESCRIBE_CONFIGS, ALTER_CONFIGS).
 const std::vector<int8_t> GROUP_OPERATIONS = {3, 6, 8, 10, 11};
 
@@ -485,20 +494,14 @@ KAFKA_EXPORT void kafka_admin_ListTransactionsOptions_filterStates_err(void* opt
 {
     auto* o = need<AdminOptions>(options, err, "options");
     if (!o) return;
-    std::vector<int32_t> codes;
-    for (void* item : items_of(list))
-        if (item) codes.push_back(static_cast<TxnStateToken*>(item)->code);
-    o->set("states", codes);
+    o->set("states", codes_of<TxnStateToken>(list));
 }
 
 KAFKA_EXPORT void kafka_admin_ListTransactionsOptions_filterProducerIds_err(void* options, void* producerIds, void** err)
 {
     auto* o = need<AdminOptions>(options, err, "options");
     if (!o) return;
-    std::vector<int64_t> ids;
-    for (void* item : items_of(producerIds))
-        if (item) ids.push_back(*static_cast<int64_t*>(item));
-    o->set("producerIds", ids);
+    o->set("producerIds", copy_items<int64_t>(producerIds));
 }
 
 KAFKA_EXPORT void kafka_admin_ListTransactionsOptions_filterOnTransactionalIdPattern_err(void* options,
@@ -1003,20 +1006,14 @@ KAFKA_EXPORT void kafka_admin_ListGroupsOptions_inGroupStates_err(void* options,
 {
     auto* o = need<AdminOptions>(options, err, "options");
     if (!o) return;
-    std::vector<int32_t> codes;
-    for (void* item : items_of(list))
-        if (item) codes.push_back(static_cast<GroupStateToken*>(item)->code);
-    o->set("states", codes);
+    o->set("states", codes_of<GroupStateToken>(list));
 }
 
 KAFKA_EXPORT void kafka_admin_ListGroupsOptions_withTypes_err(void* options, void* list, void** err)
 {
     auto* o = need<AdminOptions>(options, err, "options");
     if (!o) return;
-    std::vector<int32_t> codes;
-    for (void* item : items_of(list))
-        if (item) codes.push_back(static_cast<GroupTypeToken*>(item)->code);
-    o->set("types", codes);
+    o->set("types", codes_of<GroupTypeToken>(list));
 }
 
 KAFKA_EXPORT void kafka_admin_ListGroupsOptions_withProtocolTypes_err(void* options, void* protocolTypes, void** err)

@@ -121,14 +121,6 @@ const OffsetSpec* offset_spec(SpecKind kind)
 
 // ---------------------------------------------------------------------------------------------- helpers
 
-std::vector<int32_t> copy_int_list(void* list)
-{
-    std::vector<int32_t> out;
-    for (void* item : items_of(list))
-        if (item) out.push_back(*static_cast<int32_t*>(item));
-    return out;
-}
-
 List* new_int_list(const std::vector<int32_t>& values)
 {
     List* list = new List(delete_as<int32_t>);
@@ -735,9 +727,7 @@ KC_ADMIN_MAP_ACCESSOR(DescribeConfigs, values, "values")
 /// synonyms and documentation only when asked for).
 KAFKA_EXPORT void* kafka_admin_Admin_describeConfigs_err(void* admin, void* resources, void* options, void** err)
 {
-    std::vector<ConfigResource> requests;
-    for (void* item : items_of(resources))
-        if (item) requests.push_back(*static_cast<ConfigResource*>(item));
+    auto requests = copy_items<ConfigResource>(resources);
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
         DescribeFlags flags{op.options.get<bool>("includeSynonyms", false),
                             op.options.get<bool>("includeDocumentation", false)};
@@ -806,10 +796,7 @@ KAFKA_EXPORT void* kafka_admin_Admin_incrementalAlterConfigs_err(void* admin, vo
     for (const auto& entry : entries_of(configs))
     {
         if (!entry.first) continue;
-        std::vector<AlterConfigOp> ops;
-        for (void* item : items_of(entry.second))
-            if (item) ops.push_back(*static_cast<AlterConfigOp*>(item));
-        requests.emplace_back(*static_cast<ConfigResource*>(entry.first), std::move(ops));
+        requests.emplace_back(*static_cast<ConfigResource*>(entry.first), copy_items<AlterConfigOp>(entry.second));
     }
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
         Cluster& c = op.cluster;
@@ -989,7 +976,7 @@ KC_ADMIN_MAP_ACCESSOR(AlterPartitionReassignments, values, "values")
 
 KAFKA_EXPORT void* kafka_admin_NewPartitionReassignment_new_err(void* targetReplicas, void**)
 {
-    return new NewPartitionReassignment{copy_int_list(targetReplicas)};
+    return new NewPartitionReassignment{copy_items<int32_t>(targetReplicas)};
 }
 
 KAFKA_EXPORT void kafka_admin_NewPartitionReassignment_destroy_err(void* reassignment, void**)
@@ -1213,7 +1200,7 @@ KAFKA_EXPORT int8_t kafka_admin_ReplicaInfo_isFuture_err(void* info, void** err)
 KAFKA_EXPORT void* kafka_admin_Admin_describeLogDirsWithOptions_err(void* admin, void* brokers, void* options,
                                                                     void** err)
 {
-    std::vector<int32_t> ids = copy_int_list(brokers);
+    std::vector<int32_t> ids = copy_items<int32_t>(brokers);
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
         Cluster& c = op.cluster;
         complete_due_reassignments(c);
@@ -1326,9 +1313,7 @@ KAFKA_EXPORT int64_t kafka_admin_ReplicaLogDirInfo_futureReplicaOffsetLagOf_err(
 /// of the replica, or no dir (lag -1) when its broker holds no such replica; no future dir (nothing is moving).
 KAFKA_EXPORT void* kafka_admin_Admin_describeReplicaLogDirs_err(void* admin, void* replicas, void* options, void** err)
 {
-    std::vector<TopicPartitionReplica> requests;
-    for (void* item : items_of(replicas))
-        if (item) requests.push_back(*static_cast<TopicPartitionReplica*>(item));
+    auto requests = copy_items<TopicPartitionReplica>(replicas);
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
         Cluster& c = op.cluster;
         complete_due_reassignments(c);

@@ -354,14 +354,6 @@ std::vector<uint8_t> random_hmac(Cluster& c)
     return bytes;
 }
 
-std::vector<KafkaPrincipal> copy_principals(void* list)
-{
-    std::vector<KafkaPrincipal> out;
-    for (void* item : items_of(list))
-        if (item) out.push_back(*static_cast<KafkaPrincipal*>(item));
-    return out;
-}
-
 bool same_principal(const KafkaPrincipal& a, const KafkaPrincipal& b) { return a.type == b.type && a.name == b.name; }
 
 // ---------------------------------------------------------------------------------------------- feature helpers
@@ -661,9 +653,7 @@ KC_ADMIN_MAP_ACCESSOR(CreateAcls, values, "values")
 /// acls: a list of AclBinding*. Void futures under "values" by binding; a binding already there stays one.
 KAFKA_EXPORT void* kafka_admin_Admin_createAcls_err(void* admin, void* acls, void* options, void** err)
 {
-    std::vector<AclBinding> bindings;
-    for (void* item : items_of(acls))
-        if (item) bindings.push_back(*static_cast<AclBinding*>(item));
+    auto bindings = copy_items<AclBinding>(acls);
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
         for (const auto& b : bindings)
         {
@@ -717,9 +707,7 @@ KC_ADMIN_MAP_ACCESSOR(DeleteAcls, values, "values")
 /// filter deleted) under "values" by filter.
 KAFKA_EXPORT void* kafka_admin_Admin_deleteAcls_err(void* admin, void* filters, void* options, void** err)
 {
-    std::vector<AclBindingFilter> given;
-    for (void* item : items_of(filters))
-        if (item) given.push_back(*static_cast<AclBindingFilter*>(item));
+    auto given = copy_items<AclBindingFilter>(filters);
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
         for (const auto& f : given)
         {
@@ -773,8 +761,7 @@ static void* new_quota_filter(void* components, bool strict)
 {
     auto* f = new ClientQuotaFilter();
     f->strict = strict;
-    for (void* item : items_of(components))
-        if (item) f->components.push_back(*static_cast<ClientQuotaFilterComponent*>(item));
+    f->components = copy_items<ClientQuotaFilterComponent>(components);
     return f;
 }
 
@@ -835,8 +822,7 @@ KAFKA_EXPORT void* kafka_admin_ClientQuotaAlteration_new_err(void* entity, void*
     if (!e) return nullptr;
     auto* a = new ClientQuotaAlteration();
     for (const auto& entry : e->entries) a->entity[entry.first] = entry.second;
-    for (void* item : items_of(ops))
-        if (item) a->ops.push_back(*static_cast<ClientQuotaAlterationOp*>(item));
+    a->ops = copy_items<ClientQuotaAlterationOp>(ops);
     return a;
 }
 
@@ -891,9 +877,7 @@ KC_ADMIN_MAP_ACCESSOR(AlterClientQuotas, values, "values")
 /// removes it (NaN); an entity left without quotas is dropped. validateOnly checks without changing anything.
 KAFKA_EXPORT void* kafka_admin_Admin_alterClientQuotas_err(void* admin, void* entries, void* options, void** err)
 {
-    std::vector<ClientQuotaAlteration> alterations;
-    for (void* item : items_of(entries))
-        if (item) alterations.push_back(*static_cast<ClientQuotaAlteration*>(item));
+    auto alterations = copy_items<ClientQuotaAlteration>(entries);
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
         bool validate_only = op.options.get<bool>("validateOnly", false);
         for (const auto& a : alterations)
@@ -1062,9 +1046,7 @@ KC_ADMIN_MAP_ACCESSOR(AlterUserScramCredentials, values, "values")
 KAFKA_EXPORT void* kafka_admin_Admin_alterUserScramCredentials_err(void* admin, void* alterations, void* options,
                                                                    void** err)
 {
-    std::vector<ScramAlteration> requests;
-    for (void* item : items_of(alterations))
-        if (item) requests.push_back(*static_cast<ScramAlteration*>(item));
+    auto requests = copy_items<ScramAlteration>(alterations);
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
         for (const auto& u : requests)
         {
@@ -1205,7 +1187,7 @@ KAFKA_EXPORT void kafka_admin_CreateDelegationTokenOptions_setOwner_err(void* op
 
 KAFKA_EXPORT void kafka_admin_CreateDelegationTokenOptions_setRenewers_err(void* options, void* principals, void** err)
 {
-    if (AdminOptions* o = need<AdminOptions>(options, err, "options")) o->set("renewers", copy_principals(principals));
+    if (AdminOptions* o = need<AdminOptions>(options, err, "options")) o->set("renewers", copy_items<KafkaPrincipal>(principals));
 }
 
 /// One future: the new DelegationToken*. The owner defaults to the requesting principal; the token lives until the
@@ -1298,7 +1280,7 @@ KC_ADMIN_BORROWED_ACCESSOR(DescribeDelegationToken, delegationTokens, "tokens")
 KAFKA_EXPORT void kafka_admin_DescribeDelegationTokenOptions_setOwners_err(void* options, void* principals, void** err)
 {
     AdminOptions* o = need<AdminOptions>(options, err, "options");
-    if (o && principals) o->set("owners", copy_principals(principals));
+    if (o && principals) o->set("owners", copy_items<KafkaPrincipal>(principals));
 }
 
 /// One future: an owning List of DelegationToken* copies of the live tokens (of the given owners).

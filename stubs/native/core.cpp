@@ -119,13 +119,7 @@ List* new_string_list(const std::vector<std::string>& values)
 
 // ---------------------------------------------------------------------------------------------- values
 
-std::vector<Node> copy_nodes(void* list)
-{
-    std::vector<Node> out;
-    for (void* item : items_of(list))
-        if (item) out.push_back(*static_cast<Node*>(item));
-    return out;
-}
+std::vector<Node> copy_nodes(void* list) { return copy_items<Node>(list); }
 
 List* new_node_list(const std::vector<Node>& nodes)
 {
@@ -134,13 +128,7 @@ List* new_node_list(const std::vector<Node>& nodes)
     return list;
 }
 
-std::vector<TopicPartition> copy_topic_partitions(void* list)
-{
-    std::vector<TopicPartition> out;
-    for (void* item : items_of(list))
-        if (item) out.push_back(*static_cast<TopicPartition*>(item));
-    return out;
-}
+std::vector<TopicPartition> copy_topic_partitions(void* list) { return copy_items<TopicPartition>(list); }
 
 List* new_topic_partition_list(const std::vector<TopicPartition>& partitions)
 {

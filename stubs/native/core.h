@@ -271,6 +271,14 @@ inline const std::vector<void*>& items_of(void* list)
     static const std::vector<void*> empty;
     return list ? static_cast<List*>(list)->items : empty;
 }
+/// Copies a borrowed list of T* (NULL elements skipped).
+template <class T> std::vector<T> copy_items(void* list)
+{
+    std::vector<T> out;
+    for (void* item : items_of(list))
+        if (item) out.push_back(*static_cast<T*>(item));
+    return out;
+}
 inline const std::vector<std::pair<void*, void*>>& entries_of(void* map)
 {
     static const std::vector<std::pair<void*, void*>> empty;

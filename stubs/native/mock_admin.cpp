@@ -377,9 +377,7 @@ KAFKA_EXPORT void kafka_admin_MockAdminClient_addTopic_err(void* mock, int8_t is
 {
     MockAdmin* m = mock_of(mock, err);
     if (!m) return;
-    std::vector<TopicPartitionInfo> infos;
-    for (void* item : items_of(partitions))
-        if (item) infos.push_back(*static_cast<TopicPartitionInfo*>(item));
+    auto infos = copy_items<TopicPartitionInfo>(partitions);
     std::sort(infos.begin(), infos.end(), [](const auto& a, const auto& b) { return a.partition < b.partition; });
     for (size_t i = 0; i < infos.size(); ++i)
     {

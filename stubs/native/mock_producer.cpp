@@ -97,6 +97,8 @@ private:
     /// Ends the open transaction (after its records were completed).
     Error* end_transaction(bool commit);
     void end_transaction_cb(bool commit, void_cb cb, void* opaque);
+    /// commit_transaction / abort_transaction: completes the pending records, then ends the transaction.
+    void end_transaction_blocking(bool commit, void** err);
     /// Registers a waiter for the records sent up to `upto`; fires it at once if they are all answered.
     void when_answered(int64_t upto, int64_t deadline, std::function<void(bool)> fire);
     std::vector<std::pair<Waiter, bool>> take_ready_waiters_locked(int64_t now)
@@ -170,11 +172,7 @@ void* MockProducer::send(ProducerRecordData record, std::shared_ptr<DeliveryCall
 
 void MockProducer::complete(MockPending& p, Error* e)
 {
-    RecordMetadata md;
-    md.topic = p.data.topic;
-    md.partition = p.data.partition >= 0 ? p.data.partition : 0;
-    md.serialized_key_size = size_of(p.data.key);
-    md.serialized_value_size = size_of(p.data.value);
+    RecordMetadata md = base_metadata(p.data.topic, p.data.partition >= 0 ? p.data.partition : 0, p.data);
     {
         std::lock_guard<std::mutex> lock(mu_);
         if (!e)
@@ -226,20 +224,7 @@ int64_t MockProducer::complete_pending()
 
 void MockProducer::set_callback_result(int64_t callback_id, Error* result_err, void** err)
 {
-    // A callback's own failure is the callback's business; the record's outcome stands.
-    delete result_err;
-    std::vector<std::pair<Waiter, bool>> ready;
-    {
-        std::lock_guard<std::mutex> lock(mu_);
-        if (unanswered_.erase(callback_id) == 0)
-        {
-            kc::fail(err, code::ILLEGAL_STATE,
-                     "No delivery callback " + std::to_string(callback_id) + " is waiting for its result");
-            return;
-        }
-        ready = take_ready_waiters_locked(steady_ms());
-    }
-    fire_all(ready);
+    answer_callback(mu_, unanswered_, waiters_, callback_id, result_err, err);
 }
 
 void MockProducer::when_answered(int64_t upto, int64_t deadline, std::function<void(bool)> fire)
@@ -271,11 +256,7 @@ void MockProducer::run_timer()
             lock.lock();
             continue;
         }
-        int64_t wake_at = -1;
-        for (const auto& w : waiters_)
-            if (w.deadline >= 0 && (wake_at < 0 || w.deadline < wake_at)) wake_at = w.deadline;
-        if (wake_at < 0) timer_wake_.wait(lock);
-        else timer_wake_.wait_for(lock, std::chrono::milliseconds(std::max<int64_t>(0, wake_at - steady_ms())));
+        wait_for_deadlines(timer_wake_, lock, waiters_);
     }
 }
 
@@ -523,27 +504,20 @@ Error* MockProducer::end_transaction(bool commit)
     return nullptr;
 }
 
-void MockProducer::commit_transaction(void** err)
+void MockProducer::end_transaction_blocking(bool commit, void** err)
 {
-    if (Error* e = transaction_error(OpCommit, true, true))
+    if (Error* e = transaction_error(commit ? OpCommit : OpAbort, true, true))
     {
         set_error(err, e);
         return;
     }
     complete_pending();
-    if (Error* e = end_transaction(true)) set_error(err, e);
+    if (Error* e = end_transaction(commit)) set_error(err, e);
 }
 
-void MockProducer::abort_transaction(void** err)
-{
-    if (Error* e = transaction_error(OpAbort, true, true))
-    {
-        set_error(err, e);
-        return;
-    }
-    complete_pending();
-    if (Error* e = end_transaction(false)) set_error(err, e);
-}
+void MockProducer::commit_transaction(void** err) { end_transaction_blocking(true, err); }
+
+void MockProducer::abort_transaction(void** err) { end_transaction_blocking(false, err); }
 
 void MockProducer::end_transaction_cb(bool commit, void_cb cb, void* opaque)
 {

@@ -114,20 +114,6 @@ void Producer::send_offsets_to_transaction_cb(const std::vector<std::pair<TopicP
     post_void(cb, e, opaque);
 }
 
-void Producer::commit_transaction_cb(void_cb cb, void* opaque)
-{
-    Error* e = nullptr;
-    commit_transaction(reinterpret_cast<void**>(&e));
-    post_void(cb, e, opaque);
-}
-
-void Producer::abort_transaction_cb(void_cb cb, void* opaque)
-{
-    Error* e = nullptr;
-    abort_transaction(reinterpret_cast<void**>(&e));
-    post_void(cb, e, opaque);
-}
-
 std::vector<std::pair<Waiter, bool>> take_ready_waiters(std::vector<Waiter>& waiters,
                                                         const std::set<int64_t>& unanswered, int64_t now)
 {
@@ -151,6 +137,44 @@ std::vector<std::pair<Waiter, bool>> take_ready_waiters(std::vector<Waiter>& wai
 void fire_all(std::vector<std::pair<Waiter, bool>>& ready)
 {
     for (auto& entry : ready) entry.first.fire(entry.second);
+}
+
+void wait_for_deadlines(std::condition_variable& cv, std::unique_lock<std::mutex>& lock,
+                        const std::vector<Waiter>& waiters, int64_t wake_at)
+{
+    for (const auto& w : waiters)
+        if (w.deadline >= 0 && (wake_at < 0 || w.deadline < wake_at)) wake_at = w.deadline;
+    if (wake_at < 0) cv.wait(lock);
+    else cv.wait_for(lock, std::chrono::milliseconds(std::max<int64_t>(0, wake_at - steady_ms())));
+}
+
+void answer_callback(std::mutex& mu, std::set<int64_t>& unanswered, std::vector<Waiter>& waiters,
+                     int64_t callback_id, Error* result_err, void** err)
+{
+    // A callback's own failure is the callback's business; the record's outcome stands.
+    delete result_err;
+    std::vector<std::pair<Waiter, bool>> ready;
+    {
+        std::lock_guard<std::mutex> lock(mu);
+        if (unanswered.erase(callback_id) == 0)
+        {
+            kc::fail(err, code::ILLEGAL_STATE,
+                     "No delivery callback " + std::to_string(callback_id) + " is waiting for its result");
+            return;
+        }
+        ready = take_ready_waiters(waiters, unanswered, steady_ms());
+    }
+    fire_all(ready);
+}
+
+RecordMetadata base_metadata(const std::string& topic, int32_t partition, const ProducerRecordData& record)
+{
+    RecordMetadata md;
+    md.topic = topic;
+    md.partition = partition;
+    md.serialized_key_size = size_of(record.key);
+    md.serialized_value_size = size_of(record.value);
+    return md;
 }
 
 // ---------------------------------------------------------------------------------------------- KafkaProducer
@@ -267,6 +291,8 @@ private:
     /// Flushed already: ends the open transaction in the cluster.
     Error* end_transaction(bool commit);
     void end_transaction_when_delivered(bool commit, std::function<void(Error*)> done);
+    /// commit_transaction / abort_transaction: waits until the transaction has ended.
+    void end_transaction_blocking(bool commit, void** err);
 
     const std::shared_ptr<Cluster> cluster_;
     std::string client_id_;
@@ -373,10 +399,7 @@ void KafkaProducer::run()
 
         int64_t wake_at = -1;
         if (!accumulator_.empty()) wake_at = accumulator_.front().enqueued_ms + linger_ms_;
-        for (const auto& w : waiters_)
-            if (w.deadline >= 0 && (wake_at < 0 || w.deadline < wake_at)) wake_at = w.deadline;
-        if (wake_at < 0) wake_.wait(lock);
-        else wake_.wait_for(lock, std::chrono::milliseconds(std::max<int64_t>(0, wake_at - steady_ms())));
+        wait_for_deadlines(wake_, lock, waiters_, wake_at);
     }
 }
 
@@ -394,10 +417,7 @@ void KafkaProducer::deliver(std::vector<Pending>& batch)
         {
             Pending& p = batch[i];
             Outcome& o = outcomes[i];
-            o.md.topic = p.tp.topic;
-            o.md.partition = p.tp.partition;
-            o.md.serialized_key_size = size_of(p.data.key);
-            o.md.serialized_value_size = size_of(p.data.value);
+            o.md = base_metadata(p.tp.topic, p.tp.partition, p.data);
             o.bytes = record_bytes(p.data);
             Topic* topic = cluster_->find_topic(p.tp.topic);
             Partition* partition = topic ? cluster_->find_partition(p.tp) : nullptr;
@@ -480,13 +500,8 @@ void KafkaProducer::fail_records(std::deque<Pending>& records, const Error& erro
     }
     for (Pending& p : records)
     {
-        RecordMetadata md;
-        md.topic = p.tp.topic;
-        md.partition = p.tp.partition;
-        md.serialized_key_size = size_of(p.data.key);
-        md.serialized_value_size = size_of(p.data.value);
         p.future->settle_error(copy_error(&error));
-        post_delivery(p.cb, std::move(md), copy_error(&error), p.seq);
+        post_delivery(p.cb, base_metadata(p.tp.topic, p.tp.partition, p.data), copy_error(&error), p.seq);
     }
 }
 
@@ -585,20 +600,7 @@ void* KafkaProducer::send(ProducerRecordData record, std::shared_ptr<DeliveryCal
 
 void KafkaProducer::set_callback_result(int64_t callback_id, Error* result_err, void** err)
 {
-    // A callback's own failure is the callback's business; the record's outcome stands.
-    delete result_err;
-    std::vector<std::pair<Waiter, bool>> ready;
-    {
-        std::lock_guard<std::mutex> lock(mu_);
-        if (unreplied_.erase(callback_id) == 0)
-        {
-            kc::fail(err, code::ILLEGAL_STATE,
-                     "No delivery callback " + std::to_string(callback_id) + " is waiting for its result");
-            return;
-        }
-        ready = take_ready_waiters_locked(steady_ms());
-    }
-    fire_all(ready);
+    answer_callback(mu_, unreplied_, waiters_, callback_id, result_err, err);
 }
 
 void KafkaProducer::flush(void** err)
@@ -906,11 +908,11 @@ void KafkaProducer::end_transaction_when_delivered(bool commit, std::function<vo
     when_delivered(-1, [this, commit, done](bool) { done(end_transaction(commit)); });
 }
 
-void KafkaProducer::commit_transaction(void** err)
+void KafkaProducer::end_transaction_blocking(bool commit, void** err)
 {
     auto latch = std::make_shared<Latch>();
     auto result = std::make_shared<Error*>(nullptr);
-    end_transaction_when_delivered(true, [latch, result](Error* e) {
+    end_transaction_when_delivered(commit, [latch, result](Error* e) {
         *result = e;
         latch->set();
     });
@@ -918,17 +920,9 @@ void KafkaProducer::commit_transaction(void** err)
     if (*result) set_error(err, *result);
 }
 
-void KafkaProducer::abort_transaction(void** err)
-{
-    auto latch = std::make_shared<Latch>();
-    auto result = std::make_shared<Error*>(nullptr);
-    end_transaction_when_delivered(false, [latch, result](Error* e) {
-        *result = e;
-        latch->set();
-    });
-    latch->wait();
-    if (*result) set_error(err, *result);
-}
+void KafkaProducer::commit_transaction(void** err) { end_transaction_blocking(true, err); }
+
+void KafkaProducer::abort_transaction(void** err) { end_transaction_blocking(false, err); }
 
 void KafkaProducer::commit_transaction_cb(void_cb cb, void* opaque)
 {

@@ -43,6 +43,8 @@ struct RecordMetadata {
     int32_t serialized_key_size = -1;
     int32_t serialized_value_size = -1;
 };
+/// Metadata with the topic, partition and serialized sizes of a record filled in (no offset or timestamp yet).
+RecordMetadata base_metadata(const std::string& topic, int32_t partition, const ProducerRecordData& record);
 
 /// CallbackNew: the delivery callback object; the producer owns it once it is passed to a send.
 struct DeliveryCallback {
@@ -63,6 +65,14 @@ std::vector<std::pair<Waiter, bool>> take_ready_waiters(std::vector<Waiter>& wai
                                                         const std::set<int64_t>& unanswered, int64_t now);
 /// Fires them (call with no lock held).
 void fire_all(std::vector<std::pair<Waiter, bool>>& ready);
+/// Waits on cv (lock held) until notified, or at most until the earliest of wake_at and the waiters' deadlines
+/// (-1 = none; with no deadline at all it waits until notified).
+void wait_for_deadlines(std::condition_variable& cv, std::unique_lock<std::mutex>& lock,
+                        const std::vector<Waiter>& waiters, int64_t wake_at = -1);
+/// Producer::set_callback_result of both producers (mu guards unanswered and waiters): callback_id's answer
+/// arrived; result_err is freed (the record's outcome stands); ILLEGAL_STATE if no such callback is waiting.
+void answer_callback(std::mutex& mu, std::set<int64_t>& unanswered, std::vector<Waiter>& waiters,
+                     int64_t callback_id, Error* result_err, void** err);
 
 /// The producer view. Operations with a `void** err` report failures there (set_error); the `..._cb` forms
 /// report exactly once through their callback, posted to `queue` (run by ProducerExecuteCallbacks). No lock may
@@ -117,8 +127,8 @@ public:
     virtual void begin_transaction_cb(void_cb cb, void* opaque);
     virtual void send_offsets_to_transaction_cb(const std::vector<std::pair<TopicPartition, OffsetAndMetadata>>& offsets,
                                                 const ConsumerGroupMetadata* group, void_cb cb, void* opaque);
-    virtual void commit_transaction_cb(void_cb cb, void* opaque);
-    virtual void abort_transaction_cb(void_cb cb, void* opaque);
+    virtual void commit_transaction_cb(void_cb cb, void* opaque) = 0;
+    virtual void abort_transaction_cb(void_cb cb, void* opaque) = 0;
 };
 
 }  // namespace kc

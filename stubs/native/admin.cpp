@@ -11,16 +11,6 @@
 
 namespace kc {
 
-// ---------------------------------------------------------------------------------------------- client
-
-std::optional<std::string> AdminClientConfig::get(const std::string& key) const
-{
-    std::optional<std::string> value;
-    for (const auto& entry : entries)
-        if (entry.first == key) value = entry.second;
-    return value;
-}
-
 // ---------------------------------------------------------------------------------------------- result keys
 
 ResultKey ResultKey::of_string(const std::string& s)
@@ -355,12 +345,6 @@ std::string uuid_text(const Uuid& id)
 
 using namespace kc;
 
-namespace {
-
-const char* c_str_or_null(const std::optional<std::string>& s) { return s ? s->c_str() : nullptr; }
-
-}  // namespace
-
 // ---------------------------------------------------------------------------------------------- client
 
 KAFKA_EXPORT void* kafka_admin_AdminClientConfig_new_err(void* configs, void**)
@@ -379,14 +363,8 @@ KAFKA_EXPORT void* kafka_admin_AdminClient_create_err(void* config, void** err)
 {
     auto* c = need<AdminClientConfig>(config, err, "admin client config");
     if (!c) return nullptr;
-    std::optional<std::string> bootstrap = c->get("bootstrap.servers");
-    if (!bootstrap || bootstrap->find_first_not_of(" \t\r\n") == std::string::npos)
-    {
-        set_error(err, make_error(code::GENERIC, "Failed to create new KafkaAdminClient",
-                                  make_error(code::CONFIG, "bootstrap.servers is missing or empty: at least one "
-                                                           "host:port is needed")));
-        return nullptr;
-    }
+    std::optional<std::string> bootstrap = bootstrap_servers(*c, "Failed to create new KafkaAdminClient", err);
+    if (!bootstrap) return nullptr;
     return new Admin(cluster_for(*bootstrap));
 }
 

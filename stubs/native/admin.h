@@ -66,11 +66,7 @@ namespace kc {
 // ---------------------------------------------------------------------------------------------- client
 
 /// AdminClientConfigNew: a copy of the char* -> char* map.
-struct AdminClientConfig {
-    std::vector<std::pair<std::string, std::string>> entries;
-    /// The last value set for key.
-    std::optional<std::string> get(const std::string& key) const;
-};
+struct AdminClientConfig : StringConfig {};
 
 /// The admin view every kafka_admin_Admin_* export receives (the real client, or a mock's view).
 class Admin {

@@ -313,7 +313,6 @@ bool subscribed(const Group& g, const std::string& topic)
 
 std::string no_group(const std::string& id) { return "Group " + id + " not found."; }
 
-std::string tp_text(const TopicPartition& tp) { return tp.topic + "-" + std::to_string(tp.partition); }
 
 }  // namespace
 
@@ -627,11 +626,10 @@ KAFKA_EXPORT void* kafka_admin_Admin_describeProducers_err(void* admin, void* pa
             const Partition* p = op.cluster.find_partition(tp);
             if (!p)
                 op.fail("partitionResult", key, code::UNKNOWN_TOPIC_OR_PARTITION,
-                        "This server does not host this topic-partition: " + tp.topic + "-" + std::to_string(tp.partition));
+                        "This server does not host this topic-partition: " + partition_name(tp));
             else if (by_broker && p->leader != broker)
                 op.fail("partitionResult", key, groups_code::NOT_LEADER_OR_FOLLOWER,
-                        "Broker " + std::to_string(broker) + " is not the leader of " + tp.topic + "-" +
-                            std::to_string(tp.partition));
+                        "Broker " + std::to_string(broker) + " is not the leader of " + partition_name(tp));
             else
                 op.ok("partitionResult", key, new PartitionProducerState(producers_of(*p)),
                       delete_as<PartitionProducerState>);
@@ -658,8 +656,7 @@ KAFKA_EXPORT void* kafka_admin_Admin_abortTransaction_err(void* admin, void* spe
         if (!p)
         {
             op.fail("all", ResultKey::none(), code::UNKNOWN_TOPIC_OR_PARTITION,
-                    "This server does not host this topic-partition: " + request.tp.topic + "-" +
-                        std::to_string(request.tp.partition));
+                    "This server does not host this topic-partition: " + partition_name(request.tp));
             return;
         }
         for (const auto& producer : producers_of(*p).producers)
@@ -668,9 +665,8 @@ KAFKA_EXPORT void* kafka_admin_Admin_abortTransaction_err(void* admin, void* spe
             {
                 op.fail("all", ResultKey::none(), groups_code::INVALID_PRODUCER_EPOCH,
                         "Producer " + std::to_string(request.producer_id) + " has epoch " +
-                            std::to_string(producer.producer_epoch) + " on " + request.tp.topic + "-" +
-                            std::to_string(request.tp.partition) + ", newer than the marker's epoch " +
-                            std::to_string(request.producer_epoch));
+                            std::to_string(producer.producer_epoch) + " on " + partition_name(request.tp) +
+                            ", newer than the marker's epoch " + std::to_string(request.producer_epoch));
                 return;
             }
         }
@@ -916,7 +912,7 @@ KAFKA_EXPORT const char* kafka_admin_MemberDescription_consumerId_err(void* memb
 KAFKA_EXPORT const char* kafka_admin_MemberDescription_groupInstanceId_err(void* member, void** err)
 {
     auto* m = need<MemberDescription>(member, err, "member description");
-    return m && m->group_instance_id ? m->group_instance_id->c_str() : nullptr;
+    return m ? c_str_or_null(m->group_instance_id) : nullptr;
 }
 
 /// NULL: members have no rack here.
@@ -1201,7 +1197,7 @@ KAFKA_EXPORT void* kafka_admin_Admin_alterConsumerGroupOffsets_err(void* admin, 
                                "The group " + id + " has active members: only they commit its offsets");
             else if (!op.cluster.find_partition(entry.first))
                 e = make_error(code::UNKNOWN_TOPIC_OR_PARTITION,
-                               "This server does not host this topic-partition: " + tp_text(entry.first));
+                               "This server does not host this topic-partition: " + partition_name(entry.first));
             if (e)
             {
                 if (!first) first = copy_error(e);
@@ -1252,7 +1248,7 @@ KAFKA_EXPORT void* kafka_admin_Admin_deleteConsumerGroupOffsets_err(void* admin,
                                "The group " + id + " is subscribed to the topic " + tp.topic);
             else if (!op.cluster.find_partition(tp))
                 e = make_error(code::UNKNOWN_TOPIC_OR_PARTITION,
-                               "This server does not host this topic-partition: " + tp_text(tp));
+                               "This server does not host this topic-partition: " + partition_name(tp));
             if (e)
             {
                 if (!first) first = copy_error(e);

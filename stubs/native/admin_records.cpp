@@ -142,8 +142,6 @@ std::vector<int32_t> minus(const std::vector<int32_t>& a, const std::vector<int3
     return out;
 }
 
-std::string tp_text(const TopicPartition& tp) { return tp.topic + "-" + std::to_string(tp.partition); }
-
 ResultKey config_resource_key(const ConfigResource& r)
 {
     ConfigResource copy = r;
@@ -561,7 +559,7 @@ KAFKA_EXPORT void* kafka_admin_Admin_deleteRecords_err(void* admin, void* record
             {
                 op.fail("lowWatermarks", key, records_code::OFFSET_OUT_OF_RANGE,
                         "The offset " + std::to_string(r.second) + " to delete records before is out of range for " +
-                            tp_text(r.first) + ": its high watermark is " + std::to_string(p->high_watermark) + ".");
+                            partition_name(r.first) + ": its high watermark is " + std::to_string(p->high_watermark) + ".");
                 continue;
             }
             if (before > p->log_start_offset)
@@ -924,10 +922,10 @@ KAFKA_EXPORT void* kafka_admin_Admin_electLeaders_err(void* admin, void* electio
                 int32_t first = p->replicas.empty() ? -1 : p->replicas.front();
                 if (first >= 0 && p->leader == first)
                     outcome = make_error(records_code::ELECTION_NOT_NEEDED,
-                                         "Leader election not needed for topic partition " + tp_text(tp) + ".");
+                                         "Leader election not needed for topic partition " + partition_name(tp) + ".");
                 else if (first < 0 || !contains(p->isr, first))
                     outcome = make_error(records_code::PREFERRED_LEADER_NOT_AVAILABLE,
-                                         "The preferred leader of " + tp_text(tp) + " is not in sync.");
+                                         "The preferred leader of " + partition_name(tp) + " is not in sync.");
                 else
                 {
                     p->leader = first;
@@ -944,10 +942,10 @@ KAFKA_EXPORT void* kafka_admin_Admin_electLeaders_err(void* admin, void* electio
                     if (pick < 0 && c.broker(id)) pick = id;
                 if (p->leader >= 0 && c.broker(p->leader))
                     outcome = make_error(records_code::ELECTION_NOT_NEEDED,
-                                         "Leader election not needed for topic partition " + tp_text(tp) + ".");
+                                         "Leader election not needed for topic partition " + partition_name(tp) + ".");
                 else if (pick < 0)
                     outcome = make_error(records_code::ELIGIBLE_LEADERS_NOT_AVAILABLE,
-                                         "No replica of " + tp_text(tp) + " can lead.");
+                                         "No replica of " + partition_name(tp) + " can lead.");
                 else
                 {
                     p->leader = pick;
@@ -1018,7 +1016,7 @@ KAFKA_EXPORT void* kafka_admin_Admin_alterPartitionReassignments_err(void* admin
                 if (!p->reassignment)
                 {
                     op.fail("values", key, records_code::NO_REASSIGNMENT_IN_PROGRESS,
-                            "No reassignment is in progress for partition " + tp_text(r.first) + ".");
+                            "No reassignment is in progress for partition " + partition_name(r.first) + ".");
                     continue;
                 }
                 std::vector<int32_t> original = p->reassignment->original;
@@ -1036,24 +1034,24 @@ KAFKA_EXPORT void* kafka_admin_Admin_alterPartitionReassignments_err(void* admin
             Error* problem = nullptr;
             std::set<int32_t> seen;
             if (target.empty())
-                problem = make_error(code::INVALID_REPLICA_ASSIGNMENT, "The target replicas of " + tp_text(r.first) +
+                problem = make_error(code::INVALID_REPLICA_ASSIGNMENT, "The target replicas of " + partition_name(r.first) +
                                                                            " are empty.");
             for (int32_t id : target)
             {
                 if (problem) break;
                 if (!c.broker(id))
                     problem = make_error(code::INVALID_REPLICA_ASSIGNMENT, "The target replicas of " +
-                                                                               tp_text(r.first) + " name broker " +
+                                                                               partition_name(r.first) + " name broker " +
                                                                                std::to_string(id) +
                                                                                ", which is not in the cluster.");
                 else if (!seen.insert(id).second)
                     problem = make_error(code::INVALID_REPLICA_ASSIGNMENT, "The target replicas of " +
-                                                                               tp_text(r.first) + " list broker " +
+                                                                               partition_name(r.first) + " list broker " +
                                                                                std::to_string(id) + " twice.");
             }
             if (!problem && !allow_rf_change && target.size() != original.size())
                 problem = make_error(code::INVALID_REPLICATION_FACTOR,
-                                     "The replication factor of " + tp_text(r.first) + " would change from " +
+                                     "The replication factor of " + partition_name(r.first) + " would change from " +
                                          std::to_string(original.size()) + " to " + std::to_string(target.size()) +
                                          ", which the options do not allow.");
             if (problem)
@@ -1125,7 +1123,7 @@ KAFKA_EXPORT void* kafka_admin_Admin_listPartitionReassignments_err(void* admin,
             {
                 delete pending;
                 op.fail("reassignments", ResultKey::none(), code::UNKNOWN_TOPIC_OR_PARTITION,
-                        "Partition " + tp_text(tp) + " does not exist.");
+                        "Partition " + partition_name(tp) + " does not exist.");
                 return;
             }
             if (!p->reassignment) continue;
@@ -1268,8 +1266,8 @@ KAFKA_EXPORT void* kafka_admin_Admin_alterReplicaLogDirs_err(void* admin, void* 
                 op.fail("values", key, code::UNKNOWN_TOPIC_OR_PARTITION, UNKNOWN_PARTITION_MESSAGE);
             else if (!contains(p->replicas, replica.broker_id))
                 op.fail("values", key, records_code::REPLICA_NOT_AVAILABLE,
-                        "Broker " + std::to_string(b->id) + " holds no replica of " + replica.topic + "-" +
-                            std::to_string(replica.partition) + ".");
+                        "Broker " + std::to_string(b->id) + " holds no replica of " +
+                            partition_name({replica.topic, replica.partition}) + ".");
             else
             {
                 p->replica_log_dirs[replica.broker_id] = r.second;
@@ -1288,7 +1286,7 @@ KC_ADMIN_MAP_ACCESSOR(DescribeReplicaLogDirs, values, "values")
 KAFKA_EXPORT const char* kafka_admin_ReplicaLogDirInfo_currentReplicaLogDirOf_err(void* info, void** err)
 {
     auto* i = need<ReplicaLogDirInfo>(info, err, "replica log dir info");
-    return i && i->current ? i->current->c_str() : nullptr;
+    return i ? c_str_or_null(i->current) : nullptr;
 }
 
 KAFKA_EXPORT int64_t kafka_admin_ReplicaLogDirInfo_currentReplicaOffsetLagOf_err(void* info, void** err)
@@ -1300,7 +1298,7 @@ KAFKA_EXPORT int64_t kafka_admin_ReplicaLogDirInfo_currentReplicaOffsetLagOf_err
 KAFKA_EXPORT const char* kafka_admin_ReplicaLogDirInfo_futureReplicaLogDirOf_err(void* info, void** err)
 {
     auto* i = need<ReplicaLogDirInfo>(info, err, "replica log dir info");
-    return i && i->future ? i->future->c_str() : nullptr;
+    return i ? c_str_or_null(i->future) : nullptr;
 }
 
 KAFKA_EXPORT int64_t kafka_admin_ReplicaLogDirInfo_futureReplicaOffsetLagOf_err(void* info, void** err)

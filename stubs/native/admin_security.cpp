@@ -488,7 +488,7 @@ KAFKA_EXPORT void* kafka_admin_ResourcePatternFilter_resourceType_err(void* filt
 KAFKA_EXPORT const char* kafka_admin_ResourcePatternFilter_name_err(void* filter, void** err)
 {
     ResourcePatternFilter* f = need<ResourcePatternFilter>(filter, err, "resource pattern filter");
-    return f && f->name ? f->name->c_str() : nullptr;
+    return f ? c_str_or_null(f->name) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_admin_ResourcePatternFilter_patternType_err(void* filter, void** err)
@@ -548,13 +548,13 @@ KAFKA_EXPORT void* kafka_admin_AccessControlEntryFilter_new_err(const char* prin
 KAFKA_EXPORT const char* kafka_admin_AccessControlEntryFilter_principal_err(void* filter, void** err)
 {
     AccessControlEntryFilter* f = need<AccessControlEntryFilter>(filter, err, "access control entry filter");
-    return f && f->principal ? f->principal->c_str() : nullptr;
+    return f ? c_str_or_null(f->principal) : nullptr;
 }
 
 KAFKA_EXPORT const char* kafka_admin_AccessControlEntryFilter_host_err(void* filter, void** err)
 {
     AccessControlEntryFilter* f = need<AccessControlEntryFilter>(filter, err, "access control entry filter");
-    return f && f->host ? f->host->c_str() : nullptr;
+    return f ? c_str_or_null(f->host) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_admin_AccessControlEntryFilter_operation_err(void* filter, void** err)

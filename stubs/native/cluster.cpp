@@ -50,14 +50,6 @@ LogRecord* Partition::at(int64_t offset)
 
 namespace {
 
-std::string trim(const std::string& s)
-{
-    size_t b = s.find_first_not_of(" \t\r\n");
-    if (b == std::string::npos) return std::string();
-    size_t e = s.find_last_not_of(" \t\r\n");
-    return s.substr(b, e - b + 1);
-}
-
 std::mt19937_64& rng()
 {
     static std::mt19937_64 engine{std::random_device{}()};

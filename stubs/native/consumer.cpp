@@ -48,14 +48,6 @@ int32_t timestamp_type_enum(const void* token)
     }
 }
 
-std::optional<std::string> ConsumerConfig::get(const std::string& key) const
-{
-    std::optional<std::string> value;
-    for (const auto& entry : entries)
-        if (entry.first == key) value = entry.second;
-    return value;
-}
-
 bool parse_iso_duration_ms(const std::string& text, int64_t* ms)
 {
     // [-]P[nD][T[nH][nM][n[.n]S]] with optionally signed numbers, as ISO-8601 durations are written.
@@ -102,8 +94,6 @@ std::string lower(std::string s)
     for (auto& ch : s) ch = static_cast<char>(std::tolower(static_cast<unsigned char>(ch)));
     return s;
 }
-
-std::string partition_name(const TopicPartition& tp) { return tp.topic + "-" + std::to_string(tp.partition); }
 
 std::string partition_names(const std::vector<TopicPartition>& tps)
 {
@@ -422,14 +412,6 @@ struct Settings {
     int64_t default_api_timeout_ms = 60000;
     int32_t group_type = 2;                       // group.protocol: 1 consumer, 2 classic
 };
-
-std::string trim(const std::string& s)
-{
-    size_t b = s.find_first_not_of(" \t\r\n");
-    if (b == std::string::npos) return std::string();
-    size_t e = s.find_last_not_of(" \t\r\n");
-    return s.substr(b, e - b + 1);
-}
 
 Error* invalid(const std::string& key, const std::string& value, const std::string& reason)
 {

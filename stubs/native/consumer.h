@@ -31,8 +31,6 @@ bool parse_iso_duration_ms(const std::string& text, int64_t* ms);
 
 /// An ASCII lower-case copy.
 std::string lower(std::string s);
-/// "<topic>-<partition>".
-std::string partition_name(const TopicPartition& tp);
 /// "[t-0, t-1]".
 std::string partition_names(const std::vector<TopicPartition>& tps);
 /// ILLEGAL_STATE: "No current assignment for partition <tp>".
@@ -102,11 +100,7 @@ struct OffsetAndTimestamp {
 };
 
 /// ConsumerConfigNew: a copy of the char* -> char* map.
-struct ConsumerConfig {
-    std::vector<std::pair<std::string, std::string>> entries;
-    /// The last value set for key.
-    std::optional<std::string> get(const std::string& key) const;
-};
+struct ConsumerConfig : StringConfig {};
 
 // ---------------------------------------------------------------------------------------------- records
 

@@ -32,6 +32,35 @@ char* dup_cstr(const char* s)
 
 void free_cstr(void* s) { delete[] static_cast<char*>(s); }
 
+std::string trim(const std::string& s)
+{
+    size_t b = s.find_first_not_of(" \t\r\n");
+    if (b == std::string::npos) return std::string();
+    size_t e = s.find_last_not_of(" \t\r\n");
+    return s.substr(b, e - b + 1);
+}
+
+std::optional<std::string> StringConfig::get(const std::string& key) const
+{
+    std::optional<std::string> value;
+    for (const auto& entry : entries)
+        if (entry.first == key) value = entry.second;
+    return value;
+}
+
+std::optional<std::string> bootstrap_servers(const StringConfig& config, const char* failure, void** err)
+{
+    std::optional<std::string> bootstrap = config.get("bootstrap.servers");
+    if (!bootstrap || trim(*bootstrap).empty())
+    {
+        set_error(err, make_error(code::GENERIC, failure,
+                                  make_error(code::CONFIG, "bootstrap.servers is missing or empty: at least one "
+                                                           "host:port is needed")));
+        return std::nullopt;
+    }
+    return bootstrap;
+}
+
 // ---------------------------------------------------------------------------------------------- errors
 
 Error* make_error(int32_t code, std::string message, Error* cause)
@@ -379,8 +408,6 @@ const ErrorView* view_of(void* error, ViewKind kind, void** err)
     if (!e || !e->view || e->view->kind != kind) return nullptr;
     return e->view.get();
 }
-
-const char* c_str_or_null(const std::optional<std::string>& s) { return s ? s->c_str() : nullptr; }
 
 }  // namespace
 

@@ -39,6 +39,20 @@ inline std::optional<std::string> to_optional(const char* s)
 {
     return s ? std::optional<std::string>(s) : std::nullopt;
 }
+/// s->c_str() when s is set, else NULL.
+inline const char* c_str_or_null(const std::optional<std::string>& s) { return s ? s->c_str() : nullptr; }
+/// A copy without the leading and trailing spaces, tabs, CRs and LFs.
+std::string trim(const std::string& s);
+
+/// A client config (ProducerConfigNew, AdminClientConfigNew, ConsumerConfigNew): a copy of the char* -> char* map.
+struct StringConfig {
+    std::vector<std::pair<std::string, std::string>> entries;
+    /// The last value set for key.
+    std::optional<std::string> get(const std::string& key) const;
+};
+/// The config's bootstrap.servers. When it is missing or blank: nullopt, and err gets a GENERIC `failure` caused
+/// by a CONFIG error.
+std::optional<std::string> bootstrap_servers(const StringConfig& config, const char* failure, void** err);
 
 /// Element/key/value deleter of an owning List or Map.
 using Deleter = void (*)(void*);
@@ -67,6 +81,8 @@ struct TopicPartition {
         return topic != o.topic ? topic < o.topic : partition < o.partition;
     }
 };
+/// "<topic>-<partition>".
+inline std::string partition_name(const TopicPartition& tp) { return tp.topic + "-" + std::to_string(tp.partition); }
 
 struct PartitionInfo {
     std::string topic;

@@ -177,9 +177,8 @@ void seed_offsets(void* mock, void* newOffsets, void** err, Set set)
     {
         if (!c.find_partition(entry.first))
         {
-            fail(err, code::UNKNOWN_TOPIC_OR_PARTITION, "Partition " + entry.first.topic + "-" +
-                                                            std::to_string(entry.first.partition) +
-                                                            " does not exist in the mock cluster");
+            fail(err, code::UNKNOWN_TOPIC_OR_PARTITION,
+                 "Partition " + partition_name(entry.first) + " does not exist in the mock cluster");
             return;
         }
     }

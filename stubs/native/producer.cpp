@@ -16,14 +16,6 @@
 
 namespace kc {
 
-std::optional<std::string> ProducerConfig::get(const std::string& key) const
-{
-    std::optional<std::string> value;
-    for (const auto& entry : entries)
-        if (entry.first == key) value = entry.second;
-    return value;
-}
-
 // ---------------------------------------------------------------------------------------------- Producer base
 
 namespace {
@@ -424,7 +416,7 @@ void KafkaProducer::deliver(std::vector<Pending>& batch)
             if (!partition)
             {
                 o.error = make_error(code::UNKNOWN_TOPIC_OR_PARTITION,
-                                     "The cluster has no partition " + p.tp.topic + "-" + std::to_string(p.tp.partition));
+                                     "The cluster has no partition " + partition_name(p.tp));
                 continue;
             }
             LogRecord record;
@@ -934,13 +926,6 @@ void KafkaProducer::abort_transaction_cb(void_cb cb, void* opaque)
     end_transaction_when_delivered(false, [this, cb, opaque](Error* e) { post_void(cb, e, opaque); });
 }
 
-std::string trimmed(const std::string& s)
-{
-    size_t b = s.find_first_not_of(" \t\r\n");
-    if (b == std::string::npos) return std::string();
-    return s.substr(b, s.find_last_not_of(" \t\r\n") - b + 1);
-}
-
 }  // namespace
 
 }  // namespace kc
@@ -982,14 +967,8 @@ KAFKA_EXPORT void* kafka_producer_KafkaProducer_new_err(void* config, void* keyS
     (void)valueSerializer;
     auto* c = need<ProducerConfig>(config, err, "producer config");
     if (!c) return nullptr;
-    std::optional<std::string> bootstrap = c->get("bootstrap.servers");
-    if (!bootstrap || trimmed(*bootstrap).empty())
-    {
-        set_error(err, make_error(code::GENERIC, "Failed to construct kafka producer",
-                                  make_error(code::CONFIG, "bootstrap.servers is missing or empty: at least one "
-                                                           "host:port is needed")));
-        return nullptr;
-    }
+    std::optional<std::string> bootstrap = bootstrap_servers(*c, "Failed to construct kafka producer", err);
+    if (!bootstrap) return nullptr;
     return new KafkaProducer(cluster_for(*bootstrap), *c);
 }
 

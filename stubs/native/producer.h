@@ -16,11 +16,7 @@ using send_cb = void (*)(void* future /*owned*/, void* err /*owned*/, void* opaq
 using delivery_fn = void (*)(void* self, void* metadata /*borrowed*/, void* err /*borrowed*/, int64_t callback_id);
 
 /// ProducerConfigNew: a copy of the char* -> char* map.
-struct ProducerConfig {
-    std::vector<std::pair<std::string, std::string>> entries;
-    /// The last value set for key.
-    std::optional<std::string> get(const std::string& key) const;
-};
+struct ProducerConfig : StringConfig {};
 
 /// What a record to send carries; the builder, the options and the record each hold their own copy.
 struct ProducerRecordData {

@@ -274,16 +274,8 @@ Group* find_group(Cluster& cluster, const std::string& id)
 {
     auto it = cluster.groups.find(id);
     if (it == cluster.groups.end()) return nullptr;
-    Group& g = it->second;
-    int64_t now = steady_ms();
-    size_t before = g.members.size();
-    g.members.erase(std::remove_if(g.members.begin(), g.members.end(),
-                                   [&](const GroupMember& m) {
-                                       return m.orphaned && now - m.orphaned_at_ms >= m.session_timeout_ms;
-                                   }),
-                    g.members.end());
-    if (g.members.size() != before) rebalance_group(cluster, g);
-    return &g;
+    expire_orphans(cluster, it->second);
+    return &it->second;
 }
 
 GroupDescription describe_group(const Cluster& cluster, const Group& g, bool authorized_operations)

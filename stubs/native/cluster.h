@@ -357,6 +357,9 @@ public:
 /// its next poll (a member removed from `members` finds out at its next poll: its partitions are lost and it joins
 /// again). Notifies `changed`. Call with Cluster::mutex held (consumer.cpp).
 void rebalance_group(Cluster& cluster, Group& group);
+/// The coordinator's session expiry: drops the members whose consumer closed without leaving once their session
+/// timed out, and rebalances the group if any went. Call with Cluster::mutex held (consumer.cpp).
+void expire_orphans(Cluster& cluster, Group& group);
 
 /// The committed offsets of group id `id` as ListConsumerGroupOffsets reports them: the group's own commits, or,
 /// when the cluster has no such group, the mock admin client's Cluster::mock_group_offsets (empty except on a

@@ -390,6 +390,18 @@ void rebalance_group(Cluster& cluster, Group& g)
     cluster.changed.notify_all();
 }
 
+void expire_orphans(Cluster& cluster, Group& g)
+{
+    int64_t now = steady_ms();
+    size_t before = g.members.size();
+    g.members.erase(std::remove_if(g.members.begin(), g.members.end(),
+                                   [&](const GroupMember& m) {
+                                       return m.orphaned && now - m.orphaned_at_ms >= m.session_timeout_ms;
+                                   }),
+                    g.members.end());
+    if (g.members.size() != before) rebalance_group(cluster, g);
+}
+
 // ---------------------------------------------------------------------------------------------- settings
 
 namespace {
@@ -1335,16 +1347,7 @@ private:
 
     void sweep_orphans_locked()
     {
-        Group* g = find_group_locked();
-        if (!g) return;
-        int64_t now = steady_ms();
-        size_t before = g->members.size();
-        g->members.erase(std::remove_if(g->members.begin(), g->members.end(),
-                                        [&](const GroupMember& m) {
-                                            return m.orphaned && now - m.orphaned_at_ms >= m.session_timeout_ms;
-                                        }),
-                         g->members.end());
-        if (g->members.size() != before) rebalance_group(*cluster_, *g);
+        if (Group* g = find_group_locked()) expire_orphans(*cluster_, *g);
     }
 
     /// Joins, follows subscription changes, and sees whether this member has a new assignment to take up.

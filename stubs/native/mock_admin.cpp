@@ -25,9 +25,7 @@ struct MockBuilder {
     std::optional<std::vector<std::vector<std::string>>> broker_log_dirs;   // unset = DEFAULT_LOG_DIR each
     int32_t default_replication_factor = 1;
     int16_t default_partitions = 1;
-    bool using_raft_controller = false;
     std::optional<std::map<std::string, int16_t>> feature_levels, min_supported, max_supported;
-    std::map<std::string, std::string> default_group_configs;
 };
 
 /// Brokers 0..n-1 on localhost, ports 9092 up.
@@ -61,8 +59,6 @@ class MockAdmin : public Admin {
 public:
     explicit MockAdmin(std::shared_ptr<Cluster> c) : Admin(std::move(c)) {}
 
-    bool using_raft_controller = false;
-    std::map<std::string, std::string> default_group_configs;
     int32_t timeouts_left = 0;   // TimeoutNextRequest; guarded by cluster->mutex
 
     /// The next timeouts_left requests fail with a request timeout.
@@ -148,8 +144,6 @@ MockAdmin* build_mock(const MockBuilder& b, void** err)
             f.max_supported = max != maxes.end() ? max->second : f.level;
         }
     }
-    mock->using_raft_controller = b.using_raft_controller;
-    mock->default_group_configs = b.default_group_configs;
     return mock;
 }
 
@@ -270,7 +264,9 @@ KAFKA_EXPORT void kafka_admin_MockAdminClientBuilder_setDefaultPartitions_err(vo
 KAFKA_EXPORT void kafka_admin_MockAdminClientBuilder_setUsingRaftController_err(void* builder, int8_t using_raft,
                                                                                 void** err)
 {
-    if (auto* b = need<MockBuilder>(builder, err, "builder")) b->using_raft_controller = using_raft != 0;
+    // Nothing in the stand-in depends on the controller kind: only the handle is checked.
+    (void)using_raft;
+    need<MockBuilder>(builder, err, "builder");
 }
 
 KAFKA_EXPORT void kafka_admin_MockAdminClientBuilder_setFeatureLevels_err(void* builder, void* levels, void** err)
@@ -293,10 +289,9 @@ KAFKA_EXPORT void kafka_admin_MockAdminClientBuilder_setMaxSupportedFeatureLevel
 KAFKA_EXPORT void kafka_admin_MockAdminClientBuilder_setDefaultGroupConfigs_err(void* builder, void* configs,
                                                                                 void** err)
 {
-    auto* b = need<MockBuilder>(builder, err, "builder");
-    if (!b) return;
-    b->default_group_configs.clear();
-    for (auto& entry : copy_string_map(configs)) b->default_group_configs[entry.first] = entry.second;
+    // Nothing in the stand-in reads group configs: only the handle is checked.
+    (void)configs;
+    need<MockBuilder>(builder, err, "builder");
 }
 
 /// A new, independent mock from the builder's current settings.

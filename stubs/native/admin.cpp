@@ -275,6 +275,13 @@ const AclOperation* acl_operation(int8_t code)
     return &operations[code >= 0 && code <= 15 ? code : 0];
 }
 
+List* acl_operation_list(const std::vector<int8_t>& codes)
+{
+    List* list = new List();
+    for (int8_t code : codes) list->items.push_back(const_cast<AclOperation*>(acl_operation(code)));
+    return list;
+}
+
 namespace {
 
 /// Broker settings kept in broker_defaults that are no topic configs.
@@ -468,9 +475,7 @@ KAFKA_EXPORT void* kafka_admin_Config_entries_err(void* config, void** err)
 {
     Config* c = need<Config>(config, err, "config");
     if (!c) return nullptr;
-    List* list = new List();   // the entries stay with the config
-    for (auto& e : c->entries) list->items.push_back(&e);
-    return list;
+    return borrowed_list(c->entries);
 }
 
 KAFKA_EXPORT void* kafka_admin_ConfigEntry_new_err(const char* name, const char* value, void**)
@@ -527,9 +532,7 @@ KAFKA_EXPORT void* kafka_admin_ConfigEntry_synonyms_err(void* entry, void** err)
 {
     ConfigEntry* e = need<ConfigEntry>(entry, err, "config entry");
     if (!e) return nullptr;
-    List* list = new List();   // the synonyms stay with the entry
-    for (auto& s : e->synonyms) list->items.push_back(&s);
-    return list;
+    return borrowed_list(e->synonyms);
 }
 
 KAFKA_EXPORT void kafka_admin_ConfigEntry_destroy_err(void* entry, void**) { delete static_cast<ConfigEntry*>(entry); }
@@ -710,9 +713,7 @@ KAFKA_EXPORT void* kafka_admin_TopicDescription_authorizedOperations_err(void* d
 {
     TopicDescription* d = need<TopicDescription>(description, err, "topic description");
     if (!d || !d->authorized_operations) return nullptr;
-    List* list = new List();   // singletons
-    for (int8_t op : *d->authorized_operations) list->items.push_back(const_cast<AclOperation*>(acl_operation(op)));
-    return list;
+    return acl_operation_list(*d->authorized_operations);
 }
 
 KAFKA_EXPORT void* kafka_admin_TopicDescription_topicId_err(void* description, void** err)
@@ -1182,11 +1183,7 @@ KAFKA_EXPORT void* kafka_admin_Admin_describeClusterWithOptions_err(void* admin,
         op.ok("controller", ResultKey::none(), new Node(c.node(c.controller_id)), delete_as<Node>);
         op.ok("clusterId", ResultKey::none(), dup_cstr(c.cluster_id.c_str()), free_cstr);
         List* operations = nullptr;
-        if (op.options.get<bool>("includeAuthorizedOperations", false))
-        {
-            operations = new List();   // singletons
-            for (int8_t code : CLUSTER_OPERATIONS) operations->items.push_back(const_cast<AclOperation*>(acl_operation(code)));
-        }
+        if (op.options.get<bool>("includeAuthorizedOperations", false)) operations = acl_operation_list(CLUSTER_OPERATIONS);
         op.ok("authorizedOperations", ResultKey::none(), operations, operations ? delete_as<List> : nullptr);
     });
 }

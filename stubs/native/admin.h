@@ -302,6 +302,8 @@ Config topic_config_of(const Cluster& cluster, const Topic& topic);
 /// AclOperation singleton of code 0..15 (UNKNOWN for any other code).
 struct AclOperation { int8_t code; };
 const AclOperation* acl_operation(int8_t code);
+/// A new list (not owning its elements) of the AclOperation singletons of the codes.
+List* acl_operation_list(const std::vector<int8_t>& codes);
 
 /// The value of a ListTopics map entry.
 struct TopicListing {

@@ -403,9 +403,7 @@ KAFKA_EXPORT void* kafka_admin_PartitionProducerState_activeProducers_err(void* 
 {
     auto* s = need<PartitionProducerState>(state, err, "partition producer state");
     if (!s) return nullptr;
-    List* list = new List();
-    for (auto& p : s->producers) list->items.push_back(&p);
-    return list;
+    return borrowed_list(s->producers);
 }
 
 #define KC_PRODUCER_STATE(method, ctype, field, none)                                                 \
@@ -766,21 +764,10 @@ KAFKA_EXPORT void* kafka_admin_GroupListing_groupState_err(void* listing, void**
 
 namespace {
 
-/// An owned list (not owning its elements) of the description's MemberDescription* objects.
-List* member_list(GroupDescription& d)
-{
-    List* list = new List();
-    for (auto& m : d.members) list->items.push_back(&m);
-    return list;
-}
-
 /// An owned list of AclOperation singletons, or NULL when they were not requested.
 List* operation_list(const GroupDescription& d)
 {
-    if (!d.authorized_operations) return nullptr;
-    List* list = new List();
-    for (int8_t code : *d.authorized_operations) list->items.push_back(const_cast<AclOperation*>(acl_operation(code)));
-    return list;
+    return d.authorized_operations ? acl_operation_list(*d.authorized_operations) : nullptr;
 }
 
 GroupDescription* description_of(void* description, void** err)
@@ -805,7 +792,7 @@ KAFKA_EXPORT int8_t kafka_admin_ConsumerGroupDescription_isSimpleConsumerGroup_e
 KAFKA_EXPORT void* kafka_admin_ConsumerGroupDescription_members_err(void* description, void** err)
 {
     auto* d = description_of(description, err);
-    return d ? member_list(*d) : nullptr;
+    return d ? borrowed_list(d->members) : nullptr;
 }
 
 KAFKA_EXPORT const char* kafka_admin_ConsumerGroupDescription_partitionAssignor_err(void* description, void** err)
@@ -874,7 +861,7 @@ KAFKA_EXPORT const char* kafka_admin_ClassicGroupDescription_protocolData_err(vo
 KAFKA_EXPORT void* kafka_admin_ClassicGroupDescription_members_err(void* description, void** err)
 {
     auto* d = description_of(description, err);
-    return d ? member_list(*d) : nullptr;
+    return d ? borrowed_list(d->members) : nullptr;
 }
 
 KAFKA_EXPORT void* kafka_admin_ClassicGroupDescription_state_err(void* description, void** err)

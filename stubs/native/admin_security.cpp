@@ -626,9 +626,7 @@ KAFKA_EXPORT void* kafka_admin_DeleteAclsFilterResults_values_err(void* results,
 {
     DeleteAclsFilterResults* r = need<DeleteAclsFilterResults>(results, err, "delete acls filter results");
     if (!r) return nullptr;
-    List* list = new List();
-    for (auto& v : r->values) list->items.push_back(&v);
-    return list;
+    return borrowed_list(r->values);
 }
 
 KAFKA_EXPORT void* kafka_admin_DeleteAclsFilterResult_binding_err(void* result, void** err)
@@ -954,9 +952,7 @@ KAFKA_EXPORT void* kafka_admin_UserScramCredentialsDescription_credentialInfos_e
 {
     auto* d = need<UserScramCredentialsDescription>(description, err, "user scram credentials description");
     if (!d) return nullptr;
-    List* list = new List();
-    for (auto& info : d->infos) list->items.push_back(&info);
-    return list;
+    return borrowed_list(d->infos);
 }
 
 KAFKA_EXPORT int8_t kafka_admin_ScramCredentialInfo_mechanism_err(void* info, void** err)
@@ -1149,9 +1145,7 @@ KAFKA_EXPORT void* kafka_admin_TokenInformation_renewers_err(void* info, void** 
 {
     DelegationTokenState* t = need<DelegationTokenState>(info, err, "token information");
     if (!t) return nullptr;
-    List* list = new List();
-    for (auto& r : t->renewers) list->items.push_back(&r);
-    return list;
+    return borrowed_list(t->renewers);
 }
 
 KAFKA_EXPORT int64_t kafka_admin_TokenInformation_issueTimestamp_err(void* info, void** err)

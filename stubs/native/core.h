@@ -295,6 +295,13 @@ template <class T> std::vector<T> copy_items(void* list)
         if (item) out.push_back(*static_cast<T*>(item));
     return out;
 }
+/// A new list (not owning its elements) of pointers to v's elements, which stay with their owner.
+template <class T> List* borrowed_list(std::vector<T>& v)
+{
+    List* list = new List();
+    for (auto& item : v) list->items.push_back(&item);
+    return list;
+}
 inline const std::vector<std::pair<void*, void*>>& entries_of(void* map)
 {
     static const std::vector<std::pair<void*, void*>> empty;

@@ -34,12 +34,7 @@ namespace {
 /// The broker that coordinates a group id or a transactional id (FNV-1a of the id over the brokers).
 int32_t coordinator_of(const Cluster& cluster, const std::string& id)
 {
-    uint32_t h = 2166136261u;
-    for (unsigned char c : id)
-    {
-        h ^= c;
-        h *= 16777619u;
-    }
+    uint32_t h = fnv1a(reinterpret_cast<const uint8_t*>(id.data()), id.size());
     return cluster.brokers[h % cluster.brokers.size()].id;
 }
 
@@ -154,15 +149,7 @@ void fence(Cluster& cluster, TransactionState& txn)
 {
     bool open = txn.state == TxnState::Ongoing;
     txn.state = TxnState::PrepareEpochFence;
-    if (txn.producer_epoch >= INT16_MAX - 1)
-    {
-        txn.producer_id = cluster.new_producer_id();
-        txn.producer_epoch = 0;
-    }
-    else
-    {
-        ++txn.producer_epoch;
-    }
+    cluster.bump_epoch(txn);
     if (open) cluster.end_transaction(txn, false);
     else txn.state = TxnState::Empty;
     cluster.changed.notify_all();

@@ -254,6 +254,19 @@ int64_t Cluster::append(Partition& partition, LogRecord record)
 
 int64_t Cluster::new_producer_id() { return next_producer_id++; }
 
+void Cluster::bump_epoch(TransactionState& txn)
+{
+    if (txn.producer_epoch >= INT16_MAX - 1)
+    {
+        txn.producer_id = new_producer_id();
+        txn.producer_epoch = 0;
+    }
+    else
+    {
+        ++txn.producer_epoch;
+    }
+}
+
 Uuid Cluster::new_uuid()
 {
     Uuid id;

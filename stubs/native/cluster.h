@@ -334,6 +334,8 @@ public:
     int64_t append(Partition& partition, LogRecord record);
 
     int64_t new_producer_id();
+    /// Bumps the transactional id's producer epoch; once the epoch is exhausted, a new producer id with epoch 0.
+    void bump_epoch(TransactionState& txn);
     Uuid new_uuid();
     Group& group(const std::string& id);   // found or added
 

@@ -30,6 +30,9 @@ int64_t now_ms();
 /// Milliseconds on a monotonic clock (deadlines and waits).
 int64_t steady_ms();
 
+/// FNV-1a (32 bits) over n bytes.
+uint32_t fnv1a(const uint8_t* bytes, size_t n);
+
 /// A NUL-terminated copy made with new[] (NULL stays NULL); free with free_cstr.
 char* dup_cstr(const char* s);
 /// std::string from a borrowed C string; NULL gives "".

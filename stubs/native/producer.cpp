@@ -186,16 +186,7 @@ int64_t parse_long(const std::optional<std::string>& text, int64_t fallback)
 }
 
 /// FNV-1a over the key bytes: the same key always lands on the same partition.
-uint32_t key_hash(const std::vector<uint8_t>& key)
-{
-    uint32_t h = 2166136261u;
-    for (uint8_t b : key)
-    {
-        h ^= b;
-        h *= 16777619u;
-    }
-    return h;
-}
+uint32_t key_hash(const std::vector<uint8_t>& key) { return fnv1a(key.data(), key.size()); }
 
 int64_t record_bytes(const ProducerRecordData& r)
 {
@@ -770,15 +761,7 @@ void KafkaProducer::init_transactions(void** err)
             // A new producer for the id: the previous one's open transaction is aborted and it is fenced.
             TransactionState& txn = it->second;
             if (txn.state == TxnState::Ongoing) cluster_->end_transaction(txn, false);
-            if (txn.producer_epoch >= INT16_MAX - 1)
-            {
-                txn.producer_id = cluster_->new_producer_id();
-                txn.producer_epoch = 0;
-            }
-            else
-            {
-                ++txn.producer_epoch;
-            }
+            cluster_->bump_epoch(txn);
         }
         TransactionState& txn = it->second;
         txn.state = TxnState::Empty;

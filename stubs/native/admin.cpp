@@ -116,6 +116,13 @@ void apply(std::vector<Settlement>& settlements)
 
 }  // namespace
 
+void ResultCore::ensure_future(Slot& s, std::vector<Settlement>& settlements)
+{
+    if (s.future) return;
+    s.future = new_future(queue_);
+    if (settled_) settlements.emplace_back(s.future, take(s));
+}
+
 void ResultCore::settle()
 {
     std::vector<Settlement> settlements;
@@ -135,11 +142,7 @@ std::shared_ptr<Future> ResultCore::future(const std::string& family, const Resu
     {
         std::lock_guard<std::mutex> lock(mutex_);
         Slot& s = slot(family, key);
-        if (!s.future)
-        {
-            s.future = new_future(queue_);
-            if (settled_) settlements.emplace_back(s.future, take(s));
-        }
+        ensure_future(s, settlements);
         f = s.future;
     }
     apply(settlements);
@@ -155,11 +158,7 @@ Map* ResultCore::map_of(const std::string& family)
         for (auto& s : slots_)
         {
             if (s.family != family || !s.recorded) continue;
-            if (!s.future)
-            {
-                s.future = new_future(queue_);
-                if (settled_) settlements.emplace_back(s.future, take(s));
-            }
+            ensure_future(s, settlements);
             map->key_del = s.key.del;
             map->entries.emplace_back(s.key.make ? s.key.make() : nullptr, future_handle(s.future));
         }

@@ -167,6 +167,9 @@ private:
     Slot& slot(const std::string& family, const ResultKey& key);
     /// The outcome a slot settles with (a copy of an error; the value moved out). Lock held.
     Outcome take(Slot& s);
+    /// Makes the slot's future if it has none; once the request is settled, the new future's settlement is added to
+    /// settlements. Lock held.
+    void ensure_future(Slot& s, std::vector<std::pair<std::shared_ptr<Future>, Outcome>>& settlements);
 
     std::shared_ptr<CallbackQueue> queue_;
     std::mutex mutex_;

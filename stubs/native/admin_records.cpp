@@ -157,24 +157,37 @@ ResultKey replica_key(const TopicPartitionReplica& r)
                      delete_as<TopicPartitionReplica>};
 }
 
-void delete_error(void* e) { delete static_cast<Error*>(e); }
-
 // ---------------------------------------------------------------------------------------------- reassignments
+
+/// The brokers become the partition's replicas and isr; log dirs of replicas on other brokers are forgotten.
+void set_replicas(Partition& p, const std::vector<int32_t>& brokers)
+{
+    p.replicas = brokers;
+    p.isr = brokers;
+    for (auto it = p.replica_log_dirs.begin(); it != p.replica_log_dirs.end();)
+        it = contains(brokers, it->first) ? std::next(it) : p.replica_log_dirs.erase(it);
+}
 
 /// Ends the partition's reassignment: the target becomes its replicas and isr; a leader outside it hands over.
 void complete_reassignment(Partition& p)
 {
     const std::vector<int32_t> target = p.reassignment->target;
     p.reassignment.reset();
-    p.replicas = target;
-    p.isr = target;
+    set_replicas(p, target);
     if (!contains(target, p.leader))
     {
         p.leader = target.front();
         ++p.leader_epoch;
     }
-    for (auto it = p.replica_log_dirs.begin(); it != p.replica_log_dirs.end();)
-        it = contains(target, it->first) ? std::next(it) : p.replica_log_dirs.erase(it);
+}
+
+/// Every partition of every topic, in topic order.
+std::vector<TopicPartition> all_partitions(const Cluster& c)
+{
+    std::vector<TopicPartition> out;
+    for (const auto& t : c.topics)
+        for (const auto& p : t.second.partitions) out.push_back(TopicPartition{t.first, p.id});
+    return out;
 }
 
 /// Completes the reassignments whose adding replicas caught up.
@@ -564,8 +577,7 @@ KAFKA_EXPORT void* kafka_admin_Admin_deleteRecords_err(void* admin, void* record
             }
             if (before > p->log_start_offset)
             {
-                while (!p->log.empty() && p->log.front().offset < before) p->log.pop_front();
-                p->log_start_offset = before;
+                p->truncate_before(before);
                 changed = true;
             }
             op.ok("lowWatermarks", key, new DeletedRecords{p->log_start_offset}, delete_as<DeletedRecords>);
@@ -904,10 +916,8 @@ KAFKA_EXPORT void* kafka_admin_Admin_electLeaders_err(void* admin, void* electio
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
         Cluster& c = op.cluster;
         complete_due_reassignments(c);
-        if (all)
-            for (const auto& t : c.topics)
-                for (const auto& p : t.second.partitions) requested.push_back(TopicPartition{t.first, p.id});
-        Map* results = new Map(delete_as<TopicPartition>, delete_error);
+        if (all) requested = all_partitions(c);
+        Map* results = new Map(delete_as<TopicPartition>, delete_as<Error>);
         bool changed = false;
         for (const auto& tp : requested)
         {
@@ -1021,10 +1031,7 @@ KAFKA_EXPORT void* kafka_admin_Admin_alterPartitionReassignments_err(void* admin
                 }
                 std::vector<int32_t> original = p->reassignment->original;
                 p->reassignment.reset();
-                p->replicas = original;
-                p->isr = original;
-                for (auto it = p->replica_log_dirs.begin(); it != p->replica_log_dirs.end();)
-                    it = contains(original, it->first) ? std::next(it) : p->replica_log_dirs.erase(it);
+                set_replicas(*p, original);
                 c.changed.notify_all();
                 op.ok("values", key);
                 continue;
@@ -1112,9 +1119,7 @@ KAFKA_EXPORT void* kafka_admin_Admin_listPartitionReassignments_err(void* admin,
     return run_admin_op(admin, options, err, [&](AdminOp& op) {
         Cluster& c = op.cluster;
         complete_due_reassignments(c);
-        if (all)
-            for (const auto& t : c.topics)
-                for (const auto& p : t.second.partitions) requested.push_back(TopicPartition{t.first, p.id});
+        if (all) requested = all_partitions(c);
         Map* pending = new Map(delete_as<TopicPartition>, delete_as<PartitionReassignment>);
         for (const auto& tp : requested)
         {

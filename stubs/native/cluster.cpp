@@ -46,6 +46,12 @@ LogRecord* Partition::at(int64_t offset)
     return const_cast<LogRecord*>(static_cast<const Partition*>(this)->at(offset));
 }
 
+void Partition::truncate_before(int64_t offset)
+{
+    while (!log.empty() && log.front().offset < offset) log.pop_front();
+    log_start_offset = offset;
+}
+
 // ---------------------------------------------------------------------------------------------- cluster
 
 namespace {

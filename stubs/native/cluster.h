@@ -130,6 +130,8 @@ struct Partition {
     /// The record at offset, or NULL when it is outside [log_start_offset, high_watermark).
     const LogRecord* at(int64_t offset) const;
     LogRecord* at(int64_t offset);
+    /// Drops the records before offset, which becomes the log start offset.
+    void truncate_before(int64_t offset);
 };
 
 struct Topic {

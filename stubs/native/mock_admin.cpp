@@ -448,8 +448,7 @@ KAFKA_EXPORT void kafka_admin_MockAdminClient_updateBeginningOffsets_err(void* m
 {
     seed_offsets(mock, newOffsets, err, [](Cluster& c, const TopicPartition& tp, int64_t offset) {
         Partition& p = *c.find_partition(tp);
-        while (!p.log.empty() && p.log.front().offset < offset) p.log.pop_front();
-        p.log_start_offset = offset;
+        p.truncate_before(offset);
         if (p.high_watermark < offset) p.high_watermark = offset;
     });
 }

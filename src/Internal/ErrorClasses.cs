@@ -19,6 +19,8 @@ namespace Confluent.Kafka.Internal
                 { -31, (message, innerException, _) => new UnsupportedOperationException(default(CoreError), message, innerException) },
                 { -29, (message, innerException, _) => new Common.Errors.BootstrapResolutionException(default(CoreError), message, innerException) },
                 { -28, (message, innerException, _) => new Producer.BufferExhaustedException(default(CoreError), message, innerException) },
+                // A native error carries no record: the origin, partition, offset, timestamp and bytes stay unknown.
+                { -27, (message, innerException, _) => new Common.Errors.RecordDeserializationException(null, null, -1L, -1L, Common.Record.TimestampType.NO_TIMESTAMP_TYPE, null, null, null, message, innerException) },
                 { -26, (message, innerException, error) => Interop.ErrorPayloadMarshal.ReadQuotaViolationException(message, innerException, error) },
                 { -25, (message, innerException, _) => new Common.Network.InvalidReceiveException(default(CoreError), message, innerException) },
                 { -24, (message, innerException, error) => Interop.ErrorPayloadMarshal.ReadCorrelationIdMismatchException(message, innerException, error) },

@@ -161,7 +161,7 @@ namespace Confluent.Kafka.Internal.Interop
                     KafkaException.ThrowIfFfiFailed(ref outErr);
 
                     // Named size_ so it does not clash with the loop bound size.
-                    long replicaSize = NativeMethods.ReplicaInfoSize(info, ref outErr);
+                    long size_ = NativeMethods.ReplicaInfoSize(info, ref outErr);
                     KafkaException.ThrowIfFfiFailed(ref outErr);
                     long offsetLag = NativeMethods.ReplicaInfoOffsetLag(info, ref outErr);
                     KafkaException.ThrowIfFfiFailed(ref outErr);
@@ -170,7 +170,7 @@ namespace Confluent.Kafka.Internal.Interop
 
                     // The key is copied into a managed TopicPartition before the map is destroyed.
                     // A repeated partition keeps the last entry.
-                    result[TopicPartitionListMarshal.CopyOutElement(key)] = new ReplicaInfo(replicaSize, offsetLag, isFuture);
+                    result[TopicPartitionListMarshal.CopyOutElement(key)] = new ReplicaInfo(size_, offsetLag, isFuture);
                 }
 
                 return result;
